@@ -328,7 +328,7 @@ namespace Selnevel.Common.Control
                     }
 
                     // IPv6を考慮してポート番号が含まれているかを確認
-                    string portNumber = this.Control_CommonControl_PortNumber.Text = (connectionData.ConnectType == ConnectionData.ConnectionType.HTTP) ? "80" : "443";
+                    string portNumber = this.Control_CommonControl_PortNumber.Text = (connectionData.ConnectType == ConnectionData.ConnectionType.Nomal) ? "80" : "443";
                     if ((
                             arrHostPort.Length >= 4 && arrHostPort.Length <= 9 
                             && arrHostPort[0].StartsWith("[") 

@@ -259,7 +259,7 @@ namespace Selnevel.Common.NetWork.AdminSet
           sendString += "pt=" + adminSetParam.Pt.ToString();
           firstParam = false;
         }
-        if (AdminSetParameter.PasswordAuthentication.None != adminSetParam.Pa)
+        if (AdminSetParameter.TransactionAttributeType.none != adminSetParam.Pa)
         {
           if (false == firstParam)
           {

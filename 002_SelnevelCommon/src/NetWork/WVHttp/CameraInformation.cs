@@ -8,7 +8,7 @@ using System.ComponentModel;
 using System.Collections;
 using System.Reflection;
 using System.Windows;
-using Selnevel.Common.NetWork.HttpProtocol;
+using static Selnevel.Common.NetWork.HttpProtocol;
 using System.Security.Authentication;
 
 /// <summary>カメラ情報取得機能を実装するHTTPプロトコルステップの実装が含まれます。</summary>

@@ -1,4 +1,3 @@
-using Selnevel.Common.NetWork.Parser;
 using System;
 using System.ComponentModel;
 
@@ -141,7 +140,7 @@ namespace Selnevel.Common.NetWork.WVHttp
                                     // クロッピングモード
                                     else if (splitString[0].EndsWith(".crop"))
                                     {
-                                        sessionInfo.VideoStreamInfoParam.CropMode = splitString[1].CompareTo("on") == 0 ? VideoStreamInfoParameter.OnOff.ON : VideoStreamInfoParameter.OnOff.OFF;
+                                        sessionInfo.VideoStreamInfoParam.CropMode = splitString[1].CompareTo("on") == 0 ? VideoStreamInfoParameter.OnOff.on : VideoStreamInfoParameter.OnOff.off;
                                     }
                                     // クロッピング領域
                                     else if (splitString[0].EndsWith(".crop.area"))

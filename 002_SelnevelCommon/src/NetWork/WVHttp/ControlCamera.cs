@@ -808,7 +808,7 @@ namespace Selnevel.Common.NetWork.WVHttp
             {
                 if (Connect(GetCommandString(controlCameraParam), requestSetting == null ? new RequestSettings() : requestSetting))
                 {
-                    string line = ReadAll();
+                    byte[] line = ReadAll();
                 }
             }
             catch

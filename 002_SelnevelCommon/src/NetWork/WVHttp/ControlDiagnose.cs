@@ -2,7 +2,7 @@ using System;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.ComponentModel;
-using Selnevel.Common.NetWork.HttpProtocol;
+using static Selnevel.Common.NetWork.HttpProtocol;
 using System.Security.Authentication;
 
 /// <summary>カメラ機能診断を実装するHTTPプロトコルステップの実装が含まれます。</summary>

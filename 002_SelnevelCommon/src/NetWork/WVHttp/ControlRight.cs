@@ -3,7 +3,7 @@ using System.Linq;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.ComponentModel;
-using Selnevel.Common.NetWork.HttpProtocol;
+using static Selnevel.Common.NetWork.HttpProtocol;
 using System.Security.Authentication;
 
 /// <summary>カメラ管理コマンド機能を実装するHTTPプロトコルステップの実装が含まれます。</summary>

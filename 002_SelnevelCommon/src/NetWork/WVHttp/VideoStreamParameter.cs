@@ -1,7 +1,5 @@
 using System.Net.Sockets;
 
-using Selnevel.Common.NetWork.Rtsp.Rfc3550;
-using Selnevel.Common.NetWork.Rtsp.Mjpeg;
 
 namespace Selnevel.Common.NetWork.WVHttp
 {

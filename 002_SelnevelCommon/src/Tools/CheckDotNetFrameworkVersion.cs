@@ -1,0 +1,31 @@
+using System;
+using Microsoft.Win32;
+
+namespace Selnevel.Common.Tools
+{
+    // .NET Framework のインストール状況の確認
+    public static class CheckDotNetFrameworkVersion
+    {
+        private const string NDP_V35_KEY = @"SOFTWARE\Microsoft\NET Framework Setup\NDP\v3.5";
+
+        // .NET Framework 3.5 SP1 以降がインストールされているか
+        public static bool IsInstalled3_5SP1Later()
+        {
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(NDP_V35_KEY))
+                {
+                    if (key == null)
+                    {
+                        return false;
+                    }
+                    return Convert.ToInt32(key.GetValue("Install", 0)) == 1 && Convert.ToInt32(key.GetValue("SP", 0)) >= 1;
+                }
+            }
+            catch
+            {
+                return false;
+            }
+        }
+    }
+}
