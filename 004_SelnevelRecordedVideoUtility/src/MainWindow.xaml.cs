@@ -489,7 +489,7 @@ namespace Selnevel.RecordedVideoUtility
                             ((App)Application.Current).ConnectionData = new Selnevel.Common.NetWork.ConnectionData()
                             {
                                 HostName = Control_UserControl_LoginControl.HostName + (string.IsNullOrEmpty(Control_UserControl_LoginControl.PortNumber) ? string.Empty : ":" + Control_UserControl_LoginControl.PortNumber),
-                                ConnectType = Control_UserControl_LoginControl.IsUseSSL ? ConnectionData.ConnectionType.HTTPS : ConnectionData.ConnectionType.HTTP,
+                                ConnectType = Control_UserControl_LoginControl.IsUseSSL ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal,
                                 UserName = Control_UserControl_LoginControl.UserName,
                                 Password = Control_UserControl_LoginControl.Password,
                                 ProxyUserName = Control_UserControl_LoginControl.ProxyUserName,

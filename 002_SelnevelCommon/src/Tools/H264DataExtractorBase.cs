@@ -369,7 +369,7 @@ namespace Selnevel.Common.Tools
         /// <param name="offset">[I] STSDのオフセット</param>
         /// <param name="track">[O] 取得したトラック情報</param>
         /// <returns>STSDが取得できたかどうか</returns>
-        /// <remarks>STSD-avc1を配列に格納</remarks>
+        /// <remarks>STSD-avc1(H.265はhvc1/hev1)を配列に格納</remarks>
         private bool GetCodecInformationFromSTSDAtom(byte[] dataBuffer, long offset, ref Track track)
         {
             if (dataBuffer == null || offset < 0 || dataBuffer.Length < (offset + (sizeof(uint) * 2)))
@@ -411,7 +411,8 @@ namespace Selnevel.Common.Tools
             Array.Reverse(byteData);
             uint avc1Size = BitConverter.ToUInt32(byteData, 0);
             Array.Copy(dataBuffer, offset + sizeof(uint), byteData, 0, byteData.Length);
-            if ((Encoding.ASCII.GetString(byteData) == "avc1") && (avc1Size >= (sizeof(uint) * 2)) && (dataBuffer.Length >= (offset + avc1Size)))
+            string sampleEntryType = Encoding.ASCII.GetString(byteData);
+            if ((sampleEntryType == "avc1" || sampleEntryType == "hvc1" || sampleEntryType == "hev1") && (avc1Size >= (sizeof(uint) * 2)) && (dataBuffer.Length >= (offset + avc1Size)))
             {
                 codecInformation = new byte[avc1Size];
                 Array.Copy(dataBuffer, offset, codecInformation, 0, avc1Size);

@@ -46,15 +46,15 @@ namespace Selnevel.RecordedVideoUtility.Control {
 
                 // SDCARDマウント状態
                 switch (cardInformation.Status) {
-                    case SDCardInformation.StatusList.Mounted:
+                    case SDCardInformation.StatusList.Mount:
                         this.Control_Label_MountValue.Content = (string)Application.Current.FindResource("Content_SDCardStatusControlLabelMountValue_SDMounted");
                         break;
 
-                    case SDCardInformation.StatusList.SDNotMounted:
+                    case SDCardInformation.StatusList.Unmount:
                         this.Control_Label_MountValue.Content = (string)Application.Current.FindResource("Content_SDCardStatusControlLabelMountValue_SDNotMounted");
                         break;
 
-                    case SDCardInformation.StatusList.SDNoInsert:
+                    case SDCardInformation.StatusList.NotInsert:
                         this.Control_Label_MountValue.Content = (string)Application.Current.FindResource("Content_SDCardStatusControlLabelMountValue_SDNoInsert");
                         break;
 
@@ -62,18 +62,18 @@ namespace Selnevel.RecordedVideoUtility.Control {
                         break;
                 }
 
-                if (cardInformation.Status == SDCardInformation.StatusList.Mounted) {
+                if (cardInformation.Status == SDCardInformation.StatusList.Mount) {
                     // SDカード容量
                     this.Control_Label_CapacityValue.Content = string.Format((string)Application.Current.FindResource("Content_SDCardStatusControlLabelCapacityValue_Format"), (cardInformation.Used / 1024).ToString(), (cardInformation.Capacity / 1024).ToString());
 
-                    if (cardInformation.OperatingState != SDCardInformation.OperatingStateList.UnSupport) {
+                    if (cardInformation.OperatingState != SDCardInformation.OperatingStateList.None) {
                         // SD保存有効無効
-                        this.Control_Label_SDEventEnableValue.Content = (cardInformation.UsingStates[2] == UsingStateList.Enabled ? (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveEnable") : (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveDisable"));
-                        this.Control_Label_SDManualEnableValue.Content = (cardInformation.UsingStates[4] == UsingStateList.Enabled ? (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveEnable") : (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveDisable"));
-                        this.Control_Label_SDRecStreamEnableValue.Content = (cardInformation.UsingStates[0] == UsingStateList.Enabled ? (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveEnable") : (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveDisable"));
-                        this.Control_Label_SDTimerEnableValue.Content = (cardInformation.UsingStates[3] == UsingStateList.Enabled ? (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveEnable") : (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveDisable"));
-                        this.Control_Label_SDUplaodEnableValue.Content = (cardInformation.UsingStates[1] == UsingStateList.Enabled ? (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveEnable") : (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveDisable"));
-                        this.Control_Label_SDONVIFEnableValue.Content = (cardInformation.UsingStates[5] == UsingStateList.Enabled ? (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveEnable") : (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveDisable"));
+                        this.Control_Label_SDEventEnableValue.Content = (cardInformation.UsingStates[2] == SDCardInformation.UsingStateList.PreservationPossible ? (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveEnable") : (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveDisable"));
+                        this.Control_Label_SDManualEnableValue.Content = (cardInformation.UsingStates[4] == SDCardInformation.UsingStateList.PreservationPossible ? (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveEnable") : (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveDisable"));
+                        this.Control_Label_SDRecStreamEnableValue.Content = (cardInformation.UsingStates[0] == SDCardInformation.UsingStateList.PreservationPossible ? (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveEnable") : (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveDisable"));
+                        this.Control_Label_SDTimerEnableValue.Content = (cardInformation.UsingStates[3] == SDCardInformation.UsingStateList.PreservationPossible ? (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveEnable") : (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveDisable"));
+                        this.Control_Label_SDUplaodEnableValue.Content = (cardInformation.UsingStates[1] == SDCardInformation.UsingStateList.PreservationPossible ? (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveEnable") : (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveDisable"));
+                        this.Control_Label_SDONVIFEnableValue.Content = (cardInformation.UsingStates[5] == SDCardInformation.UsingStateList.PreservationPossible ? (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveEnable") : (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveDisable"));
                     } else {
                         // 未サポートの場合は、無効を表示する
                         this.Control_Label_SDEventEnableValue.Content = this.Control_Label_SDManualEnableValue.Content = this.Control_Label_SDRecStreamEnableValue.Content = this.Control_Label_SDTimerEnableValue.Content = this.Control_Label_SDUplaodEnableValue.Content = this.Control_Label_SDONVIFEnableValue.Content = (string)Application.Current.FindResource("Content_SDCardStatusControlLabelSDSaveEnableValue_SaveDisable");

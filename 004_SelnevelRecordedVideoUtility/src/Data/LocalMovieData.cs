@@ -121,7 +121,7 @@ namespace Selnevel.RecordedVideoUtility.Data
                         DateTime imageTakenTime = DateTime.MinValue;
                         short timeZone = 0;
 
-                        if (JpegInformation.GetImageTime(file, ref imageTakenTime, ref timeZone))
+                        if (JpegInformation.GetImageTime(file, out imageTakenTime, out timeZone))
                         {
                             ImageList.Add(new ImageId(Path.GetFileNameWithoutExtension(file),
                                 imageTakenTime.AddMinutes(timeZone) , 0));

@@ -10,7 +10,7 @@ using Selnevel.RecordedVideoUtility.Data;
 using Selnevel.RecordedVideoUtility.Network.AdminSet;
 using Selnevel.RecordedVideoUtility.Network.WVData;
 using Selnevel.RecordedVideoUtility.Network.WVHttp;
-using Selnevel.RecordedVideoUtility.Network.WVHttp.Exmem;
+using static Selnevel.RecordedVideoUtility.Network.WVHttp.Exmem;
 using Selnevel.RecordedVideoUtility.Tool;
 
 namespace Selnevel.RecordedVideoUtility.Network
@@ -506,7 +506,7 @@ namespace Selnevel.RecordedVideoUtility.Network
             if (sdCardInformation != null)
             {
                 //未挿入チェック
-                if (sdCardInformation.Status != SDCardInformation.StatusList.Normal)
+                if (sdCardInformation.Status != SDCardInformation.StatusList.Mount)
                 {
                     return RecordedVideoUtilityMessageBox.MessageCode.Warning_NoSD;
                 }

@@ -175,11 +175,11 @@ namespace Selnevel.RecordedVideoUtility.Tool
         /// <returns>接続タイプ</returns>
         public static ConnectionData.ConnectionType GetConnectionType(int type)
         {
-            if (type == (int)ConnectionData.ConnectionType.HTTPS)
+            if (type == (int)ConnectionData.ConnectionType.SSL)
             {
-                return ConnectionData.ConnectionType.HTTPS;
+                return ConnectionData.ConnectionType.SSL;
             }
-            return ConnectionData.ConnectionType.HTTP;
+            return ConnectionData.ConnectionType.Nomal;
         }
     }
 }

@@ -30,6 +30,10 @@ namespace Selnevel.Common.NetWork.CardCtrl
       /// Mount
       /// </summary>
       Mount = 2,
+      /// <summary>
+      /// The camera is acting on the SD card (state not settled yet)
+      /// </summary>
+      CameraAction = 3,
     }
 
     /// <summary>
@@ -57,6 +61,10 @@ namespace Selnevel.Common.NetWork.CardCtrl
       /// Making file list now
       /// </summary>
       MakeFileList = 3,
+      /// <summary>
+      /// The camera is operating the SD card, so other access is refused
+      /// </summary>
+      CameraAction = 4,
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ namespace Selnevel.RecordedVideoUtility.Network.AdminSet
             // レスポンス解析
             if (!string.IsNullOrEmpty(responseString))
             {
-                this.GetStringValue(responseString, "bc00", ref gmtOffset);
+                this.GetStringValue(responseString, "bc00", out gmtOffset);
             }
             return gmtOffset;
         }
