@@ -3716,7 +3716,7 @@ namespace Selnevel.CameraMgrProc
 
 
                 CmdExecView cmdView = new CmdExecView()
-                { Owner = System.Windows.Application.Current.MainWindow, WindowStartupLocation = WindowStartupLocation.CenterOwner, SupportCameraList = SupportCameraList };
+                { Owner = System.Windows.Application.Current.MainWindow, WindowStartupLocation = WindowStartupLocation.CenterOwner, SupportCameraList = SupportCameraList, CmdFilePath = filePath };
                 cmdView.InitData();
                 cmdView.ShowInTaskbar = false;
                 cmdView.ShowDialog();
