@@ -34,7 +34,6 @@ using Selnevel.CameraMgrProc.CameraConfiguration;
 using Selnevel.CameraMgrProc.CameraConfiguration.View;
 using Selnevel.CameraMgrProc.CameraConfiguration.Tools;
 using Selnevel.CameraMgrProc.Maintenance.View;
-using Selnevel.CameraMgrProc.ViewCapture.View;
 using Selnevel.CameraMgrProc.LaunchTools.Tools;
 
 namespace Selnevel.CameraMgrProc
@@ -641,7 +640,7 @@ namespace Selnevel.CameraMgrProc
                         {
                             IsAddingCameras = true;
 
-                            CameraBase addCamera = new CameraBase(addCameraSettingWindow.NewCameraList[i]);
+                            CameraBase addCamera = new CameraBase((CameraBase)addCameraSettingWindow.NewCameraList[i]);
                             CameraBase createCamera = CamFactory.CreateCameraInstance(addCamera.CamData.HWID, addCamera.CamData.FirmVersion);
 
 
@@ -1724,7 +1723,7 @@ namespace Selnevel.CameraMgrProc
                 //Switch to hourglass cursor.
                 System.Windows.Input.Mouse.OverrideCursor = Cursors.Wait;
                 XmlDocument templateXml = DetailSettingSelectSrcWindow.XmlDoc;
-                string fileID = DetailSettingSelectSrcWindow.FileKey;
+                List<string> fileID = DetailSettingSelectSrcWindow.FileKey;
 
                 //Cleanup of memory use debris
                 Thread.Sleep(0);
@@ -2239,7 +2238,7 @@ namespace Selnevel.CameraMgrProc
                     HttpConnect httpConnect = new HttpConnect(new Selnevel.Common.NetWork.ConnectionData
                     {
                         HostName = newCamera.CamData.IPv4Address + ":" + newCamera.CamData.PortNum.ToString(),
-                        ConnectType = beforeSSL == true ? Selnevel.Common.NetWork.ConnectionData.ConnectionType.SSL : Selnevel.Common.NetWork.ConnectionData.ConnectionType.C_HTTP,
+                        ConnectType = beforeSSL == true ? Selnevel.Common.NetWork.ConnectionData.ConnectionType.SSL : Selnevel.Common.NetWork.ConnectionData.ConnectionType.Nomal,
                         UserName = newCamera.CamData.User,
                         Password = newCamera.CamData.Password,
                         ProxyUserName = "",
@@ -2300,10 +2299,10 @@ namespace Selnevel.CameraMgrProc
                 }
 
                 //カメラにより401が返ってきた場合で、File利用で Common Users 
-                if (code != Selnevel.Common.NetWork.AdminSet.AdminSetManager.Code.Success)
+                if (code != Selnevel.Common.NetWork.AdminSet.AdminSetManager.Code.RetNrml)
                 {
                     // パスワード認証エラーの場合
-                    if (code == Selnevel.Common.NetWork.AdminSet.AdminSetManager.Code.AuthErrorForHTTP)
+                    if (code == Selnevel.Common.NetWork.AdminSet.AdminSetManager.Code.ErrAuth)
                     {
                         //パスワードがある場合はエラー また次のIDでのパスワード認証を行わない。
                         if (string.IsNullOrEmpty(targetCameraData.PasswordOriginal))
@@ -2318,7 +2317,7 @@ namespace Selnevel.CameraMgrProc
 
                                 Selnevel.Common.NetWork.ConnectionData connectionData = new Selnevel.Common.NetWork.ConnectionData();
                                 connectionData.HostName = targetCameraData.GetValidIPAddress() + (targetCameraData.PortNum == 0 ? string.Empty : ":" + targetCameraData.PortNum.ToString());
-                                connectionData.ConnectType = targetCameraData.IsUseSSL == true ? Selnevel.Common.NetWork.ConnectionData.ConnectionType.SSL : Selnevel.Common.NetWork.ConnectionData.ConnectionType.C_HTTP;
+                                connectionData.ConnectType = targetCameraData.IsUseSSL == true ? Selnevel.Common.NetWork.ConnectionData.ConnectionType.SSL : Selnevel.Common.NetWork.ConnectionData.ConnectionType.Nomal;
                                 connectionData.UserName = targetCameraData.User;
                                 connectionData.Password = targetCameraData.Password;
                                 connectionData.ProxyUserName = "";
@@ -2347,7 +2346,7 @@ namespace Selnevel.CameraMgrProc
 
                         return;
                     }
-                    else if (code == Selnevel.Common.NetWork.AdminSet.AdminSetManager.Code.WC_NetworkError)
+                    else if (code == Selnevel.Common.NetWork.AdminSet.AdminSetManager.Code.Error)
                     {
 
                         camSearcher.UpdateCameraDataUuidList.Remove(targetCameraData.IPv4Address);
@@ -2975,7 +2974,7 @@ namespace Selnevel.CameraMgrProc
                 }
                 catch
                 {
-                    targetCamera.ErrorCode = (int)Camera.CameraCommand.Error.Kind.FuncErrorNetwork;
+                    targetCamera.ErrorCode = Utilities.Code.Code.CODE_NETWORKERROR;
                 }
 
                 e.Result = targetCamera;
@@ -3640,7 +3639,7 @@ namespace Selnevel.CameraMgrProc
                                 ret = SupportCameraList[i].ChkAuth();
                                 if (ret != 0)
                                 {
-                                    if (ret == (int)Camera.CameraCommand.Error.Kind.FuncErrorAdmAuth)
+                                    if (ret == Utilities.Code.Code.CODE_AUTHERROR)
                                     {
                                         SupportCameraList[i].CameraStatus = CameraBase.CameraStatusType.AuthError;
                                     }

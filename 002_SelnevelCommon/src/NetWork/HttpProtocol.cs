@@ -155,8 +155,8 @@ namespace Selnevel.Common.NetWork
                         }
                     }
 
-                    //POST固有処理
-                    if (RequestSettings.MethodType.POST == reqSettingsData.Method)
+                    //POST/PUT固有処理
+                    if (RequestSettings.MethodType.POST == reqSettingsData.Method || RequestSettings.MethodType.PUT == reqSettingsData.Method)
                     {
                         //HTTPリクエスト送信
                         httpWebRequest.ContentType = reqSettingsData.ContentType;

@@ -39,12 +39,13 @@ namespace Selnevel.Common.NetWork
             Digest,
         }
         /// <summary>
-        /// Access method(GET/POST)
+        /// Access method(GET/POST/PUT)
         /// </summary>
         public enum MethodType
         {
             GET,
             POST,
+            PUT,
         }
         /// <summary>
         /// アクセスメソッド

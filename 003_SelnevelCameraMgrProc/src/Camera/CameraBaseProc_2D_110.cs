@@ -7,7 +7,6 @@ using Selnevel.Common.NetWork;
 
 using Selnevel.CameraMgrProc.Camera.Base;
 using Selnevel.CameraMgrProc.Maintenance.Tools;
-using Selnevel.CameraMgrProc.Maintenance.Tools.Camera;
 using Selnevel.CameraMgrProc.Utilities;
 using MT = Selnevel.CameraMgrProc.Camera.Base.CameraBase;
 

@@ -9,14 +9,12 @@ using Selnevel.CameraMgrProc.Camera.Base;
 using Selnevel.CameraMgrProc.Maintenance.Tools;
 using MT = Selnevel.CameraMgrProc.Camera.Base.CameraBase;
 
-using Selnevel.CameraMgrProc.Maintenance.Tools.Camera;
 using Selnevel.CameraMgrProc.Utilities;
 
 using Selnevel.Common.NetWork;
 using System.Windows.Resources;
 
 using System.Net; // For ExtendedWebCient.cs
-using Extensions;
 
 namespace Selnevel.CameraMgrProc.Camera
 {

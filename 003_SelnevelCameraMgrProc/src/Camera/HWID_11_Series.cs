@@ -1,7 +1,6 @@
 using Selnevel.Common;
 using Selnevel.Common.NetWork;
 using Selnevel.Common.Tools;
-using Selnevel.CameraMgrProc.FtpCgi;
 using Selnevel.CameraMgrProc.Maintenance.Tools;
 using Selnevel.CameraMgrProc.Utilities;
 using System;

@@ -5,10 +5,6 @@ using System.Collections.Generic;
 using Selnevel.CameraMgrProc.Maintenance.Tools;
 using Selnevel.Common.NetWork;
 using System.Linq;
-using Selnevel.CameraMgrProc.Communication.NetWork;
-using Selnevel.CameraMgrProc.Common.Data;
-using Selnevel.CameraMgrProc.Common.Device.Power;
-using Selnevel.CameraMgrProc.Common.Device.NetWork.Setting;
 using Selnevel.Common;
 
 

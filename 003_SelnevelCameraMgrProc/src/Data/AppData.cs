@@ -11,6 +11,8 @@ namespace Selnevel.CameraMgrProc.Data
         public enum CommonUserID { None = -1, User1 = 0, User2 = 1, User3 = 2, };
         public static List<CommonUserID> CommonUserPriority { get; private set; }
         public static List<List<string>> CommonUserList { get; private set; } // {User, Password}
+        /* index into a CommonUserList row */
+        public enum EnumCommonUserList { COMMON_USER_USER = 0, };
         public static void SetCommonUsers(List<CommonUserID> priority, List<List<string>> users)
         {
             // Clear

@@ -390,7 +390,7 @@ namespace Selnevel.CameraMgrProc.Search
                 ConnectionData connectinData = new ConnectionData();
                 connectinData.HostName = targetCameraData.GetValidIPAddress(false, false) + ((targetCameraData.PortNum == 0) ? string.Empty : ":" + targetCameraData.PortNum);
                 connectinData.ConnectType = targetCameraData.IsUseSSL ? 
-                    ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.NoSSL;
+                    ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal;
                 connectinData.UserName = targetCameraData.User;
                 connectinData.Password = targetCameraData.Password;
                 connectinData.ProxyUserName = "";
@@ -427,7 +427,7 @@ namespace Selnevel.CameraMgrProc.Search
         /// <param name="isFactoryDefault">factory default</param>
         /// <param name="code">result code</param>
         private void GetHWIDCompleted(CameraBase targetCamera, CameraData targetCameraData,
-            string hwid, string MACaddr, bool isFactoryDefault, AdminSetManager.Code code = AdminSetManager.Code.NoError)
+            string hwid, string MACaddr, bool isFactoryDefault, AdminSetManager.Code code = AdminSetManager.Code.RetNrml)
         {
             if (CameraMgrProc.IsCanceledCameraSearching)
             {
@@ -470,9 +470,9 @@ namespace Selnevel.CameraMgrProc.Search
                 }
             }
 
-            if (code != AdminSetManager.Code.NoError)
+            if (code != AdminSetManager.Code.RetNrml)
             {
-                if (UpdateCameraDataUuidList != null && code != AdminSetManager.Code.AccessWasDenied)
+                if (UpdateCameraDataUuidList != null && code != AdminSetManager.Code.ErrAuth)
                 {
                     string updCamID = string.IsNullOrEmpty(targetCameraData.Uuid) ? targetCameraData.MacAddress : targetCameraData.Uuid;
                     if (UpdateCameraDataUuidList.Contains(updCamID))
@@ -494,7 +494,7 @@ namespace Selnevel.CameraMgrProc.Search
                         }
                     }
                 }
-                else if (targetCamera == null && CameraFound != null && code != AdminSetManager.Code.AccessWasDenied)
+                else if (targetCamera == null && CameraFound != null && code != AdminSetManager.Code.ErrAuth)
                 {
                     if (targetCamera == null)
                     {
@@ -530,7 +530,7 @@ namespace Selnevel.CameraMgrProc.Search
                     RestoreUI();
                 }
 
-                if (code == AdminSetManager.Code.AccessWasDenied)
+                if (code == AdminSetManager.Code.ErrAuth)
                 {
                     if ((string.IsNullOrEmpty(targetCameraData.UserOriginal))
                      && (string.IsNullOrEmpty(targetCameraData.PasswordOriginal)))
@@ -546,7 +546,7 @@ namespace Selnevel.CameraMgrProc.Search
                                 ConnectionData connectinData = new ConnectionData();
                                 connectinData.HostName = targetCameraData.GetValidIPAddress(false, false) + ((targetCameraData.PortNum == 0) ? string.Empty : ":" + targetCameraData.PortNum);
                                 connectinData.ConnectType = targetCameraData.IsUseSSL ?
-                                    ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.NoSSL;
+                                    ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal;
                                 connectinData.UserName = targetCameraData.User;
                                 connectinData.Password = targetCameraData.Password;
                                 connectinData.ProxyUserName = "";
@@ -617,7 +617,7 @@ namespace Selnevel.CameraMgrProc.Search
                         return;
                     }
                 }
-                else if (code == AdminSetManager.Code.DuplicateIpAddress)
+                else if (code == AdminSetManager.Code.ErrDuplicateIP)
                 {
                     if (CameraFound != null)
                     {
@@ -634,7 +634,7 @@ namespace Selnevel.CameraMgrProc.Search
                         return;
                     }
                 }
-                else if (code == AdminSetManager.Code.InternalError)
+                else if (code == AdminSetManager.Code.ErrOther)
                 {
                     targetCameraData = null;
                     if (targetCamera != null)
@@ -644,7 +644,7 @@ namespace Selnevel.CameraMgrProc.Search
                     targetCamera = null;
                     return;
                 }
-                else if ((targetCameraData.IsUseSSL) && (code == AdminSetManager.Code.CerificateValidationFailed))
+                else if ((targetCameraData.IsUseSSL) && (code == AdminSetManager.Code.ErrCertificate))
                 {
                     string targetIPAddr = targetCameraData.GetValidIPAddress(false, false);
                     CameraBase.CameraCertStatusType certType = CameraBase.CameraCertStatusType.CertNormal;
@@ -658,13 +658,13 @@ namespace Selnevel.CameraMgrProc.Search
                         certType = targetCamera.CameraCertStatus;
                     }
                     if ((certType != CameraBase.CameraCertStatusType.CertNormal)
-                     && (certType != CameraBase.CameraCertStatusType.CertNone)
+                     && (certType != CameraBase.CameraCertStatusType.None)
                      && !CameraMgrProc.notDiplayConfirm)
                     {
                         ConnectionData connectinData = new ConnectionData(); ;
                         connectinData.HostName = targetCameraData.GetValidIPAddress(false, false) + ((targetCameraData.PortNum == 0) ? 
                                                                                 string.Empty : ":" + targetCameraData.PortNum);
-                        connectinData.ConnectType = targetCameraData.IsUseSSL ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.NoSSL;
+                        connectinData.ConnectType = targetCameraData.IsUseSSL ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal;
                         connectinData.UserName = targetCameraData.User;
                         connectinData.Password = targetCameraData.Password;
                         connectinData.ProxyUserName = "";
@@ -765,7 +765,7 @@ namespace Selnevel.CameraMgrProc.Search
                         Log.PutLog(Log.LogLevel.INFO, 0, "wsd", targetCameraData.GetValidIPAddress(false, false), "-----SSL Certificate - Yes");
                     }
 
-                    if (targetCameraData != null && code == AdminSetManager.Code.NoError)
+                    if (targetCameraData != null && code == AdminSetManager.Code.RetNrml)
                     {
                         if (CameraMgrProc.isContainCvList(targetCameraData.AutoIP))
                         {
@@ -838,7 +838,7 @@ namespace Selnevel.CameraMgrProc.Search
                     return;
                 }
 
-                if (targetCameraData.ProfileQStatus == CameraData.ProfileQStatusType.Unknown)
+                if (targetCameraData.ProfileQStatus == CameraData.ProfileQStatusType.NotSupported)
                 {
                     targetCameraData.ProfileQStatus = CameraData.ProfileQStatusType.Operational;
                 }
@@ -847,7 +847,7 @@ namespace Selnevel.CameraMgrProc.Search
             }
         }
 
-        public void CameraInitilizeSettingCompleted(CameraBase camera, AdminSetManager.Code code = AdminSetManager.Code.NoError)
+        public void CameraInitilizeSettingCompleted(CameraBase camera, AdminSetManager.Code code = AdminSetManager.Code.RetNrml)
         {
             camera.InitializeSettingCompleted -= CameraInitilizeSettingCompleted;
 
@@ -860,12 +860,12 @@ namespace Selnevel.CameraMgrProc.Search
             }
             bool isSuccess = true;
 
-            if (code == AdminSetManager.Code.AccessWasDenied)
+            if (code == AdminSetManager.Code.ErrAuth)
             {
                 camera.CameraStatus = CameraBase.CameraStatusType.AuthError;
                 isSuccess = false;
             }
-            else if (code == AdminSetManager.Code.DuplicateIpAddress)
+            else if (code == AdminSetManager.Code.ErrDuplicateIP)
             {
                 if (CameraFound != null)
                 {
@@ -877,7 +877,7 @@ namespace Selnevel.CameraMgrProc.Search
                     return;
                 }
             }
-            else if (code != AdminSetManager.Code.NoError)
+            else if (code != AdminSetManager.Code.RetNrml)
             {
                 isSuccess = false;
             }

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Selnevel.CameraMgrProc.Data.AppData;
+using static Selnevel.CameraMgrProc.Data.AppData;
 using Selnevel.CameraMgrProc.Utilities;
 using Selnevel.CameraMgrProc.Utilities.Msg;
 using System.ComponentModel;

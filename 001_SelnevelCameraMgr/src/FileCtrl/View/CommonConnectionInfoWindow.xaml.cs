@@ -1,6 +1,6 @@
-using Selnevel.CameraMgrProc.CameraMgrProc;
+using static Selnevel.CameraMgrProc.CameraMgrProc;
 using Selnevel.CameraMgrProc.Data;
-using Selnevel.CameraMgrProc.Data.AppData;
+using static Selnevel.CameraMgrProc.Data.AppData;
 using Selnevel.CameraMgrProc.Utilities;
 using Selnevel.CameraMgrProc.Utilities.Msg;
 using System;

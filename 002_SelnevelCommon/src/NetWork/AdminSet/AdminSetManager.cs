@@ -63,6 +63,14 @@ namespace Selnevel.Common.NetWork.AdminSet
             ErrConnectR  = -9,
             /// <summary>権限が無いため実行できない</summary>
             ErrForbidden = -11,
+            /// <summary>検索中に見つけたカメラのアドレスが不正(MACアドレスがUUIDと一致しない)</summary>
+            ErrInvalidAddress = -12,
+            /// <summary>IPアドレスの再設定が必要(MACアドレスがUUIDと一致しない)</summary>
+            ErrNeedIPSetting = -13,
+            /// <summary>IPアドレス重複</summary>
+            ErrDuplicateIP = -14,
+            /// <summary>SSL証明書の検証に失敗</summary>
+            ErrCertificate = -15,
 
             /// <summary>その他エラー </summary>
             ErrOther     = -100,

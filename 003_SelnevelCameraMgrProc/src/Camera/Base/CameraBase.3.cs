@@ -12,8 +12,6 @@ using System.Collections.Generic;
 using Selnevel.CameraMgrProc.Camera.Data;
 using Selnevel.CameraMgrProc.Utilities;
 using Selnevel.CameraMgrProc.Utilities.Log;
-using Common.MessagePack;
-using Common.MessagePack.XmlDataAnalyze;
 using Selnevel.Common.NetWork;
 
 namespace Selnevel.CameraMgrProc.Camera.Base
@@ -449,6 +447,15 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 		public virtual string GetCardSyslogFilename()
 		{
 			return "/mnt/card/selnevel002/log/msg";
+		}
+
+		/// <summary>
+		/// SDカードのボリュームラベルのサイズ
+		/// </summary>
+		/// <returns></returns>
+		public virtual int GetVolumeLabelSize()
+		{
+			return 0;
 		}
 
 		/// <summary>

@@ -10,16 +10,9 @@ using System.Windows;
 using System.Windows.Interop;
 using Selnevel.Common.NetWork;
 using Selnevel.Common.NetWork.WVHttp;
-using Selnevel.Common.NetWork.WVHttp.ControlSession;
-using Selnevel.Common.NetWork.WVHttp.ControlURL;
-using Selnevel.Common.Progress;
-using Selnevel.Utilities.Message;
-using Selnevel.CameraMgrProc.Camera.Control;
 using Selnevel.CameraMgrProc.Camera.Data;
 using Selnevel.CameraMgrProc.Camera.Network;
-using Selnevel.CameraMgrProc.Configuration;
 using Selnevel.CameraMgrProc.Data;
-using Selnevel.CameraMgrProc.Interface;
 using Selnevel.CameraMgrProc.Utilities;
 
 namespace Selnevel.CameraMgrProc.Camera.Base
@@ -1361,7 +1354,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 return 301;
             }
             settings.Method =
-                RequestSettings.MethodType.Post;
+                RequestSettings.MethodType.POST;
             settings.ContentData = this.CamData.FirmData;
             settings.ContentType = "application/octet-stream";
             settings.ConnectTimeout =
@@ -1411,8 +1404,8 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             cameraConnectionData.HostName = CamData.GetValidIPAddress(false,false)
                 + (CamData.PortNum == 0 ? String.Empty : ":" + CamData.PortNum.ToString());
             cameraConnectionData.ConnectType = CamData.IsUseSSL
-                ? ConnectionData.ConnectionType.HTTPS
-                : ConnectionData.ConnectionType.HTTP;
+                ? ConnectionData.ConnectionType.SSL
+                : ConnectionData.ConnectionType.Nomal;
             cameraConnectionData.UserName = CamData.User;
             cameraConnectionData.Password = CamData.Password;
             cameraConnectionData.ProxyUserName = "";
@@ -1428,7 +1421,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 = wvHttpExcept;
             var controlSessionParameter = new ControlSessionParameter();
             controlSessionParameter.VidType = new Selnevel.Common.NetWork.WVHttp.VideoType();
-            controlSessionParameter.OpnType = ControlSessionParameter.OpenType.Normal;
+            controlSessionParameter.OpnType = ControlSessionParameter.OpenType.None;
             WVHttpMan.StartGetCameraInformation(null, CameraInformationForCameraMgr.CameraInformationType.Stream, 15);
         }
 
@@ -1447,7 +1440,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         AbnormalDetectList.Add(i.ToString());
                         if (isDirectOperation == false)
                         {
-                            if (this.CameraStatus != CameraStatusType.Abnormality)
+                            if (this.CameraStatus != CameraStatusType.OnlineError)
                             {
                                 this.CameraStatus = CameraStatusType.OnlineError;
                             }

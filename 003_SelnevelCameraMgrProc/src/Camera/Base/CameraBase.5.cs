@@ -13,8 +13,6 @@ using Selnevel.CameraMgrProc.Camera.Data;
 using Selnevel.CameraMgrProc.Utilities;
 using Selnevel.Common.NetWork;
 using Selnevel.Common.Tools;
-using Selnevel.Common.Language;
-using Selnevel.CameraMgrProc.Common;
 using Selnevel.Common;
 using System.Windows.Forms;
 using System.Security.Cryptography;

@@ -855,7 +855,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             var setting = new ConnectionData();
 
             setting.HostName = CamData.GetValidIPAddress(false, false) + (CamData.PortNum == 0 ? string.Empty : ":" + CamData.PortNum.ToString());
-            setting.ConnectType = CamData.IsUseSSL ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.HTTP;
+            setting.ConnectType = CamData.IsUseSSL ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal;
             setting.UserName = CamData.User;
             setting.Password = CamData.Password;
             setting.ProxyUserName = "";

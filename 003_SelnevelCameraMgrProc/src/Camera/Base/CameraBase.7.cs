@@ -1,24 +1,18 @@
 using System;
 using Selnevel.Common.NetWork;
 using System.Net;
-using Selnevel.Common.Util;
 using System.IO;
 using System.IO.Compression;
 using Selnevel.Common.NetWork.AdminSet;
 using Selnevel.CameraMgrProc.Data;
-using Selnevel.CameraMgrProc.Camera.Exception;
-using Selnevel.CameraMgrProc.Resources;
 using Selnevel.CameraMgrProc.Utilities.ExceptionHandling;
 using Selnevel.CameraMgrProc.Utilities.Log;
 using Selnevel.CameraMgrProc.Utilities;
-using Selnevel.CameraMgrProc.Data.Setting;
-using Selnevel.CameraMgrProc.Setting;
 using Selnevel.CameraMgrProc.Utilities.NetworkCmd;
 using Selnevel.CameraMgrProc.Camera.Data;
 using System.Net.Sockets;
 using System.Collections.Generic;
 using System.Threading;
-using Selnevel.CameraMgrProc.Controls.FilePicker;
 using System.Security.Cryptography.X509Certificates;
 using System.Linq;
 using System.Windows.Forms;
@@ -46,7 +40,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             {
                 CameraMgrProc.notDiplayConfirm = false;
             }
-            if (code != AdminSetManager.Code.NONE && code != AdminSetManager.Code.NO_AUTH)
+            if (code != AdminSetManager.Code.RetNrml && code != AdminSetManager.Code.ErrForbidden)
             {
                 AdminException(code);
                 return;
@@ -71,7 +65,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                             if (CameraMgrProc.IsCameraSearching)
                             {
                                 CameraMgrProc.IsFoundInvalidAddressCamera = true;
-                                code = AdminSetManager.Code.FOUNDINVALIDADDRESSCAMERA;
+                                code = AdminSetManager.Code.ErrInvalidAddress;
                                 if (InitializeSettingCompleted != null)
                                 {
                                     InitializeSettingCompleted(this, code);
@@ -80,7 +74,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                             }
                             else
                             {
-                                code = AdminSetManager.Code.CONNECTERROR;
+                                code = AdminSetManager.Code.Error;
                                 AdminException(code);
                                 return;
                             }
@@ -90,7 +84,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             }
             catch
             {
-                code = AdminSetManager.Code.CONNECTERROR;
+                code = AdminSetManager.Code.Error;
                 AdminException(code);
                 return;
             }
@@ -381,7 +375,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             }
             catch (System.Exception)
             {
-                code = AdminSetManager.Code.EXCEPTION;
+                code = AdminSetManager.Code.ErrGetVal;
             }
 
             #region ThumbNail
@@ -409,7 +403,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 }
                 catch (System.Exception e)
                 {
-                    Log.PutLog(Log.LogLevel.INFO, 0, Log.LocationModule.COM, "", "Get Thumbnail Exception!! " + e.Message);
+                    Log.PutLog(Log.LogLevel.INFO, 0, Log.FUNC_COMMON, "", "Get Thumbnail Exception!! " + e.Message);
                 }
                 finally
                 {
@@ -421,7 +415,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             // Notify to the main, if the completion notice is set.
             if (InitializeSettingCompleted != null)
             {
-                InitializeSettingCompleted(this, AdminSetManager.Code.NONE);
+                InitializeSettingCompleted(this, AdminSetManager.Code.RetNrml);
             }
             return;
         }
@@ -438,7 +432,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 InitializeSettingCompleted(this, code);
 
                 // Change the camera status to offline on connection error.
-                if (code == AdminSetManager.Code.CONNECTERROR)
+                if (code == AdminSetManager.Code.Error)
                 {
                     CameraStatus = CameraStatusType.Offline;
                     if (ModifyCameraToList != null)
@@ -552,7 +546,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         connectionData = new ConnectionData
                         {
                             HostName = ipAddress + (this.CamData.PortNum != 0 ? ":" + this.CamData.PortNum : string.Empty),
-                            ConnectType = (this.CamData.IsUseSSL ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.NORMAL),
+                            ConnectType = (this.CamData.IsUseSSL ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal),
                             UserName = listAdminTarget[i][0],
                             Password = listAdminTarget[i][1],
                             ProxyUserName = "",
@@ -696,7 +690,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             this.CamData.UserID = AppData.CommonUserID.None;
             this.CamData.User = username;
             this.CamData.Password = pass;
-            if (this.CamData.ProfileQStatus == CameraData.ProfileQStatusType.None)
+            if (this.CamData.ProfileQStatus == CameraData.ProfileQStatusType.NotSupported)
             {
                 this.CamData.ProfileQStatus = CameraData.ProfileQStatusType.Operational;
             }
@@ -851,8 +845,8 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                     // Specify an authenticate method for camera.
                     if (reqSettingsData != null)
                     {
-                        reqSettingsData.AuthenticMethodForCamera = RequestSettings.AuthenticMethodType.DIGEST;
-                        reqSettingsData.AuthenticMethodForProxy = RequestSettings.AuthenticMethodType.DIGEST;
+                        reqSettingsData.AuthenticMethodForCamera = RequestSettings.AuthenticMethodType.Digest;
+                        reqSettingsData.AuthenticMethodForProxy = RequestSettings.AuthenticMethodType.Digest;
                     }
 
                     result = base.Connect(command, reqSettingsData);

@@ -3,29 +3,14 @@ using System.Windows;
 using System.Security.Cryptography;
 using System.Windows.Controls;
 
-using Selnevel.Communication.Define;
-using Selnevel.Communication.Common;
-using Selnevel.CameraMgrProc.SettingProc;
-using Selnevel.CameraMgrProc.Network;
 using Selnevel.CameraMgrProc.Message;
-using Selnevel.CameraMgrProc.Log;
 using Selnevel.CameraMgrProc.Utilities;
-using Selnevel.CameraMgrProc.Http;
 using Selnevel.CameraMgrProc.CameraList;
-using Selnevel.CameraMgrProc.Options;
-using Selnevel.CameraMgrProc.Developer;
 using CamSearch = Selnevel.CameraMgrProc.Search;
 using Selnevel.CameraMgrProc.Search;
-using Selnevel.Tool.Common.PortControl;
 
 using Selnevel.Common.NetWork.AdminSet;
-using Selnevel.Common.NetWork.Request;
-using Selnevel.Common.NetWork.Response;
-using Selnevel.Common.NetWork.BasicSetting;
-using Selnevel.Common.NetWork.PTZ;
 
-using Selnevel.Common.Log;
-using Selnevel.CameraMgrProc.NetUtility;
 
 namespace Selnevel.CameraMgrProc.Camera.Base
 {
@@ -127,6 +112,8 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             DownLogOnly = 0x00000040,
             ViewRestrictFix = 0x00000080,
             DisableDetailSetting = 0x00000100,
+            Action = 0x00000200,
+            NetConfig = 0x00000400,
         }
 
         public enum CompareResult

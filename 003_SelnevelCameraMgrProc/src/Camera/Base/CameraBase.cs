@@ -13,7 +13,6 @@ namespace Selnevel.CameraMgrProc.Camera.Base
     using Selnevel.CameraMgrProc.Maintenance.Tools;
     using Selnevel.CameraMgrProc.Utilities.Log;
     using Selnevel.Common.NetWork;
-    using Selnevel.Common.String.ResourceConverter;
     using Selnevel.Common.Tools;
     using Microsoft.Win32;
 
@@ -29,11 +28,8 @@ namespace Selnevel.CameraMgrProc.Camera.Base
         private const string SETTING_PAGE_PATH_INTELLI = "/admin/event.html";
         private const string SETTING_PAGE_PATH_OTHER = "/admin/camera.html";
         public CameraUsedTools CamUsedTools;
-        public delegate void RestorePassUseDelegate(CameraBase camera, AdminOption2ValueType noPwConfig);
         public RestorePassUseDelegate RestorePassUserDel;
-        public delegate void StartRebootDelegate(CameraBase camera, bool bForceHttpReboot);
         public StartRebootDelegate StartRebootDel;
-        public delegate double GetSleepTimeDelegate(double sleepTimingBase);
         public GetSleepTimeDelegate GetSleepTimeDel;
 
         private CameraData _camData;
@@ -41,7 +37,6 @@ namespace Selnevel.CameraMgrProc.Camera.Base
         protected System.Action<CameraBase> ModifyCameraToList;
 
         protected List<string> optionalList;
-        public delegate void MobileBuidNoNoticeDelegate(CameraBase camera, CameraStatusMobileCheckItem checkItem);
         public MobileBuidNoNoticeDelegate MobileBuidNoNotice;
         public GetMobileBuidNoNoticeDelegate GetMobileBuidNoNotice;
         //Modify for CCMT Task162(2015-2-12) End
@@ -49,7 +44,6 @@ namespace Selnevel.CameraMgrProc.Camera.Base
         //-------------------------------------------------//
         public AdminSetManagerForCameraConfiguration CamConfig;
         protected string firmPath;      // ファーム更新 カメラ側で Enc・Dec の変更を行うため
-        public delegate void InitializeSettingCompletedDelegate(bool isFirmUpdatedCamera);
         public InitializeSettingCompletedDelegate InitializeSettingCompleted;
 
         public bool IsCGIbkrs;
@@ -133,7 +127,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             {
                 connData = new ConnectionData();
                 connData.HostName = ip + (this.CamData.PortNum == 0 ? string.Empty : ":" + this.CamData.PortNum.ToString());
-                connData.ConnectType = (this.CamData.IsUseSSL ? ConnectionData.ConnectionType.Encrypted : ConnectionData.ConnectionType.Open);
+                connData.ConnectType = (this.CamData.IsUseSSL ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal);
                 connData.UserName = this.CamData.User;
                 connData.Password = this.CamData.Password;
                 connData.ProxyUserName = string.Empty;
@@ -170,7 +164,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
         /// <param name="command">取得するパラメータ名</param>
         /// <returns>結果(なしで正常終了)(エラーの場合はエラー番号を返す)</returns>
         /// <param name="reqSettingsData">HTTPリクエスト設定情報クラス</param>
-       public int SendURL(string command, RequestSettings reqSettingsData)
+       public int SendURL(string command, RequestSettings reqSettingsData = null)
         {
             int result = (int)ReturnCode.Sucessful;
             if (this.HttpProt != null)

@@ -3,7 +3,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using Selnevel.Common.NetWork;
-using Selnevel.CameraMgrProc.Log;
 using Selnevel.Common;
 using System.Text;
 using System.Security.Cryptography;
@@ -1552,7 +1551,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 
             for (int i = EXCLUDE_FILE_COUNT_NOT_FULL; i < EXCLUDE_FILE_COUNT; i++)
             {
-                if (excludeList[i].BKRStype == ExcludeFileStype.File)
+                if (excludeList[i].BKRStype == Maintenance.Tools.BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED)
                 {
                     if (string.Compare(filepath, excludeList[i].BKRSpath) == 0)
                     {

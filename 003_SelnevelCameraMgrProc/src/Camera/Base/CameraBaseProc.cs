@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 
-using Selnevel.Communication.SSL;
 using Selnevel.Common.NetWork;
-using Selnevel.CameraMgrProc.NetUtility;
 
 namespace Selnevel.CameraMgrProc.Camera.Base
 {

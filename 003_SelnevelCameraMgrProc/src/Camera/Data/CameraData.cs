@@ -3,7 +3,6 @@ using System.Linq;
 using Selnevel.CameraMgrProc.Data;
 using Selnevel.CameraMgrProc.Camera.Base;
 using Selnevel.CameraMgrProc.Utilities;
-using Selnevel.CameraMgrProc.Utilities.PortManager;
 using Selnevel.CameraMgrProc.Utilities.NetworkCmd;
 using Selnevel.CameraMgrProc.Utilities.CheckData;
 

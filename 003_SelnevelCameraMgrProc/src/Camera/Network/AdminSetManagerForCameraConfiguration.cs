@@ -622,7 +622,7 @@ namespace Selnevel.CameraMgrProc.Camera.Network
                 conData = new ConnectionData
                 {
                     HostName = camera.CamData.GetValidIPAddress(false, false) + (camera.CamData.PortNum != 0 ? ":" + camera.CamData.PortNum.ToString() : string.Empty),
-                    ConnectType = camera.CamData.IsUseSSL ? ConnectionData.ConnectionType.Https : ConnectionData.ConnectionType.Http,
+                    ConnectType = camera.CamData.IsUseSSL ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal,
                     UserName = camera.CamData.User,
                     Password = camera.CamData.Password,
                     ProxyUserName = "",
@@ -700,7 +700,7 @@ namespace Selnevel.CameraMgrProc.Camera.Network
                         conData = new ConnectionData
                         {
                             HostName = camera.CamData.GetValidIPAddress(false, false) + (camera.CamData.PortNum != 0 ? ":" + camera.CamData.PortNum.ToString() : string.Empty),
-                            ConnectType = camera.CamData.IsUseSSL ? ConnectionData.ConnectionType.Https : ConnectionData.ConnectionType.Http,
+                            ConnectType = camera.CamData.IsUseSSL ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal,
                             UserName = camera.CamData.User,
                             Password = camera.CamData.Password,
                             ProxyUserName = "",

@@ -42,7 +42,7 @@ namespace Selnevel.CameraMgrProc.Camera.Network
 		{
 			if (Except != null)
 			{
-				AdminSetManager.Code code = AdminSetManager.Code.UNKNOWN;
+				AdminSetManager.Code code = AdminSetManager.Code.Error;
 
 				if (exception is WebException)
 				{
@@ -54,20 +54,20 @@ namespace Selnevel.CameraMgrProc.Camera.Network
 						{
 							case HttpStatusCode.Unauthorized:
 							case HttpStatusCode.ProxyAuthenticationRequired:
-								code = AdminSetManager.Code.AUTH_FAILED;
+								code = AdminSetManager.Code.ErrAuth;
 								break;
 							case HttpStatusCode.Forbidden:
-								code = AdminSetManager.Code.PROCESS_DENIED;
+								code = AdminSetManager.Code.ErrForbidden;
 								break;
 							case HttpStatusCode.NotFound:
-								code = AdminSetManager.Code.BAD_REQUEST;
+								code = AdminSetManager.Code.NotFound;
 								break;
 						}
 					}
 
 					if (ex.Status == WebExceptionStatus.Timeout)
 					{
-						code = AdminSetManager.Code.TIMEOUT;
+						code = AdminSetManager.Code.Error;
 					}
 				}
 

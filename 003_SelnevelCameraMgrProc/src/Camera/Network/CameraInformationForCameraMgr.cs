@@ -231,8 +231,8 @@ namespace Selnevel.CameraMgrProc.Camera.Network
 					requestSetting = new RequestSettings();
 				}
 
-				requestSetting.AuthenticMethodForCamera = RequestSettings.AuthenticMethodType.DIGEST;
-				requestSetting.AuthenticMethodForProxy = RequestSettings.AuthenticMethodType.DIGEST;
+				requestSetting.AuthenticMethodForCamera = RequestSettings.AuthenticMethodType.Digest;
+				requestSetting.AuthenticMethodForProxy = RequestSettings.AuthenticMethodType.Digest;
 
 				if (info.Type == CameraInformationType.Stream)
 				{

@@ -102,28 +102,28 @@ namespace Selnevel.CameraMgrProc.Camera.Network
                     if (CameraMgrProc.IsCameraSearching)
                     {
                         CameraMgrProc.IsFoundInvalidAddressCamera = true;
-                        GetHWIDCompleted(camera, cameraData, values[0], values[1], isFactoryDefault, AdminSetManager.Code.InvalidAddress);
+                        GetHWIDCompleted(camera, cameraData, values[0], values[1], isFactoryDefault, AdminSetManager.Code.ErrInvalidAddress);
                         return;
                     }
-                    GetHWIDCompleted(camera, cameraData, values[0], values[1], isFactoryDefault, AdminSetManager.Code.NeedIPSetting);
+                    GetHWIDCompleted(camera, cameraData, values[0], values[1], isFactoryDefault, AdminSetManager.Code.ErrNeedIPSetting);
                     return;
                 }
 
             }
 
             //IP設定やり直し時のみMACを記憶
-            if (code != AdminSetManager.Code.OK)
+            if (code != AdminSetManager.Code.RetNrml)
             {
                 if ((values.Length >= 2) && (values[1] != null))
                     this.MACaddr = values[1];
 
-                if ((values.Length >= 3) && (values[2] != null) && code == AdminSetManager.Code.NeedIPSetting)
+                if ((values.Length >= 3) && (values[2] != null) && code == AdminSetManager.Code.ErrNeedIPSetting)
                 {
                     if (values[0] == null)
                     {
                         values[0] = CameraFactory.GetHwidFromModelName(values[2]);
                     }
-                    code = AdminSetManager.Code.OK;
+                    code = AdminSetManager.Code.RetNrml;
                 }
                 else
                 {
@@ -207,12 +207,12 @@ namespace Selnevel.CameraMgrProc.Camera.Network
                 }
                 else
                 {
-                    code = AdminSetManager.Code.ParseError;
+                    code = AdminSetManager.Code.ErrGetVal;
                 }
             }
             catch (Exception)
             {
-                code = AdminSetManager.Code.ParseError;
+                code = AdminSetManager.Code.ErrGetVal;
             }
 
             if (GetHWIDCompleted != null)

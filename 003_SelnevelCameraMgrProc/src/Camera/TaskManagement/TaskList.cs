@@ -93,6 +93,17 @@ namespace Selnevel.CameraMgrProc.Camera.TaskManagement
         }
 
         /// <summary>
+        /// タスクの処理結果コードの列挙型(Utilities.Code.Code の番号)
+        /// </summary>
+        public enum EnumTaskProcResultCode
+        {
+            /// <summary>
+            /// クライアント側のネットワークエラー
+            /// </summary>
+            ClientSidenetworkError = 301
+        }
+
+        /// <summary>
         /// 任意タイミングで再起動するか
         /// </summary>
         public bool Rebooted;

@@ -3,19 +3,10 @@ using System.Linq;
 using System.Collections.Generic;
 using Selnevel.CameraMgrProc.Camera.Base;
 using Selnevel.CameraMgrProc.Camera.Network;
-using Selnevel.CameraMgrProc.Camera.StatusMonitoring;
 using Selnevel.CameraMgrProc.Camera.TaskManagement;
-using Selnevel.CameraMgrProc.Camera.VideobufferManagement;
-using Selnevel.CameraMgrProc.Camera.VideobufferManagement.Base;
-using Selnevel.CameraMgrProc.Log;
-using Selnevel.CameraMgrProc.Managers.TaskShed;
-using Selnevel.CameraMgrProc.Setting;
 using Selnevel.CameraMgrProc.Utilities;
 using Selnevel.CameraMgrProc.Utilities.CheckData;
 using Selnevel.CameraMgrProc.Utilities.ExceptionHandling;
-using Selnevel.CameraMgrProc.Utilities.FileFunction;
-using Selnevel.CameraMgrProc.Utilities.PerformFunction;
-using Selnevel.CameraMgrProc.SubWindow.ViewModel;
 
 namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Selnevel.CameraMgrProc.Camera;
 using Selnevel.CameraMgrProc.Camera.Base;
-using Selnevel.CameraMgrProc.Common.Utility;
 using Selnevel.CameraMgrProc.Utilities.ExceptionHandling;
 
 namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
@@ -20,6 +19,27 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
             Time_103,
             Time_094,
             Time_140
+        }
+
+        /// <summary>
+        /// 時刻設定(bc01)の値
+        /// </summary>
+        public enum DateTimeGetMethod
+        {
+            DateTimeGetMethodCheckBox = 0,
+            DateTimeGetMethodNTP = 1,
+            DateTimeGetMethodHand = 2
+        }
+
+        /// <summary>
+        /// NTPサーバーアドレス取得設定(bc11)の値
+        /// </summary>
+        public enum NTPAddereessSetting
+        {
+            NTPSettingSetting = 0,
+            NTPSettingDHCP = 1,
+            NTPSettingDHCPV6 = 2,
+            NTPSettingOtherName = 3
         }
 
 

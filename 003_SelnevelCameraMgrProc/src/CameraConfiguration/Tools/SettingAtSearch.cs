@@ -74,7 +74,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                 List<string> keylist = cameraDictionary.Keys.ToList<string>();
                 for (var i = 0; i < cameraDictionary.Keys.Count; i++)
                 {
-                    if (cameraDictionary[keylist[i]].CamData.ProfileQStatus == CameraData.PROFILEQ_STATUS_NORMAL)
+                    if (cameraDictionary[keylist[i]].CamData.ProfileQStatus == CameraData.ProfileQStatusType.Operational)
                     {
                         cameraDictionaryCopy.Add(keylist[i], cameraDictionary[keylist[i]]);
                     }

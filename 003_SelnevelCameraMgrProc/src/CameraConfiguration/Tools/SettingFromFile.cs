@@ -106,8 +106,8 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                     {
                         break;
                     }
-                    camDicObj[val.Value.Key].CurrentTask = new TaskManagement.TaskData(
-                        TaskManagement.TaskData.EnumTaskName.SettingFromFileWindow);
+                    camDicObj[val.Value.Key].CurrentTask = new Camera.TaskManagement.TaskData(
+                        Camera.TaskManagement.TaskData.EnumTaskName.SettingFromFileWindow);
                     AdminDataDictionary data = new AdminDataDictionary(
                         AdminDataDictionary.AdminDataInitCode.AutoSetting);
                     SetAutoSettingFromData(
@@ -200,7 +200,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
             }
             if (!string.IsNullOrEmpty(mac))
             {
-                MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_InvalidSettingValues, mac, false);
+                CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_InvalidSettingValues, mac, false);
             }
             return flgNG;
         }

@@ -1,4 +1,3 @@
-using CCMTCommon;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -20,14 +20,12 @@ using Selnevel.CameraMgrProc.Utilities.Msg;
 using Selnevel.CameraMgrProc.Utilities.ExceptionHandling;
 
 using Selnevel.CameraMgrProc.Utilities.FileDlg;
-using Selnevel.CameraMgrProc.Utilities.Utilities.CollectionUtils;
 using Selnevel.CameraMgrProc.Camera.Base;
 using Selnevel.CameraMgrProc.Camera.Network;
 using Selnevel.CameraMgrProc.CameraConfiguration.Tools;
 using Selnevel.CameraMgrProc.Utilities.Log;
 using Selnevel.CameraMgrProc.Utilities;
 using CameraStatusType = Selnevel.CameraMgrProc.Camera.Base.CameraBase.CameraStatusType;
-using Selnevel.CameraMgrProc.Utilities.Utilities.GraphicUtils;
 
 namespace Selnevel.CameraMgrProc.CameraConfiguration.View
 {

@@ -13,9 +13,6 @@
 using Selnevel.CameraMgrProc.Camera;
 using Selnevel.CameraMgrProc.Camera.Data;
 using Selnevel.CameraMgrProc.CameraConfiguration.Tools;
-using Selnevel.CameraMgrProc.Commands;
-using Selnevel.CameraMgrProc.Setting;
-using Selnevel.CameraMgrProc.Status;
 using Selnevel.CameraMgrProc.Utilities;
 using Selnevel.CameraMgrProc.Utilities.CheckData;
 using Selnevel.CameraMgrProc.Utilities.ExceptionHandling;

@@ -113,7 +113,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.View
 			Dictionary<string, Dictionary<string, AdminDataSet>> isomekeNoMacIPDictionary = new Dictionary<string, Dictionary<string, AdminDataSet>>();
 			if (!SettingFromFile.ReadAutoSettingIPList(strFilePath, ref macIPDictionary, ref isomekeNoMacIPDictionary, selectCameraList))
 			{
-				MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_EditCamera_Setting_File_Fail, false);
+				CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_EditCamera_Setting_File_Fail, false);
 				return;
 			}
 

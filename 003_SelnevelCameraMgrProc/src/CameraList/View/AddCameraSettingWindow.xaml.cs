@@ -702,7 +702,7 @@ namespace Selnevel.CameraMgrProc.CameraList.View
                     ConnectionData connectData = new ConnectionData()
                     {
                         HostName = _currentIPV4Address + ":" + _portNum.ToString(),
-                        ConnectType = ((IsUseSSL) ? ConnectionData.ConnectionType.HTTPS : ConnectionData.ConnectionType.HTTP),
+                        ConnectType = ((IsUseSSL) ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal),
                         UserName = _username,
                         Password = _password,
                         ProxyUserName = "",
@@ -728,7 +728,7 @@ namespace Selnevel.CameraMgrProc.CameraList.View
             }
         }
 
-        private void GetHWIDCompleted(CameraBase targetCamera, CameraData targetCameraData, string hwid, string MACaddr, bool isFactoryDefault, AdminSetManager.Code code = AdminSetManager.Code.OK)
+        private void GetHWIDCompleted(CameraBase targetCamera, CameraData targetCameraData, string hwid, string MACaddr, bool isFactoryDefault, AdminSetManager.Code code = AdminSetManager.Code.RetNrml)
         {
             if (isFactoryDefault)
             {
@@ -813,14 +813,14 @@ namespace Selnevel.CameraMgrProc.CameraList.View
                     isGetHWID_Completed = true;
                 }
             }
-            else if (code != AdminSetManager.Code.OK)
+            else if (code != AdminSetManager.Code.RetNrml)
             {
                 CameraMgrMessageBox.MessageCode msgcode = CameraMgrMessageBox.MessageCode.Warning_ConnectCameraFailed;
                 if (IsUseSSL)
                 {
                     msgcode = CameraMgrMessageBox.MessageCode.Warning_ConnectCameraFailedSimple;
                 }
-                if (code == AdminSetManager.Code.NG_Unauthorized)
+                if (code == AdminSetManager.Code.ErrAuth)
                 {
                     if (IsUseCommonUser)
                     {
@@ -833,7 +833,7 @@ namespace Selnevel.CameraMgrProc.CameraList.View
                             ConnectionData connectData = new ConnectionData()
                             {
                                 HostName = _currentIPV4Address + ":" + _portNum.ToString(),
-                                ConnectType = ((IsUseSSL) ? ConnectionData.ConnectionType.HTTPS : ConnectionData.ConnectionType.HTTP),
+                                ConnectType = ((IsUseSSL) ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal),
                                 UserName = _username,
                                 Password = _password,
                                 ProxyUserName = "",
@@ -853,11 +853,11 @@ namespace Selnevel.CameraMgrProc.CameraList.View
                     }
                     msgcode = CameraMgrMessageBox.MessageCode.Warning_CameraAuthentication;
                 }
-                else if (code == AdminSetManager.Code.NG_NotSupport)
+                else if (code == AdminSetManager.Code.NotFound)
                 {
                     msgcode = CameraMgrMessageBox.MessageCode.Warning_NotSupport;
                 }
-                else if (IsUseSSL && code == AdminSetManager.Code.NG_SSL)
+                else if (IsUseSSL && code == AdminSetManager.Code.ErrCertificate)
                 {
                     CertificateValidation cv = getCvList(_currentIPV4Address);
                     if (cv != null && cv.CameraCertStatus != CameraBase.CameraCertStatusType.CertOK && !CameraMgrProc.notDiplayConfirm)
@@ -865,7 +865,7 @@ namespace Selnevel.CameraMgrProc.CameraList.View
                         ConnectionData connectData = new ConnectionData()
                         {
                             HostName = _currentIPV4Address + ":" + _portNum.ToString(),
-                            ConnectType = ((IsUseSSL) ? ConnectionData.ConnectionType.HTTPS : ConnectionData.ConnectionType.HTTP),
+                            ConnectType = ((IsUseSSL) ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal),
                             UserName = _username,
                             Password = _password,
                             ProxyUserName = "",
@@ -1046,17 +1046,17 @@ namespace Selnevel.CameraMgrProc.CameraList.View
         /// 初期設定完了処理
         /// </summary>
         /// <param name="camera"></param>
-        private void CameraInitilizeSettingCompleted(CameraBase camera, AdminSetManager.Code code = AdminSetManager.Code.OK)
+        private void CameraInitilizeSettingCompleted(CameraBase camera, AdminSetManager.Code code = AdminSetManager.Code.RetNrml)
         {
             camera.InitializeSettingCompleted -= new CameraBase.InitializeSettingCompletedDelegate(CameraInitilizeSettingCompleted);
-            if (code != AdminSetManager.Code.OK)
+            if (code != AdminSetManager.Code.RetNrml)
             {
                 CameraMgrMessageBox.MessageCode msgcode = CameraMgrMessageBox.MessageCode.Warning_ConnectCameraFailed;
-                if (code == AdminSetManager.Code.NG_Unauthorized)
+                if (code == AdminSetManager.Code.ErrAuth)
                 {
                     msgcode = CameraMgrMessageBox.MessageCode.Warning_CameraAuthentication;
                 }
-                else if (code == AdminSetManager.Code.NG_NotFound)
+                else if (code == AdminSetManager.Code.NotFound)
                 {
                     msgcode = CameraMgrMessageBox.MessageCode.Warning_NotSupport;
                 }

@@ -9,7 +9,6 @@ using Selnevel.CameraMgrProc.Camera;
 using Selnevel.CameraMgrProc.Camera.Base;
 using Selnevel.CameraMgrProc.Camera.Data;
 using Selnevel.CameraMgrProc.Camera.Network;
-using Selnevel.CameraMgrProc.CameraList.ViewModel;
 using Selnevel.CameraMgrProc.Data;
 using Selnevel.CameraMgrProc.Utilities;
 using Selnevel.CameraMgrProc.Utilities.CheckData;
@@ -79,7 +78,7 @@ namespace Selnevel.CameraMgrProc.CameraList.View
 		/// <summary>
 		/// 登録したCameraをCameraListに反映させるイベント用オブジェクト
 		/// </summary>
-		public event CameraMgrProc.ModifyCameraToListHandler ModifyCameraToList;
+		public event Action<CameraBase> ModifyCameraToList;
 
 		/// <summary>
 		/// コンストラクタ
@@ -201,7 +200,7 @@ namespace Selnevel.CameraMgrProc.CameraList.View
 			var connectData = new ConnectionData()
 			{
 				HostName = this.ipv4Address + ":" + this.portNum.ToString(),
-				ConnectType = this.isUseSSL ? ConnectionData.ConnectionType.Https : ConnectionData.ConnectionType.Http,
+				ConnectType = this.isUseSSL ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal,
 				UserName = this.username,
 				Password = this.password,
 				ProxyUserName = "",
@@ -233,7 +232,7 @@ namespace Selnevel.CameraMgrProc.CameraList.View
 			string hwid,
 			string MACaddr,
 			bool isFactoryDefault,
-			AdminSetManager.Code code = AdminSetManager.Code.None)
+			AdminSetManager.Code code = AdminSetManager.Code.RetNrml)
 		{
 			// 初期設定状態がファクトリーデフォルトの場合
 			if (isFactoryDefault == true)
@@ -352,7 +351,7 @@ namespace Selnevel.CameraMgrProc.CameraList.View
 			}
 
 			// エラー情報表示
-			if (code != AdminSetManager.Code.None)
+			if (code != AdminSetManager.Code.RetNrml)
 			{
 				// Over HTTPS the simpler connection-failure message is the default. Codes not
 				// handled in the switch keep this default.
@@ -363,7 +362,7 @@ namespace Selnevel.CameraMgrProc.CameraList.View
 				}
 				switch (code)
 				{
-					case AdminSetManager.Code.AuthenticationFailure:
+					case AdminSetManager.Code.ErrAuth:
 
 						if (this.Control_CheckBox_UseCommonUsers.IsChecked == true)
 						{
@@ -377,7 +376,7 @@ namespace Selnevel.CameraMgrProc.CameraList.View
 								var connectData1 = new ConnectionData()
 								{
 									HostName = this.ipv4Address + ":" + this.portNum.ToString(),
-									ConnectType = this.isUseSSL ? ConnectionData.ConnectionType.Https : ConnectionData.ConnectionType.Http,
+									ConnectType = this.isUseSSL ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal,
 									UserName = this.username,
 									Password = this.password,
 									ProxyUserName = "",
@@ -403,23 +402,23 @@ namespace Selnevel.CameraMgrProc.CameraList.View
 						msg = CameraMgrMessageBox.MessageCode.Warning_CameraAuthentication;
 						break;
 
-					case AdminSetManager.Code.UnknownCameraType:
+					case AdminSetManager.Code.NotFound:
 						msg = CameraMgrMessageBox.MessageCode.Warning_NotSupport;
 						break;
-					case AdminSetManager.Code.NeedVerify:
+					case AdminSetManager.Code.ErrCertificate:
 						if (this.isUseSSL)
 						{
 							// NeedVerify over HTTPS is retried only once. notDiplayConfirm is set
 							// to true before the retry, so a second NeedVerify fails the condition
 							// and falls through to the error message.
 							CertificateValidation cv = CameraMgrProc.getCvList(this.ipv4Address);
-							if (cv != null && cv.CameraCertStatus != CertificateValidation.StatusType.None
+							if (cv != null && cv.CameraCertStatus != CameraBase.CameraCertStatusType.None
 								&& !CameraMgrProc.notDiplayConfirm)
 							{
 								var connectData2 = new ConnectionData()
 								{
 									HostName = this.ipv4Address + ":" + this.portNum.ToString(),
-									ConnectType = this.isUseSSL ? ConnectionData.ConnectionType.Https : ConnectionData.ConnectionType.Http,
+									ConnectType = this.isUseSSL ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal,
 									UserName = this.username,
 									Password = this.password,
 									ProxyUserName = "",
@@ -627,13 +626,13 @@ namespace Selnevel.CameraMgrProc.CameraList.View
 		/// <param name="code">正常に終了した場合はCamera.Code.None(=0)が渡される</param>
 		private void CameraInitilizeSettingCompleted(
 			CameraBase camera,
-			AdminSetManager.Code code = AdminSetManager.Code.None)
+			AdminSetManager.Code code = AdminSetManager.Code.RetNrml)
 		{
 			// Unsubscribing first means a later InitializeSetting on the same instance does not
 			// call this handler twice.
 			camera.InitializeSettingCompleted -= this.CameraInitilizeSettingCompleted;
 			// エラー情報表示
-			if (code != AdminSetManager.Code.None)
+			if (code != AdminSetManager.Code.RetNrml)
 			{
 				var msg = CameraMgrMessageBox.MessageCode.Warning_ConnectCameraFailed;
 				if (this.isUseSSL)
@@ -642,10 +641,10 @@ namespace Selnevel.CameraMgrProc.CameraList.View
 				}
 				switch (code)
 				{
-					case AdminSetManager.Code.AuthenticationFailure:
+					case AdminSetManager.Code.ErrAuth:
 						msg = CameraMgrMessageBox.MessageCode.Warning_CameraAuthentication;
 						break;
-					case AdminSetManager.Code.UnknownCameraType:
+					case AdminSetManager.Code.NotFound:
 						msg = CameraMgrMessageBox.MessageCode.Warning_NotSupport;
 						break;
 					default:

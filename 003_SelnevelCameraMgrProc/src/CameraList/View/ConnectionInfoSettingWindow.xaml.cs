@@ -354,7 +354,7 @@ namespace Selnevel.CameraMgrProc.CameraList.View
             var testUser = new ConnectionData() //ユーザー情報 借り
             {
                 HostName = targetCamera.CamData.GetValidIPAddress(true, false) + ":" + portNumber,
-                ConnectType = ConnectionData.ConnectionType.HttpSSL,
+                ConnectType = ConnectionData.ConnectionType.SSL,
                 UserName = username,
                 Password = password,
                 ProxyUserName = "",
@@ -379,7 +379,7 @@ namespace Selnevel.CameraMgrProc.CameraList.View
         /// <param name="MACsddr"></param>
         /// <param name="isFactoryDefault"></param>
         /// <param name="code"></param>
-        private void IsValidSSLCertificateCompleted(CameraBase targetCamera, CameraData targetCameraData, string hwid, string MACsddr, bool isFactoryDefault, AdminSetManager.Code code = AdminSetManager.Code.Normal)
+        private void IsValidSSLCertificateCompleted(CameraBase targetCamera, CameraData targetCameraData, string hwid, string MACsddr, bool isFactoryDefault, AdminSetManager.Code code = AdminSetManager.Code.RetNrml)
         {
             targetCamera.IsChkCertificate = false;
 

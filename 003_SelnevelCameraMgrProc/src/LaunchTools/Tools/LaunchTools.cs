@@ -1,7 +1,6 @@
 using Selnevel.CameraMgrProc.Camera.Base;
 using Selnevel.CameraMgrProc.Utilities;
 using Selnevel.CameraMgrProc.Utilities.Log;
-using CameraMgrProc;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -62,7 +61,7 @@ namespace Selnevel.CameraMgrProc.LaunchTools.Tools
 				{
 					if (targetCamera.IsWPF())
 					{
-						global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_AdminViewer"), false);
+						CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_AdminViewer"), false);
 						Log.PutLog(Log.LogLevel.ERROR, 0, "ADV", targetCamera.CamData.IPv4Address, "AdminViewer Start Falied.");
 						return false;
 					}
@@ -73,7 +72,7 @@ namespace Selnevel.CameraMgrProc.LaunchTools.Tools
 			}
 			catch (Exception)
 			{
-				global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_AdminViewer"), false);
+				CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_AdminViewer"), false);
 				Log.PutLog(Log.LogLevel.ERROR, 0, "ADV", targetCamera.CamData.IPv4Address, "AdminViewer Start Falied.");
 				return false;
 			}
@@ -109,7 +108,7 @@ namespace Selnevel.CameraMgrProc.LaunchTools.Tools
 				{
 					if (targetCamera.IsWPF())
 					{
-						global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_" + toolType), false);
+						CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_" + toolType), false);
 						Log.PutLog(Log.LogLevel.ERROR, 0, "ADT", targetCamera.CamData.IPv4Address, "AdminTools(" + toolType.ToString() + ") Start Falied.");
 						return false;
 					}
@@ -120,7 +119,7 @@ namespace Selnevel.CameraMgrProc.LaunchTools.Tools
 			}
 			catch (Exception)
 			{
-				global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_" + toolType), false);
+				CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_" + toolType), false);
 				Log.PutLog(Log.LogLevel.ERROR, 0, "ADT", targetCamera.CamData.IPv4Address, "AdminTools(" + toolType.ToString() + ") Start Falied.");
 				return false;
 			}
@@ -149,7 +148,7 @@ namespace Selnevel.CameraMgrProc.LaunchTools.Tools
 				{
 					if (targetCamera.IsWPF())
 					{
-						global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_" + toolType), false);
+						CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_" + toolType), false);
 						Log.PutLog(Log.LogLevel.ERROR, 0, "ADT", targetCamera.CamData.IPv4Address, "AdminTools(" + toolType.ToString() + ") Start Falied.");
 						return false;
 					}
@@ -160,7 +159,7 @@ namespace Selnevel.CameraMgrProc.LaunchTools.Tools
 			}
 			catch (Exception)
 			{
-				global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_" + toolType), false);
+				CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_" + toolType), false);
 				Log.PutLog(Log.LogLevel.ERROR, 0, "ADT", targetCamera.CamData.IPv4Address, "AdminTools(" + toolType.ToString() + ") Start Falied.");
 				return false;
 			}
@@ -187,12 +186,12 @@ namespace Selnevel.CameraMgrProc.LaunchTools.Tools
 				}
 				if (string.IsNullOrEmpty(regValue))
 				{
-					global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_Angle"), false);
+					CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_Angle"), false);
 					Log.PutLog(Log.LogLevel.ERROR, 0, "ANGL", targetCamera.CamData.IPv4Address, "AngleSettingTool is not found.");
 					return false;
 				}
 				string toolPath = regValue + "angle.exe";
-				string validIPAddress = targetCamera.CamData.GetValidIPAddress(isWithDoubleQuotation: true, isWithBracketinIPv6: false);
+				string validIPAddress = QuoteArgument(targetCamera.CamData.GetValidIPAddress().Trim('[', ']'));
 				new Process
 				{
 					StartInfo = new ProcessStartInfo(toolPath)
@@ -205,7 +204,7 @@ namespace Selnevel.CameraMgrProc.LaunchTools.Tools
 			}
 			catch (Exception)
 			{
-				global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_Angle"), false);
+				CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_Angle"), false);
 				Log.PutLog(Log.LogLevel.ERROR, 0, "ANGL", targetCamera.CamData.IPv4Address, "AngleSettingTool Start Falied.");
 				return false;
 			}
@@ -251,12 +250,12 @@ namespace Selnevel.CameraMgrProc.LaunchTools.Tools
 				}
 				if (string.IsNullOrEmpty(regValue))
 				{
-					global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_Record"), false);
+					CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_Record"), false);
 					Log.PutLog(Log.LogLevel.ERROR, 0, "ADT", targetCamera.CamData.IPv4Address, "RV-Utility is not found.");
 					return false;
 				}
 				string toolPath = regValue + "record.exe";
-				string validIPAddress = targetCamera.CamData.GetValidIPAddress(isWithDoubleQuotation: true, isWithBracketinIPv6: false);
+				string validIPAddress = QuoteArgument(targetCamera.CamData.GetValidIPAddress().Trim('[', ']'));
 				new Process
 				{
 					StartInfo = new ProcessStartInfo(toolPath)
@@ -269,7 +268,7 @@ namespace Selnevel.CameraMgrProc.LaunchTools.Tools
 			}
 			catch (Exception)
 			{
-				global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_Record"), false);
+				CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_ApplicationStartFailed, Utils.GetResourceString("Other_Record"), false);
 				Log.PutLog(Log.LogLevel.ERROR, 0, "ADT", targetCamera.CamData.IPv4Address, "RV-Utility Start Falied.");
 				return false;
 			}

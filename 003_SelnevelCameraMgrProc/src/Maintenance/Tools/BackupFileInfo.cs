@@ -56,7 +56,8 @@ namespace Selnevel.CameraMgrProc.Maintenance.Tools
         {
             CONFIG_TYPE_REQUIRED = 0,
             CONFIG_TYPE_PASSWD = 1,
-            CONFIG_TYPE_OPTION = 2
+            CONFIG_TYPE_OPTION = 2,
+            CONFIG_TYPE_NORESTORE = 3
         }
     }
 }

@@ -9,12 +9,9 @@
  * the execute, completion and stop handlers, all of which run on the UI thread.
  */
 using Selnevel.CameraMgrProc.Camera.Base;
-using Selnevel.CameraMgrProc.Maintenance.View.Dialog;
 using Selnevel.CameraMgrProc.Utilities;
-using Selnevel.CameraMgrProc.Utilities.ExceptionManager;
 using Selnevel.CameraMgrProc.Utilities.Log;
 using Selnevel.CameraMgrProc.Utilities.Msg;
-using Selnevel.CameraMgrProc.Utilities.Sort;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

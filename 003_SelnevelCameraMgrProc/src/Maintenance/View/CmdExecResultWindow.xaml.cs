@@ -90,7 +90,7 @@ namespace Selnevel.CameraMgrProc.Maintenance.View {
             }
             catch
             {
-                global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_EditCamera_Setting_Complete_Save_File_Fail, false);
+                CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_EditCamera_Setting_Complete_Save_File_Fail, false);
                 Log.PutLog(Log.LogLevel.ERROR, 0, "EXEC", "", "Save ResultList File Failed at showdialog.");
                 csv = null;
                 return;
@@ -125,7 +125,7 @@ namespace Selnevel.CameraMgrProc.Maintenance.View {
             }
             catch
             {
-                global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_EditCamera_Setting_Complete_Save_File_Fail, false);
+                CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_EditCamera_Setting_Complete_Save_File_Fail, false);
             }
         }
 
@@ -145,7 +145,7 @@ namespace Selnevel.CameraMgrProc.Maintenance.View {
         {
             String retStr = String.Empty;
 
-            if (pType == CmdRetType.CmdRetOK)
+            if (pType == CmdRetType.retOK)
             {
                 retStr = Utils.GetResourceString("Other_CmdResult_ResultOK");
             }
@@ -182,7 +182,7 @@ namespace Selnevel.CameraMgrProc.Maintenance.View {
 
         protected override void OnSourceInitialized(EventArgs e)
         {
-            IconHelper.RemoveIcon(this, showWindowMenuWhenRightClick: true);
+            IconHelper.RemoveIcon(this, true);
         }
     }
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using CameraMgrProc;
 using Selnevel.CameraMgrProc.Camera.Base;
 using Selnevel.CameraMgrProc.Utilities;
 using Selnevel.CameraMgrProc.Utilities.FileDlg;
@@ -63,7 +62,7 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
             {
                 // 入力値が正しくないメッセージを表示する
                 this.Cursor = oldCursor;
-                global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Information_InputFileUpload, false);
+                CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Information_InputFileUpload, false);
                 return;
             }
 
@@ -71,7 +70,7 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
             {
                 // 入力値が正しくないメッセージを表示する
                 this.Cursor = oldCursor;
-                global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Information_NotExistFileUpload, false);
+                CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Information_NotExistFileUpload, false);
                 return;
             }
 
@@ -85,12 +84,12 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
                 if (fromFiles_string.Count() < 1)
                 {
                     // 入力値が正しくないメッセージを表示する
-                    global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Information_NotExistFileUpload, false);
+                    CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Information_NotExistFileUpload, false);
                     return;
                 }
 
                 // アップロード前メッセージ表示
-                if (MessageBoxResult.Yes != global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Information_BeforeFileUpload, false))
+                if (MessageBoxResult.Yes != CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Information_BeforeFileUpload, false))
                 {
                     return;
                 }
@@ -147,14 +146,14 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
 
                 if (bDiffResult)
                 {
-                    global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_AfterFileUpload, false);
+                    CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_AfterFileUpload, false);
                     // ログを出力する ※成功点はバッチでのログ出力ができないためFileUpload実施完了ログを出力している
                     Log.PutLog(Log.LogLevel.INFO, 0, "FUPL", "", "File Upload Finished.");
                 }
                 else if (0 == uploadResult)                   //成功
                 {
                     // アップロード成功メッセージ表示
-                    global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Information_AfterFileUpload, false);
+                    CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Information_AfterFileUpload, false);
                     // ログを出力する ※成功点はバッチでのログ出力ができないためFileUpload実施完了ログを出力している
                     Log.PutLog(Log.LogLevel.INFO, 0, "FUPL", "", "File Upload Finished.");
                 }
@@ -162,11 +161,11 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
                 // アップロード失敗メッセージ表示
                 else if (302 == uploadResult)        // カメラ認証エラー
                 {
-                    global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_CameraAuthentication, false);
+                    CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_CameraAuthentication, false);
                 }
                 else
                 {
-                    global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_FailedFileUpload, false);
+                    CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_FailedFileUpload, false);
                 }
 
                 return;
@@ -174,7 +173,7 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
             catch
             {
                 // 失敗メッセージ表示
-                global::CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_FailedFileUpload, false);
+                CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_FailedFileUpload, false);
                 // エラーログを出力する
                 Log.PutLog(Log.LogLevel.INFO, 0, "FUPL", "", "File Upload Exception Failed.");
                 return;

@@ -23,9 +23,7 @@ using System.ComponentModel;
 
 using Selnevel.CameraMgrProc.Utilities;
 using Selnevel.CameraMgrProc.Camera.Base;
-using Selnevel.CameraMgrProc.Utilities.UserSetting;
 using System.Runtime.InteropServices;
-using Selnevel.CameraMgrProc.Utilities.LngSetting;
 using Log = Selnevel.CameraMgrProc.Utilities.Log;
 
 namespace Selnevel.CameraMgrProc.Maintenance.View

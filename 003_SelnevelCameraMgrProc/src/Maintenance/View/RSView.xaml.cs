@@ -17,21 +17,14 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using Selnevel.CameraMgrProc.Camera;
 using Selnevel.CameraMgrProc.Camera.Base;
-using Selnevel.CameraMgrProc.Camera.Communication;
-using Selnevel.CameraMgrProc.Network.Setting;
-using Selnevel.CameraMgrProc.Camera.CameraCommon;
 using Selnevel.CameraMgrProc.Utilities;
 using Selnevel.CameraMgrProc.Utilities.Log;
-using Selnevel.CameraMgrProc.Utilities.Info;
 using Selnevel.CameraMgrProc.Utilities.Msg;
-using Selnevel.CameraMgrProc.Utilities.Config;
-using Selnevel.CameraMgrProc.Network;
 using Selnevel.CameraMgrProc.Utilities.WindowBase;
 using Microsoft.VisualBasic.FileIO;
 using System.Windows.Threading;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
-using Selnevel.CameraMgrProc.Utilities.Notify;
 
 namespace Selnevel.CameraMgrProc.Maintenance.View
 {
@@ -160,12 +153,12 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
                 List<string> path = this.Control_UserControl_RSListView.GetSelectedCameraFirmPath();
                 if (path == null)
                 {
-                    MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_File_notInput, false);
+                    CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_File_notInput, false);
                     return;
                 }
                 if(path.Count < this.SupportCameraList.Count)
                 {
-                    MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_File_notInput, false);
+                    CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_File_notInput, false);
                     return;
                 }
                 else if (path.Count < 1)
@@ -182,7 +175,7 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
                 // to 0x7E); a single entry with a tab or a non-ASCII letter stops the whole run.
                 if (!encryptPasswordList.All(x => string.IsNullOrEmpty(x) || Regex.IsMatch(x, @"^[\x20-\x7E]+$")))
                 {
-                    MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_InvalidEncryptionPassword, false);
+                    CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_InvalidEncryptionPassword, false);
                     return;
                 }
 

@@ -3,7 +3,7 @@
  * OpenOpenFileDialog picks the starting folder: the caller's InitialDirectory, else the last used
  * folder from AppData, else a default folder. It then applies the filter and raises AppData's
  * child-window flag around the modal call, always lowering it in a finally block. While the dialog
- * is open, FileDialog_FileOk is attached to refuse any path of Const.MAX_PATH characters or more,
+ * is open, FileDialog_FileOk is attached to refuse any path of FileDlg.MAX_PATH characters or more,
  * showing MsgCode first when one is set. The handler is attached at the start of each call and
  * detached at the end.
  */
@@ -171,7 +171,7 @@ namespace Selnevel.CameraMgrProc.Utilities.FileDlg
             if (fileDialog != null)
             {
                 // パス制限超過
-                if (fileDialog.FileName.Length >= Const.MAX_PATH)
+                if (fileDialog.FileName.Length >= FileDlg.MAX_PATH)
                 {
                     // 読込ダイアログかつメッセージコード指定時
                     if (sender is Microsoft.Win32.OpenFileDialog && MsgCode != CameraMgrMessageBox.MessageCode.None)

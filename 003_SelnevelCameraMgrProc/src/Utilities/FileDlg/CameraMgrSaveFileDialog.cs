@@ -239,7 +239,7 @@ namespace Selnevel.CameraMgrProc.Utilities.FileDlg
             if (fileDialog != null)
             {
                 // パス制限超過
-                if (fileDialog.FileName.Length >= Const.MAX_PATH)
+                if (fileDialog.FileName.Length >= FileDlg.MAX_PATH)
                 {
                     // 読込ダイアログかつメッセージコード指定時
                     if (sender is Microsoft.Win32.OpenFileDialog && MsgCode != CameraMgrMessageBox.MessageCode.None)

@@ -9,6 +9,8 @@ namespace Selnevel.CameraMgrProc.Utilities.FileDlg
     {
         public const Int32 MAX_PATH = 260;
 
+        public const Int32 WM_CLOSE = 0x0010;
+
         public delegate Int32 EnumerateWindowsCallback(IntPtr hWnd, Int32 lParam);
 
         [DllImport("user32", CharSet = CharSet.Auto)]

@@ -65,6 +65,15 @@ namespace Selnevel.CameraMgrProc.Utilities.Log
         public static string LOG_SET = "Set";
 
         /// <summary>
+        /// ログ出力コード(開始・中断は1、結果は2)
+        /// </summary>
+        public static class msgMasks
+        {
+            public const int NON_PARAM = 1;
+            public const int OMIT_PARAM_2 = 2;
+        }
+
+        /// <summary>
         /// ログレベル
         /// </summary>
         public enum LogLevel : int

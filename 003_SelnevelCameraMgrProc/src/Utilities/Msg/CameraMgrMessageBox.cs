@@ -11,7 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using Selnevel.CameraMgrProc.Camera.Base;
-using Selnevel.CameraMgrProc.Camera.TaskManagement.TaskData;
+using static Selnevel.CameraMgrProc.Camera.TaskManagement.TaskData;
 using Selnevel.CameraMgrProc.CameraConfiguration.Tools;
 using Selnevel.CameraMgrProc.Data;
 using Selnevel.CameraMgrProc.Utilities.ExceptionHandling;
@@ -509,7 +509,7 @@ namespace Selnevel.CameraMgrProc.Utilities.Msg
                 // SetRecentlyTool does not replace the list element.
                 for (int i = 0; i < c.Count; i++)
                 {
-                    if ((c[i].CurrentTask != null) && (c[i].CurrentTask.TaskName != EnumTaskName.None))
+                    if ((c[i].CurrentTask != null) && (c[i].CurrentTask.TaskName != EnumTaskName.NONE))
                     {
                         // Update Recently used Tool.
                         CameraBase tmpCamera = c[i];
@@ -519,7 +519,7 @@ namespace Selnevel.CameraMgrProc.Utilities.Msg
 
                 for (int i = 0; i < c.Count; i++)
                 {
-                    if ((c[i].CurrentTask != null) && (c[i].CurrentTask.TaskName != EnumTaskName.None))
+                    if ((c[i].CurrentTask != null) && (c[i].CurrentTask.TaskName != EnumTaskName.NONE))
                     {
                         isSucceeded = isSucceeded || (c[i].CurrentTask.TaskStatus == EnumTaskStatus.Succeeded);
                         isFailed = isFailed || (c[i].CurrentTask.TaskStatus == EnumTaskStatus.Failed);
