@@ -5,6 +5,8 @@
  * on App. Login and filter state live in shared fields such as spanStart, spanEnd, isLoginOK and
  * isChangedFilterState. A range export first trims a copy of the current IndexData. If the clip is
  * not fully local it runs the download worker, then chains the export worker from its completion.
+ * It also connects (with the -connect start-up arguments or the login), lists, downloads, deletes
+ * and exports the recordings through App's CameraCommunicator and IndexManager.
  */
 using System;
 using System.Collections.Generic;
@@ -25,6 +27,10 @@ namespace Selnevel.RecordedVideoUtility
     using Selnevel.Common;
     using System.Threading;
     using Selnevel.Common.NetWork;
+    using System.Text;
+    using Tool;
+    using Tool.Mov;
+    using Selnevel.Common.Tools;
     #endregion
 
     ///-----------------------------------------------------
@@ -34,6 +40,106 @@ namespace Selnevel.RecordedVideoUtility
     ///-----------------------------------------------------
     public partial class MainWindow : Window
     {
+        #region Field
+
+        /// <summary>
+        /// キープアライブ用のバックグラウンドワーカー
+        /// </summary>
+        private BackgroundWorker backgroundAckWorker;
+
+        /// <summary>
+        /// カメラから取得する期間（ExFileParameter.NULL_DATETIME は指定なし）
+        /// </summary>
+        private DateTime spanStart = ExFileParameter.NULL_DATETIME;
+        private DateTime spanEnd = ExFileParameter.NULL_DATETIME;
+
+        /// <summary>
+        /// 取得期間の設定が変更されたか
+        /// </summary>
+        private bool isChangedFilterState = false;
+
+        /// <summary>
+        /// 取得期間の設定（一覧の絞り込みにも使う）
+        /// </summary>
+        private FilterSettingData getSpanFilterSetting = new FilterSettingData();
+
+        /// <summary>
+        /// フィルターの設定
+        /// </summary>
+        private FilterSettingData filterSetting = new FilterSettingData();
+
+        /// <summary>
+        /// ログイン画面でOKが押されたか
+        /// </summary>
+        private bool isLoginOK = false;
+
+        /// <summary>
+        /// ログイン処理を遅延実行するタイマー
+        /// </summary>
+        private Timer loginControlTimer = null;
+
+        /// <summary>
+        /// 取得期間指定チェックボックスの状態
+        /// </summary>
+        private bool isCheckedSpanFilter = false;
+
+        /// <summary>
+        /// ダウンロード・削除用のバックグラウンドワーカー
+        /// </summary>
+        private BackgroundWorker bgWorker_DownloadAndDelete;
+
+        /// <summary>
+        /// 一覧更新・変換用のバックグラウンドワーカー
+        /// </summary>
+        private BackgroundWorker bgWorker;
+
+        /// <summary>
+        /// ダウンロードがキャンセル（または失敗）されたか
+        /// </summary>
+        private bool backgroundWorkerCanceled = false;
+
+        /// <summary>
+        /// ソート中のカラム
+        /// </summary>
+        private MovieListViewColumn sortColumn = null;
+
+        /// <summary>
+        /// mp4書き出し時のデコード用libのキューサイズ
+        /// </summary>
+        private const int MP4_QUEUE_SIZE = 300;
+
+        #endregion
+
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        public MainWindow()
+        {
+            InitializeComponent();
+
+            App app = (App)Application.Current;
+            app.Disconnect = Disconnect;
+            if (string.IsNullOrEmpty(app.DownloadRootFolderPath))
+            {
+                app.DownloadRootFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "RecordedVideoUtility");
+            }
+
+            // イベントハンドラの設定
+            Control_UserControl_LoginControl.Closed += LoginWindowClosed;
+            Control_UserControl_Filter.Apply += Control_UserControl_Filter_Apply;
+            Control_UserControl_SDCardStatus.Closed += () => Control_Grid_WindowDisable.Visibility = Visibility.Hidden;
+            Control_ProgressControl_Progress.Cancelled = () => bgWorker.CancelAsync();
+            Control_ProgressControl_DownloadAndDeleteProgress.Cancelled = () => bgWorker_DownloadAndDelete.CancelAsync();
+            Control_UserControl_MoviePlayerControl.ImageUpdated = ImageUpdated;
+            Control_UserControl_MoviePlayerControl.OpeBtnEnable = SetOperateButtonEnabled;
+            Control_UserControl_MoviePlayerControl.PlayerStateChanged = PlayerStateChanged;
+            Control_UserControl_MoviePlayerControl.RangeSelectExport = RangeSelectExport;
+            // SDカードの上書きを検知したら一覧を取り直す
+            OverwriteCheckerManager.GetInstance().OverwriteEvent = (imageIdList) =>
+            {
+                ReloadFunction(ProgressControl.Type.UpdateMovieList, true, false, true, RecordedVideoUtilityMessageBox.MessageCode.Error_UpdateFailed);
+            };
+        }
         #region Private Function
 
         /// <summary>
@@ -237,7 +343,7 @@ namespace Selnevel.RecordedVideoUtility
         /// 起動後のネットワークエラーを処理します。
         /// </summary>
         /// <param name="exception">エラー</param>
-        private void NetworkExcept(Exception exception)
+        internal void NetworkExcept(Exception exception)
         {
             // Only WebException is acted on. Any other exception passes through this method with
             // no message and no reconnect.
@@ -546,6 +652,301 @@ namespace Selnevel.RecordedVideoUtility
             // Focus goes to the start-date checkbox so the user can start editing right away.
             Control_UserControl_GetFileListFilterControl.Control_CheckBox_StartDate.Focus();
         }
+
+        /// <summary>
+        /// カメラに接続する。対応機種の確認、セッション開始、外部記録媒体のロック、
+        /// タイムゾーン・SDカード状態の取得を行い、キープアライブと一覧取得を開始する。
+        /// </summary>
+        /// <param name="isStartUp">起動時（ログイン時）の接続か。trueならエラーを表示する</param>
+        /// <returns>接続できたか</returns>
+        private bool Connect(bool isStartUp)
+        {
+            App app = (App)Application.Current;
+            try
+            {
+                Network.WVHttp.Exmem.ErrorCode errorCode = app.CameraCommunicator.LockExMem();
+                if (errorCode != Network.WVHttp.Exmem.ErrorCode.CODE_NORMAL)
+                {
+                    if (isStartUp)
+                    {
+                        RecordedVideoUtilityMessageBox.ShowMessage(app.MsgBoxEx, (errorCode == Network.WVHttp.Exmem.ErrorCode.CODE_ERROR_501)
+                            ? RecordedVideoUtilityMessageBox.MessageCode.Warning_UrgedRestart : RecordedVideoUtilityMessageBox.MessageCode.Warning_CouldNotConnect);
+                    }
+                    return false;
+                }
+                app.hasConnection = true;
+                app.CurrentHWID = app.CameraCommunicator.GetHWID();
+                app.IndexMng.GMTOffset = app.CameraCommunicator.GetGMTOffset();
+
+                // SDカードに異常があっても、PCに保存済みの一覧は表示する
+                RecordedVideoUtilityMessageBox.MessageCode sdCardStatus = app.CameraCommunicator.CheckSDCardStatus();
+                if (sdCardStatus != RecordedVideoUtilityMessageBox.MessageCode.None)
+                {
+                    RecordedVideoUtilityMessageBox.ShowMessage(app.MsgBoxEx, sdCardStatus);
+                }
+
+                // キープアライブ開始
+                backgroundAckWorker = new BackgroundWorker();
+                backgroundAckWorker.WorkerSupportsCancellation = true;
+                backgroundAckWorker.DoWork += new DoWorkEventHandler(BackgroundAckWorker_DoWork);
+                StartAck();
+
+                Control_MenuItem_Connect.IsEnabled = true;
+                Control_MenuItem_Disconnect.IsEnabled = true;
+                SetControl_StackPanel_Root_IsEnabled(true);
+                ReloadFunction(ProgressControl.Type.UpdateMovieList, sdCardStatus == RecordedVideoUtilityMessageBox.MessageCode.None, true, true,
+                                        RecordedVideoUtilityMessageBox.MessageCode.Error_UpdateFailed);
+                return true;
+            }
+            catch (Exception exception)
+            {
+                app.hasConnection = false;
+                if (isStartUp)
+                {
+                    NetworkExcept_StartUp(exception);
+                }
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// カメラとの接続を切る（キープアライブ停止、ロック解除、セッション終了）
+        /// </summary>
+        public void Disconnect()
+        {
+            App app = (App)Application.Current;
+            if (backgroundAckWorker != null)
+            {
+                backgroundAckWorker.CancelAsync();
+            }
+            Control_UserControl_MoviePlayerControl.CurrentIndexData = new MoviePlayerControl.SelsectedIndexData();
+            if (app.hasConnection && app.CameraCommunicator != null)
+            {
+                try
+                {
+                    app.CameraCommunicator.UnlockExMem();
+                }
+                catch
+                {
+                    // 切断済みのカメラには通知できない
+                }
+            }
+            app.hasConnection = false;
+            app.IndexMng.ClearSDIndexData();
+            app.IndexMng.DataList.Clear();
+            Control_ListView_MovieList.ItemsSource = null;
+
+            Control_MenuItem_Connect.IsEnabled = true;
+            Control_MenuItem_Disconnect.IsEnabled = false;
+            SetControl_StackPanel_Root_IsEnabled(false);
+        }
+
+        /// <summary>
+        /// 再接続を試みる。失敗した場合はログイン画面を開く
+        /// </summary>
+        public void TryReconnecting()
+        {
+            App app = (App)Application.Current;
+            Disconnect();
+            if (!app.hadTriedReconnecting && app.CameraCommunicator != null)
+            {
+                app.hadTriedReconnecting = true;
+                if (Connect(false))
+                {
+                    app.hadTriedReconnecting = false;
+                    return;
+                }
+            }
+            app.hadTriedReconnecting = false;
+            RecordedVideoUtilityMessageBox.ShowMessage(app.MsgBoxEx, RecordedVideoUtilityMessageBox.MessageCode.Warning_CouldNotConnect);
+            Control_MenuItem_Connect.IsEnabled = false;
+            Control_UserControl_LoginControl.Open();
+        }
+
+        /// <summary>
+        /// 接続後に認証が通らなくなった（パスワードが変更された）ことを表示し、ログイン画面を開く
+        /// </summary>
+        private void ShowPasswordChangedMessageAndOpenLoginControl()
+        {
+            RecordedVideoUtilityMessageBox.ShowMessage(((App)Application.Current).MsgBoxEx, RecordedVideoUtilityMessageBox.MessageCode.Warning_CameraAuthentication);
+            Disconnect();
+            Control_MenuItem_Connect.IsEnabled = false;
+            Control_UserControl_LoginControl.Open();
+        }
+
+        /// <summary>
+        /// 動画一覧の取得・ダウンロード状態の更新を、プログレスを表示してバックグラウンドで行う
+        /// </summary>
+        /// <param name="progressType">プログレスの種別</param>
+        /// <param name="isGetSDList">カメラから一覧を取得するか</param>
+        /// <param name="isInitializeStatus">ダウンロード状態を初期化するか</param>
+        /// <param name="isLoadIndex">インデックスファイルを読み直すか</param>
+        /// <param name="failedMessageCode">失敗した時のメッセージ</param>
+        private void ReloadFunction(ProgressControl.Type progressType, bool isGetSDList, bool isInitializeStatus, bool isLoadIndex, RecordedVideoUtilityMessageBox.MessageCode failedMessageCode)
+        {
+            //APIを叩く前にメニューバー等を非アクティブ化する
+            SetControl_StackPanel_Root_IsEnabled(false);
+            Control_ProgressControl_Progress.ProgressType = progressType;
+            Control_ProgressControl_Progress.MovieCount = 0;
+            Control_ProgressControl_Progress.Visibility = Visibility.Visible;
+
+            bgWorker = new BackgroundWorker();
+            bgWorker.WorkerReportsProgress = true;
+            bgWorker.WorkerSupportsCancellation = true;
+            bgWorker.DoWork += new DoWorkEventHandler(ReloadWorker);
+            bgWorker.ProgressChanged += new ProgressChangedEventHandler(BackgroundWorkerProgressChanged);
+            bgWorker.RunWorkerCompleted += (sender, e) =>
+            {
+                Control_ProgressControl_Progress.Visibility = Visibility.Collapsed;
+                SetControl_StackPanel_Root_IsEnabled(true);
+                UpdateMovieListView();
+                if (e.Error != null)
+                {
+                    NetworkExcept(e.Error);
+                    return;
+                }
+                OverwriteCheckerManager.GetInstance().StartOverwriteChecker();
+                if ((RecordedVideoUtilityMessageBox.MessageCode)e.Result != RecordedVideoUtilityMessageBox.MessageCode.None)
+                {
+                    RecordedVideoUtilityMessageBox.ShowMessage(((App)Application.Current).MsgBoxEx, (RecordedVideoUtilityMessageBox.MessageCode)e.Result);
+                }
+            };
+            bgWorker.RunWorkerAsync(new object[] { isGetSDList, isInitializeStatus, isLoadIndex, failedMessageCode });
+        }
+
+        /// <summary>
+        /// 一覧更新の実体。インデックスを読み、カメラの記録種別ごとの一覧を取得してPCの状態とマージする
+        /// </summary>
+        private void ReloadWorker(object sender, DoWorkEventArgs e)
+        {
+            BackgroundWorker worker = (BackgroundWorker)sender;
+            object[] args = (object[])e.Argument;
+            App app = (App)Application.Current;
+            RecordedVideoUtilityMessageBox.MessageCode messageCode = RecordedVideoUtilityMessageBox.MessageCode.None;
+
+            if ((bool)args[2] && Directory.Exists(app.HostDownloadFolderPath) && !app.IndexMng.LoadIndex(app.HostDownloadFolderPath))
+            {
+                messageCode = (RecordedVideoUtilityMessageBox.MessageCode)args[3];
+            }
+            if ((bool)args[0])
+            {
+                app.IndexMng.ClearSDIndexData();
+                OverwriteCheckerManager.GetInstance().initialize();
+                foreach (KeyValuePair<BaseMovieData.RecType, ExFileParameter.ExFileType> type in app.CameraCommunicator.typeMapping)
+                {
+                    // キャンセル時はそれまでに取得した一覧を表示する
+                    if (worker.CancellationPending || type.Key == BaseMovieData.RecType.OTHR)
+                    {
+                        continue;
+                    }
+                    List<string> fileList = null;
+                    if (type.Key == BaseMovieData.RecType.STRM && !UtilFunction.IsSuppotWvdataCamera(app.CurrentHWID))
+                    {
+                        if (app.CameraCommunicator.GetFileListExMem(out fileList, (spanStart != ExFileParameter.NULL_DATETIME) ? spanStart : (DateTime?)null,
+                                (spanEnd != ExFileParameter.NULL_DATETIME) ? spanEnd : (DateTime?)null, worker) != Network.WVHttp.Exmem.ErrorCode.CODE_NORMAL)
+                        {
+                            messageCode = (RecordedVideoUtilityMessageBox.MessageCode)args[3];
+                        }
+                    }
+                    else
+                    {
+                        fileList = app.CameraCommunicator.GetExFileList(new ExFileParameter() { type = type.Value, fromDate = spanStart, toDate = spanEnd }, worker);
+                    }
+                    SetSDIndexData(type.Key, fileList);
+                }
+            }
+            RecordedVideoUtilityMessageBox.MessageCode mergeResult = app.IndexMng.Merge((bool)args[1]);
+            e.Result = (messageCode != RecordedVideoUtilityMessageBox.MessageCode.None) ? messageCode : mergeResult;
+        }
+
+        /// <summary>
+        /// カメラの一覧（1行 "&lt;ID&gt; &lt;JPEG|H264|H265&gt; &lt;yyyyMMddHHmmss&gt; &lt;サマータイム 0|1&gt;"）を
+        /// コーデック・撮影時刻（1時間単位）ごとにまとめてIndexManagerに登録する
+        /// </summary>
+        /// <param name="recType">記録種別</param>
+        /// <param name="fileList">カメラの一覧</param>
+        private void SetSDIndexData(BaseMovieData.RecType recType, List<string> fileList)
+        {
+            if (fileList == null)
+            {
+                return;
+            }
+            App app = (App)Application.Current;
+            foreach (BaseMovieData.CodecType codec in Enum.GetValues(typeof(BaseMovieData.CodecType)))
+            {
+                List<TimeUnitObject> timeUnitList = new List<TimeUnitObject>();
+                foreach (string line in fileList)
+                {
+                    string[] item = line.Split(' ');
+                    if (item.Length < 4 || item[1] != codec.ToString())
+                    {
+                        continue;
+                    }
+                    RecFileInformation information = new RecFileInformation(item[0], item[2]);
+                    int summerTimeOffset = (item[3] == "1") ? 1 : 0;
+                    string timeUnitZone = UtilFunction.DateTimeToString(information.SavedDateTime.AddHours(app.IndexMng.GMTOffset + summerTimeOffset), "yyyyMMddHH");
+                    TimeUnitObject timeUnit = timeUnitList.Find(x => x.CompareTo(timeUnitZone + summerTimeOffset.ToString()) == 0);
+                    if (timeUnit == null)
+                    {
+                        timeUnit = new TimeUnitObject(timeUnitZone, summerTimeOffset);
+                        timeUnitList.Add(timeUnit);
+                    }
+                    if (!timeUnit.ImageInfoList.Contains(information))
+                    {
+                        timeUnit.ImageInfoList.Add(information);
+                    }
+                }
+
+                foreach (TimeUnitObject timeUnit in timeUnitList)
+                {
+                    SDMoiveData data = new SDMoiveData();
+                    data.Codec = codec;
+                    data.RecordType = recType;
+                    data.SummerTimeOffset = timeUnit.SummerTimeOffset;
+                    data.MovieFileType = (codec == BaseMovieData.CodecType.JPEG) ? BaseMovieData.MovieType.UNKNOWN
+                        : (UtilFunction.GetMovieFileExt(app.CurrentHWID) == "mp4") ? BaseMovieData.MovieType.MP4 : BaseMovieData.MovieType.MOV;
+                    data.ImageList.AddRange(timeUnit.ImageInfoList.Select(x => new BaseMovieData.ImageId(x.ImageID, x.SavedDateTime, 0)));
+                    data.CalculateSpan();
+                    app.IndexMng.SetSDIndexData(data);
+                    OverwriteCheckerManager.GetInstance().UpdateImageInfo(recType, data.ImageList);
+                }
+            }
+        }
+
+        /// <summary>
+        /// フィルター・ソートを反映して一覧を表示する
+        /// </summary>
+        private void UpdateMovieListView()
+        {
+            List<IndexData> list = new List<IndexData>();
+            ((App)Application.Current).IndexMng.GetFilteredDataList(filterSetting, ref list, getSpanFilterSetting, isCheckedSpanFilter);
+            if (sortColumn != null)
+            {
+                list.Sort(new MovieListSorter(sortColumn.DataType, sortColumn.SortDirection.Value));
+            }
+            Control_ListView_MovieList.ItemsSource = list;
+        }
+
+        /// <summary>
+        /// 選択中の動画に応じて操作ボタンを有効・無効にする
+        /// </summary>
+        private void SetOperateButtonEnabled()
+        {
+            List<IndexData> selectedList = Control_ListView_MovieList.SelectedItems.Cast<IndexData>().ToList();
+            Control_Button_Download.IsEnabled = Control_Button_DeleteSD.IsEnabled = selectedList.Exists(x => x.SDCardExist);
+            Control_Button_DeleteLocal.IsEnabled = selectedList.Exists(x => x.LocalExist != IndexData.DownloadedType.NOTDOWNLOAD);
+        }
+
+        /// <summary>
+        /// 再生状態の変更。再生中は上書き検知を止め、一覧と操作を無効にする
+        /// </summary>
+        private void PlayerStateChanged(bool isPlay)
+        {
+            OverwriteCheckerManager.GetInstance().IsPlay = isPlay;
+            Control_StackPanel_MovieListAndFilter.IsEnabled = !isPlay;
+            Control_StackPanel_OperateControls1.IsEnabled = !isPlay;
+            Control_StackPanel_OperateControls2Root.IsEnabled = !isPlay;
+        }
         #endregion
         #region Event Handler
         /// <summary>
@@ -658,6 +1059,256 @@ namespace Selnevel.RecordedVideoUtility
             // プログレスバーを表示している間は閉じない
             e.Cancel = (Control_ProgressControl_Progress.Visibility == Visibility.Visible)
                         || (Control_ProgressControl_DownloadAndDeleteProgress.Visibility == Visibility.Visible);
+        }
+
+        /// <summary>
+        /// ウィンドウ表示時、起動引数(-connect &lt;IP&gt; &lt;ユーザー&gt; &lt;Base64パスワード&gt; &lt;ポート&gt; &lt;SSL 0|1&gt;)があれば
+        /// その接続情報で接続し、なければ（接続できなければ）ログイン画面を開く
+        /// </summary>
+        private void Control_Window_Main_Loaded(object sender, RoutedEventArgs e)
+        {
+            string[] args = Environment.GetCommandLineArgs();
+            if (args.Length >= 7 && args[1] == "-connect")
+            {
+                try
+                {
+                    ((App)Application.Current).ConnectionData = new Selnevel.Common.NetWork.ConnectionData()
+                    {
+                        HostName = (args[2].Contains(":") ? "[" + args[2] + "]" : args[2]) + ":" + args[5],
+                        ConnectType = (args[6] == "1") ? ConnectionData.ConnectionType.SSL : ConnectionData.ConnectionType.Nomal,
+                        UserName = args[3],
+                        Password = Encoding.UTF8.GetString(Convert.FromBase64String(args[4]))
+                    };
+                    ((App)Application.Current).CameraCommunicator = new Network.CameraCommunicator(((App)Application.Current).ConnectionData);
+                    if (Connect(true))
+                    {
+                        return;
+                    }
+                }
+                catch (FormatException)
+                {
+                    // パスワードがBase64でない場合はログイン画面で入力させる
+                }
+            }
+            Control_MenuItem_Connect.IsEnabled = false;
+            SetControl_StackPanel_Root_IsEnabled(false);
+            Control_UserControl_LoginControl.Open();
+        }
+
+        /// <summary>
+        /// 一覧の選択が変更された時に呼ばれる
+        /// </summary>
+        private void Control_ListView_MovieList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            SetOperateButtonEnabled();
+            Control_UserControl_MoviePlayerControl.CurrentIndexData = new MoviePlayerControl.SelsectedIndexData()
+            {
+                IndexData = Control_ListView_MovieList.SelectedItem as IndexData,
+                SelectedCount = Control_ListView_MovieList.SelectedItems.Count
+            };
+        }
+
+        /// <summary>
+        /// 一覧のカラムヘッダがクリックされた時に呼ばれる（昇順・降順を切り替えてソート）
+        /// </summary>
+        private void Control_GridViewColumnHeader_Click(object sender, RoutedEventArgs e)
+        {
+            MovieListViewColumn column = ((GridViewColumnHeader)sender).Column as MovieListViewColumn;
+            if (column == null)
+            {
+                return;
+            }
+            MovieListSorter.SortDirection direction = (column == sortColumn && column.SortDirection == MovieListSorter.SortDirection.Ascend)
+                                                        ? MovieListSorter.SortDirection.Descend : MovieListSorter.SortDirection.Ascend;
+            if (sortColumn != null)
+            {
+                sortColumn.SortDirection = null;
+            }
+            sortColumn = column;
+            sortColumn.SortDirection = direction;
+            UpdateMovieListView();
+        }
+
+        /// <summary>
+        /// フィルターの適用ボタンが押された時に呼ばれる
+        /// </summary>
+        private void Control_UserControl_Filter_Apply(object sender, RoutedEventArgs e)
+        {
+            FilterSettingData setting = null;
+            if (!Control_UserControl_Filter.GetFilterSetting(ref setting))
+            {
+                RecordedVideoUtilityMessageBox.ShowMessage(((App)Application.Current).MsgBoxEx, RecordedVideoUtilityMessageBox.MessageCode.Warning_TooEarlierDate);
+                return;
+            }
+            filterSetting = setting;
+            UpdateMovieListView();
+        }
+
+        /// <summary>
+        /// 取得期間指定チェックボックスがクリックされた時に呼ばれる。
+        /// 接続中なら期間を指定して（または解除して）一覧を取り直す。未接続ならログイン時に期間を指定する
+        /// </summary>
+        private void Control_Checkbox_GetSpan_Click(object sender, RoutedEventArgs e)
+        {
+            isCheckedSpanFilter = Control_Checkbox_GetSpan.IsChecked == true;
+            if (!((App)Application.Current).hasConnection)
+            {
+                return;
+            }
+            if (isCheckedSpanFilter)
+            {
+                Control_Grid_WindowDisable.Visibility = Visibility.Visible;
+                OpenGetFileListFilterWindow();
+            }
+            else
+            {
+                isChangedFilterState = true;
+                spanStart = ExFileParameter.NULL_DATETIME;
+                spanEnd = ExFileParameter.NULL_DATETIME;
+                getSpanFilterSetting = new FilterSettingData();
+                ReloadFunction(ProgressControl.Type.UpdateMovieList, true, false, true, RecordedVideoUtilityMessageBox.MessageCode.Error_UpdateFailed);
+            }
+        }
+
+        /// <summary>
+        /// 一覧更新ボタンが押された時に呼ばれる
+        /// </summary>
+        private void Control_Button_UpdateList_Click(object sender, RoutedEventArgs e)
+        {
+            ReloadFunction(ProgressControl.Type.UpdateMovieList, true, false, true, RecordedVideoUtilityMessageBox.MessageCode.Error_UpdateFailed);
+        }
+
+        /// <summary>
+        /// ダウンロード状態更新ボタンが押された時に呼ばれる
+        /// </summary>
+        private void Control_Button_UpdateDownloadState_Click(object sender, RoutedEventArgs e)
+        {
+            ReloadFunction(ProgressControl.Type.UpdateDownloadStatus, false, true, true, RecordedVideoUtilityMessageBox.MessageCode.Error_UpdateFailed);
+        }
+
+        /// <summary>
+        /// SDカード状態ボタンが押された時に呼ばれる
+        /// </summary>
+        private void Control_Button_SDCardStatus_Click(object sender, RoutedEventArgs e)
+        {
+            Control_Grid_WindowDisable.Visibility = Visibility.Visible;
+            Control_UserControl_SDCardStatus.Initialize();
+            Control_UserControl_SDCardStatus.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
+        /// ダウンロードボタンが押された時に呼ばれる
+        /// </summary>
+        private void Control_Button_Download_Click(object sender, RoutedEventArgs e)
+        {
+            startUpDownloadWorker(Control_ListView_MovieList.SelectedItems.Cast<IndexData>().Where(x => x.SDCardExist).ToList());
+        }
+
+        /// <summary>
+        /// 削除ボタン（SDカードから・PCから）が押された時に呼ばれる
+        /// </summary>
+        private void Control_Button_Delete_Click(object sender, RoutedEventArgs e)
+        {
+            bool isLocal = (sender == Control_Button_DeleteLocal);
+            List<IndexData> indexDataList = Control_ListView_MovieList.SelectedItems.Cast<IndexData>()
+                .Where(x => isLocal ? (x.LocalIndexData != null && x.LocalExist != IndexData.DownloadedType.NOTDOWNLOAD) : x.SDCardExist).ToList();
+
+            Control_ProgressControl_DownloadAndDeleteProgress.ProgressType = isLocal ? ProgressControl.Type.DeleteLocalImage : ProgressControl.Type.DeleteMovie;
+            Control_ProgressControl_DownloadAndDeleteProgress.Visibility = Visibility.Visible;
+
+            bgWorker_DownloadAndDelete = new BackgroundWorker();
+            bgWorker_DownloadAndDelete.WorkerReportsProgress = true;
+            bgWorker_DownloadAndDelete.WorkerSupportsCancellation = true;
+            bgWorker_DownloadAndDelete.DoWork += new DoWorkEventHandler(DeleteWorker);
+            bgWorker_DownloadAndDelete.ProgressChanged += new ProgressChangedEventHandler(BackgroundWorkerProgressChanged);
+            bgWorker_DownloadAndDelete.RunWorkerCompleted += new RunWorkerCompletedEventHandler(DeleteWorkerCompleted);
+            bgWorker_DownloadAndDelete.RunWorkerAsync(new object[] { indexDataList, isLocal });
+        }
+
+        /// <summary>
+        /// 削除の実体。SDカードからは書き込み禁止を確認してから1ファイルずつ、PCからはフォルダごと削除する
+        /// </summary>
+        private void DeleteWorker(object sender, DoWorkEventArgs e)
+        {
+            BackgroundWorker worker = (BackgroundWorker)sender;
+            List<IndexData> indexDataList = (List<IndexData>)((object[])e.Argument)[0];
+            bool isLocal = (bool)((object[])e.Argument)[1];
+            App app = (App)Application.Current;
+
+            if (!isLocal)
+            {
+                RecordedVideoUtilityMessageBox.MessageCode sdCardStatus = app.CameraCommunicator.CheckSDCardStatus(true);
+                if (sdCardStatus != RecordedVideoUtilityMessageBox.MessageCode.None)
+                {
+                    e.Result = sdCardStatus;
+                    return;
+                }
+            }
+
+            int total = isLocal ? indexDataList.Count : indexDataList.Sum(x => x.SDIndexData.ImageList.Count);
+            int count = 0;
+            foreach (IndexData indexData in indexDataList)
+            {
+                if (isLocal)
+                {
+                    indexData.CurrentOperateState = IndexData.OperateState.RemovingLocalImage;
+                    if (Directory.Exists(indexData.LocalIndexData.DownloadFolderPath))
+                    {
+                        Directory.Delete(indexData.LocalIndexData.DownloadFolderPath, true);
+                    }
+                    app.IndexMng.RemoveLocalIndexData(indexData);
+                    indexData.LocalExist = IndexData.DownloadedType.NOTDOWNLOAD;
+                    if (!indexData.SDCardExist)
+                    {
+                        app.IndexMng.DataList.Remove(indexData);
+                    }
+                    worker.ReportProgress(++count, total);
+                }
+                else
+                {
+                    indexData.CurrentOperateState = IndexData.OperateState.Deleting;
+                    int deleted = 0;
+                    foreach (BaseMovieData.ImageId image in indexData.SDIndexData.ImageList)
+                    {
+                        if (worker.CancellationPending)
+                        {
+                            break;
+                        }
+                        app.CameraCommunicator.DeleteFile(indexData.RecordType, image.ID);
+                        deleted++;
+                        worker.ReportProgress(++count, total);
+                    }
+                    OverwriteCheckerManager.GetInstance().DeleteImageInfo(indexData.RecordType, deleted);
+                    // 途中でキャンセルされた動画は次の一覧更新で反映する
+                    if (deleted == indexData.SDIndexData.ImageList.Count)
+                    {
+                        app.IndexMng.RemoveSDIndexData(indexData);
+                    }
+                }
+                indexData.CurrentOperateState = IndexData.OperateState.Normal;
+                if (worker.CancellationPending)
+                {
+                    break;
+                }
+            }
+            e.Result = app.IndexMng.SaveIndex(app.HostDownloadFolderPath);
+        }
+
+        /// <summary>
+        /// 削除完了時の処理
+        /// </summary>
+        private void DeleteWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            Control_ProgressControl_DownloadAndDeleteProgress.Visibility = Visibility.Collapsed;
+            UpdateMovieListView();
+            if (e.Error != null)
+            {
+                NetworkExcept(e.Error);
+            }
+            else if ((RecordedVideoUtilityMessageBox.MessageCode)e.Result != RecordedVideoUtilityMessageBox.MessageCode.None)
+            {
+                RecordedVideoUtilityMessageBox.ShowMessage(((App)Application.Current).MsgBoxEx, (RecordedVideoUtilityMessageBox.MessageCode)e.Result);
+            }
         }
         #endregion
 
@@ -851,6 +1502,215 @@ namespace Selnevel.RecordedVideoUtility
             // The checkbox state is cached, and the filter is marked as changed whenever it flips.
             isCheckedSpanFilter = Control_Checkbox_GetSpan.IsChecked.Value;
             isChangedFilterState = true;
+        }
+
+        /// <summary>
+        /// ダウンロードの実体。選択された動画のSDカード上のファイルを
+        /// 「HostDownloadFolderPath\動画フォルダ\yyyyMMdd-HHmmss-ID.拡張子」に保存し、インデックスを更新する
+        /// </summary>
+        private void DownloadWorker(object sender, DoWorkEventArgs e)
+        {
+            BackgroundWorker worker = (BackgroundWorker)sender;
+            List<IndexData> indexDataList = (List<IndexData>)((object[])e.Argument)[0];
+            App app = (App)Application.Current;
+            int total = indexDataList.Sum(x => x.SDIndexData.ImageList.Count);
+            int count = 0;
+
+            foreach (IndexData indexData in indexDataList)
+            {
+                List<BaseMovieData.ImageId> imageList = indexData.SDIndexData.ImageList;
+                string folderPath = Path.Combine(app.HostDownloadFolderPath, UtilFunction.GetMoiveFolderName(indexData));
+                Directory.CreateDirectory(folderPath);
+                if (indexData.LocalIndexData == null)
+                {
+                    indexData.LocalIndexData = new LocalMovieData()
+                    {
+                        DownloadFolderPath = folderPath,
+                        Codec = indexData.Codec,
+                        RecordType = indexData.RecordType,
+                        MovieFileType = indexData.MovieType,
+                        DateOffset = indexData.DateOffset,
+                        StartDate = indexData.SDIndexData.StartDate,
+                        LastDate = indexData.SDIndexData.LastDate
+                    };
+                }
+                indexData.CurrentOperateState = IndexData.OperateState.Downloading;
+
+                int written = 0;
+                Action<BaseMovieData.ImageId, byte[]> writeFile = (image, recordedFileData) =>
+                {
+                    BaseMovieData.ImageId localImage = new BaseMovieData.ImageId(UtilFunction.DateTimeToString(image.Date, "yyyyMMdd-HHmmss-") + image.ID, image.Date, 0);
+                    File.WriteAllBytes(Path.Combine(folderPath, LocalMovieData.GetFileName(localImage, indexData.Codec == BaseMovieData.CodecType.JPEG)), recordedFileData);
+                    if (!indexData.LocalIndexData.ImageList.Exists(x => x.ID == localImage.ID))
+                    {
+                        indexData.LocalIndexData.ImageList.Add(localImage);
+                    }
+                    written++;
+                    worker.ReportProgress(++count, total);
+                };
+
+                if (indexData.RecordType == BaseMovieData.RecType.STRM)
+                {
+                    // ストリームは1ファイルずつ取得する
+                    foreach (BaseMovieData.ImageId image in imageList)
+                    {
+                        byte[] recordFileData = null;
+                        if (worker.CancellationPending)
+                        {
+                            break;
+                        }
+                        if (app.CameraCommunicator.GetRecordFileData(indexData.RecordType, indexData.Codec, image.ID, ref recordFileData) == Network.CameraCommunicator.GetRecordFileDataResult.Success)
+                        {
+                            writeFile(image, recordFileData);
+                        }
+                    }
+                }
+                else
+                {
+                    // 先頭から最後の画像までの期間を一度に取得し、届いた順に画像リストに対応させる
+                    List<byte[]> recordFileDataList = null;
+                    int recordedFileDataCount = 0;
+                    app.CameraCommunicator.GetRecordFileData(indexData.RecordType, indexData.Codec, imageList.First().Date, imageList.Last().Date, imageList.First().ID, ref recordFileDataList,
+                        (recordedFileData) =>
+                        {
+                            if (written < imageList.Count)
+                            {
+                                writeFile(imageList[written], recordedFileData);
+                            }
+                        }, ref recordedFileDataCount, worker);
+                }
+
+                indexData.CurrentOperateState = IndexData.OperateState.Normal;
+                if (written > 0)
+                {
+                    indexData.LocalExist = (written == imageList.Count) ? IndexData.DownloadedType.COMPLETE : IndexData.DownloadedType.DOWNLOADPARTLY;
+                }
+                if (worker.CancellationPending)
+                {
+                    break;
+                }
+            }
+            e.Result = app.IndexMng.SaveIndex(app.HostDownloadFolderPath);
+            e.Cancel = worker.CancellationPending;
+        }
+
+        /// <summary>
+        /// ダウンロード完了時の処理
+        /// </summary>
+        private void DownloadWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            Control_ProgressControl_DownloadAndDeleteProgress.Visibility = Visibility.Collapsed;
+            // 続けて書き出しを行う場合（RangeSelectExport）は、キャンセル・失敗時に書き出さない
+            backgroundWorkerCanceled = e.Cancelled || e.Error != null;
+            UpdateMovieListView();
+            if (e.Error != null)
+            {
+                NetworkExcept(e.Error);
+            }
+            else if (!e.Cancelled && (RecordedVideoUtilityMessageBox.MessageCode)e.Result != RecordedVideoUtilityMessageBox.MessageCode.None)
+            {
+                RecordedVideoUtilityMessageBox.ShowMessage(((App)Application.Current).MsgBoxEx, (RecordedVideoUtilityMessageBox.MessageCode)e.Result);
+            }
+        }
+
+        /// <summary>
+        /// mp4書き出しの実体。PCに保存された範囲内の動画ファイルのSPS/PPSとスライスを
+        /// デコード用lib（H264DecodeController.dll）のFileWriterに渡す
+        /// </summary>
+        private void ConvertMp4Worker(object sender, DoWorkEventArgs e)
+        {
+            BackgroundWorker worker = (BackgroundWorker)sender;
+            List<IndexData> indexDataList = (List<IndexData>)((object[])e.Argument)[0];
+            string dstPath = (string)((object[])e.Argument)[1];
+            byte[] startCode = new byte[] { 0x00, 0x00, 0x00, 0x01 };
+            e.Result = false;
+
+            if (!H264DecControl.LoadDecLib())
+            {
+                return;
+            }
+            try
+            {
+                if (!H264DecControl.DecodeInit(MP4_QUEUE_SIZE))
+                {
+                    return;
+                }
+                int sliceIndex = 0;
+                foreach (IndexData indexData in indexDataList)
+                {
+                    indexData.LocalIndexData.LoadImageList(worker);
+                    List<BaseMovieData.ImageId> imageList = indexData.LocalIndexData.ImageList;
+                    for (int i = 0; i < imageList.Count; i++)
+                    {
+                        if (worker.CancellationPending)
+                        {
+                            e.Cancel = true;
+                            return;
+                        }
+                        using (H264DataExtractor h264DataExtractor = new H264DataExtractor())
+                        {
+                            H264DataExtractorBase.Frame[] frames = null;
+                            byte[] sps = null;
+                            byte[] pps = null;
+                            if (!h264DataExtractor.AnalyzeMoov(File.ReadAllBytes(Path.Combine(indexData.LocalIndexData.DownloadFolderPath, LocalMovieData.GetFileName(imageList[i], false))))
+                                || !h264DataExtractor.GetVideoFrame(ref frames))
+                            {
+                                return;
+                            }
+                            h264DataExtractor.GetSPSPPS(ref sps, ref pps);
+                            if (sps == null || pps == null)
+                            {
+                                h264DataExtractor.GetSPSPPSOtherFormat(ref sps, ref pps);
+                            }
+                            byte[] spsPps = startCode.Concat(sps).Concat(startCode).Concat(pps).ToArray();
+                            H264DecControl.PutSPSPPSData_Rec(spsPps, spsPps.Length);
+                            foreach (H264DataExtractorBase.Frame frame in frames)
+                            {
+                                if (!H264DecControl.PutSliceData(frame.Data, sliceIndex++, frame.Data.Length, frame.IsKeyFrame))
+                                {
+                                    return;
+                                }
+                            }
+                        }
+                        worker.ReportProgress(i + 1, imageList.Count);
+                    }
+                }
+            }
+            finally
+            {
+                H264DecControl.DecodeTerm();
+                H264DecControl.FreeDecLib();
+            }
+            // 書き出し先はデコード用libが作成する
+            e.Result = File.Exists(dstPath);
+        }
+
+        /// <summary>
+        /// mp4書き出し完了時の処理
+        /// </summary>
+        private void ConvertMp4WorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            Control_ProgressControl_Progress.Visibility = Visibility.Collapsed;
+            if (e.Error != null || (!e.Cancelled && !(bool)e.Result))
+            {
+                RecordedVideoUtilityMessageBox.ShowMessage(((App)Application.Current).MsgBoxEx, RecordedVideoUtilityMessageBox.MessageCode.Error_File);
+            }
+        }
+
+        /// <summary>
+        /// バックグラウンド処理の進捗をプログレスに反映する。
+        /// 一覧取得は (-1, 取得件数)、それ以外は (処理済み数, 総数) で通知される
+        /// </summary>
+        private void BackgroundWorkerProgressChanged(object sender, ProgressChangedEventArgs e)
+        {
+            ProgressControl progress = (sender == bgWorker) ? Control_ProgressControl_Progress : Control_ProgressControl_DownloadAndDeleteProgress;
+            if (e.ProgressPercentage < 0)
+            {
+                progress.MovieCount += (int)e.UserState;
+                return;
+            }
+            progress.ProgressMaximum = (int)e.UserState;
+            progress.ProgressValue = e.ProgressPercentage;
         }
         #endregion
     }

@@ -53,7 +53,7 @@ namespace Selnevel.RecordedVideoUtility.Network
         /// <summary>
         /// データ種別変換テーブル（WVDATA）
         /// </summary>
-        private Dictionary<BaseMovieData.RecType, ExFileParameter.ExFileType> typeMapping =
+        internal Dictionary<BaseMovieData.RecType, ExFileParameter.ExFileType> typeMapping =
             new Dictionary<BaseMovieData.RecType, ExFileParameter.ExFileType>
             {
                 { BaseMovieData.RecType.OTHR, ExFileParameter.ExFileType.Other },//その他
