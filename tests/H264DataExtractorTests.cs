@@ -17,7 +17,7 @@ namespace Selnevel.Tests
         static byte[] U32(long v) { return new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }; }
         static byte[] U16(int v) { return new[] { (byte)(v >> 8), (byte)v }; }
         static byte[] Cat(params byte[][] parts) { return parts.SelectMany(p => p).ToArray(); }
-        static byte[] Box(string type, params byte[][] content)
+        internal static byte[] Box(string type, params byte[][] content)
         {
             byte[] body = Cat(content);
             return Cat(U32(body.Length + 8), Encoding.ASCII.GetBytes(type), body);

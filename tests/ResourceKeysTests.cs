@@ -60,5 +60,19 @@ namespace Selnevel.Tests
             }
             Assert.Empty(missing);
         }
+
+        // 004 (record.exe) のコードと xaml が名指しするキー、MessageCode 名と使用許諾の文言が App.xaml にあること
+        [Fact]
+        public void EveryKeyTheRecordedVideoProgramLooksUpIsDefined()
+        {
+            string part = Path.Combine(RepoRoot(), "004_SelnevelRecordedVideoUtility", "src");
+            var app = Keys(Path.Combine(part, "App.xaml"));
+            var keys = Directory.GetFiles(part, "*.*", SearchOption.AllDirectories)
+                .SelectMany(file => Regex.Matches(File.ReadAllText(file), @"FindResource\(\s*""(\w+)""\)|\{(?:Static|Dynamic)Resource (\w+)\}").Cast<Match>())
+                .Select(m => m.Groups[1].Value + m.Groups[2].Value)
+                .Concat(System.Enum.GetNames(typeof(Selnevel.RecordedVideoUtility.RecordedVideoUtilityMessageBox.MessageCode)).Skip(1))
+                .Concat(new[] { "Other_License" });
+            Assert.Empty(keys.Where(k => !app.Contains(k)).Distinct());
+        }
     }
 }

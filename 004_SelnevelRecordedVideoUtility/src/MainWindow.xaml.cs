@@ -747,13 +747,15 @@ namespace Selnevel.RecordedVideoUtility
         public void TryReconnecting()
         {
             App app = (App)Application.Current;
+            // 切れたセッションのロック解除は行わない
+            app.hasConnection = false;
             Disconnect();
             if (!app.hadTriedReconnecting && app.CameraCommunicator != null)
             {
                 app.hadTriedReconnecting = true;
+                // 再接続後の一覧更新が成功するまで hadTriedReconnecting は true のまま（失敗を繰り返さない）
                 if (Connect(false))
                 {
-                    app.hadTriedReconnecting = false;
                     return;
                 }
             }
@@ -805,6 +807,7 @@ namespace Selnevel.RecordedVideoUtility
                     NetworkExcept(e.Error);
                     return;
                 }
+                ((App)Application.Current).hadTriedReconnecting = false;
                 OverwriteCheckerManager.GetInstance().StartOverwriteChecker();
                 if ((RecordedVideoUtilityMessageBox.MessageCode)e.Result != RecordedVideoUtilityMessageBox.MessageCode.None)
                 {
@@ -877,8 +880,9 @@ namespace Selnevel.RecordedVideoUtility
                 List<TimeUnitObject> timeUnitList = new List<TimeUnitObject>();
                 foreach (string line in fileList)
                 {
+                    // 他の記録種別（IDの先頭文字が異なる）の行は含めない
                     string[] item = line.Split(' ');
-                    if (item.Length < 4 || item[1] != codec.ToString())
+                    if (item.Length < 4 || item[1] != codec.ToString() || !item[0].StartsWith(app.CameraCommunicator.typeMapping[recType].ToString()))
                     {
                         continue;
                     }

@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using Selnevel.Common.Tools;
+using Selnevel.RecordedVideoUtility;
+using Selnevel.RecordedVideoUtility.Data;
+using Selnevel.RecordedVideoUtility.Network;
+using Selnevel.RecordedVideoUtility.Network.WVData;
+using Selnevel.RecordedVideoUtility.Tool;
+using Selnevel.RecordedVideoUtility.Tool.Mov;
+using Xunit;
+using ErrorCode = Selnevel.RecordedVideoUtility.Network.WVHttp.Exmem.ErrorCode;
+using MessageCode = Selnevel.RecordedVideoUtility.RecordedVideoUtilityMessageBox.MessageCode;
+
+namespace Selnevel.Tests
+{
+    // The jobs of 004 (record.exe) against the camera stand-in. MainWindow, which joins them, is a WPF window and does
+    // not run under Mono, so each test makes the calls under it in the order MainWindow's member makes them
+    // (Connect, ReloadWorker, DownloadWorker, DeleteWorker, ConvertMp4Worker, BackgroundAckWorker_DoWork, Disconnect).
+    public class RecordedVideoJobTests : IDisposable
+    {
+        static readonly DateTime Nine = new DateTime(2024, 5, 1, 9, 0, 0);
+        readonly string host = Path.Combine(Path.GetTempPath(), "rvjobs-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(host)) Directory.Delete(host, true);
+        }
+
+        static CameraCommunicator Connect(CameraStandInFixture cam)
+        {
+            var communicator = new CameraCommunicator(cam.Connection);
+            Assert.Equal(ErrorCode.CODE_NORMAL, communicator.LockExMem());
+            return communicator;
+        }
+
+        [Fact]
+        public void ConnectChecksTheModelOpensASessionAndLocksTheCard()
+        {
+            using (var cam = CameraStandInFixture.Start("hwid=2D", "bc00=9"))
+            {
+                CameraCommunicator communicator = Connect(cam);
+                Assert.Equal(cam.Camera.Sessions.Single(), cam.Camera.LockedSession);
+                Assert.Equal("2D", communicator.GetHWID());
+                Assert.Equal(9.0, communicator.GetGMTOffset());
+                Assert.Equal(MessageCode.None, communicator.CheckSDCardStatus());
+
+                // a wrong password ends in 401, which MainWindow shows as Warning_CameraAuthentication
+                var wrong = cam.Connection;
+                wrong.Password = "wrong";
+                var error = Assert.Throws<WebException>(() => new CameraCommunicator(wrong).LockExMem());
+                Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)error.Response).StatusCode);
+            }
+        }
+
+        [Fact]
+        public void ConnectIsRefusedWhileAnotherClientHoldsTheLockAndForModelsWithoutTheTool()
+        {
+            using (var cam = CameraStandInFixture.Start("hwid=2D"))
+            {
+                Connect(cam);
+                Assert.Equal(ErrorCode.CODE_ERROR_204, new CameraCommunicator(cam.Connection).LockExMem());
+                cam.Camera.Settings["hwid"] = "0D";
+                Assert.Equal(ErrorCode.CODE_ERROR_HWID, new CameraCommunicator(cam.Connection).LockExMem());
+            }
+        }
+
+        [Fact]
+        public void ListUpdateGetsEachTypeForTheDateSpan()
+        {
+            using (var cam = CameraStandInFixture.Start("hwid=2D"))
+            {
+                cam.Camera.AddRecording("E0000000001", "JPEG", Nine.AddHours(-1), false, new byte[] { 1 });
+                cam.Camera.AddRecording("E0000000002", "JPEG", Nine.AddMinutes(30), false, new byte[] { 2 });
+                cam.Camera.AddRecording("M0000000003", "H264", Nine.AddMinutes(40), true, new byte[] { 3 });
+                cam.Camera.AddRecording("R0000000004", "JPEG", Nine.AddMinutes(50), false, new byte[] { 4 });
+                cam.Camera.AddRecording("E0000000005", "JPEG", Nine.AddHours(2), false, new byte[] { 5 });
+                CameraCommunicator communicator = Connect(cam);
+
+                var events = communicator.GetExFileList(new ExFileParameter { type = ExFileParameter.ExFileType.E, fromDate = Nine, toDate = Nine.AddHours(1) });
+                Assert.Equal(new[] { "E0000000002 JPEG 20240501093000 0" }, events);
+                var manual = communicator.GetExFileList(new ExFileParameter { type = ExFileParameter.ExFileType.M });
+                Assert.Equal(new[] { "M0000000003 H264 20240501094000 1" }, manual);
+
+                // the older models list the stream recordings through exmem.cgi
+                cam.Camera.Settings["hwid"] = "15";
+                Assert.False(UtilFunction.IsSuppotWvdataCamera(communicator.GetHWID()));
+                List<string> list;
+                Assert.Equal(ErrorCode.CODE_NORMAL, communicator.GetFileListExMem(out list, Nine, Nine.AddHours(1)));
+                Assert.Contains("R0000000004 JPEG 20240501095000 0", list);
+                Assert.DoesNotContain(list, line => line.StartsWith("E0000000005"));
+            }
+        }
+
+        [Fact]
+        public void DownloadWritesTwoRecordingsIntoTheHostFolderAndTheIndexMarksThemDownloaded()
+        {
+            using (var cam = CameraStandInFixture.Start("hwid=2D"))
+            {
+                byte[][] jpegs = { new byte[] { 0xFF, 0xD8, 1 }, new byte[] { 0xFF, 0xD8, 2 } };
+                cam.Camera.AddRecording("E0000000001", "JPEG", Nine.AddMinutes(10), false, jpegs[0]);
+                cam.Camera.AddRecording("E0000000002", "JPEG", Nine.AddMinutes(20), false, jpegs[1]);
+                CameraCommunicator communicator = Connect(cam);
+
+                var manager = new IndexManager();
+                var sd = new SDMoiveData { Codec = BaseMovieData.CodecType.JPEG, RecordType = BaseMovieData.RecType.EVNT };
+                sd.ImageList.Add(new BaseMovieData.ImageId("E0000000001", Nine.AddMinutes(10), 0));
+                sd.ImageList.Add(new BaseMovieData.ImageId("E0000000002", Nine.AddMinutes(20), 0));
+                manager.SetSDIndexData(sd);
+                var index = new IndexData { SDIndexData = sd, SDCardExist = true };
+                index.SetProperties();
+                manager.DataList.Add(index);
+
+                string folder = Path.Combine(host, UtilFunction.GetMoiveFolderName(index));
+                Directory.CreateDirectory(folder);
+                int written = 0;
+                List<byte[]> unused = null;
+                int count = 0;
+                var result = communicator.GetRecordFileData(index.RecordType, index.Codec, sd.ImageList.First().Date, sd.ImageList.Last().Date, sd.ImageList.First().ID,
+                    ref unused, data =>
+                    {
+                        BaseMovieData.ImageId image = sd.ImageList[written++];
+                        File.WriteAllBytes(Path.Combine(folder, UtilFunction.DateTimeToString(image.Date, "yyyyMMdd-HHmmss-") + image.ID + ".jpg"), data);
+                    }, ref count);
+                Assert.Equal(CameraCommunicator.GetRecordFileDataResult.Success, result);
+                Assert.Equal(2, count);
+                Assert.Equal(jpegs[1], File.ReadAllBytes(Path.Combine(folder, "20240501-092000-E0000000002.jpg")));
+                Assert.All(Directory.GetFiles(folder), file => Assert.Matches(UtilFunction.GetFileNameRegex("jpg"), Path.GetFileName(file)));
+
+                index.LocalExist = IndexData.DownloadedType.COMPLETE;
+                Assert.Equal(MessageCode.None, manager.SaveIndex(host));
+                var reloaded = new IndexManager();
+                Assert.True(reloaded.LoadIndex(host));
+                Assert.Equal(IndexData.DownloadedType.COMPLETE, reloaded.DataList.Single().LocalExist);
+            }
+        }
+
+        [Fact]
+        public void DeleteRemovesTheRecordingFromTheCardUnlessTheCardIsWriteProtected()
+        {
+            using (var cam = CameraStandInFixture.Start("hwid=2D"))
+            {
+                cam.Camera.AddRecording("E0000000001", "JPEG", Nine, false, new byte[] { 1 });
+                cam.Camera.AddRecording("E0000000002", "JPEG", Nine.AddMinutes(1), false, new byte[] { 2 });
+                CameraCommunicator communicator = Connect(cam);
+                var events = new ExFileParameter { type = ExFileParameter.ExFileType.E };
+
+                Assert.Equal(MessageCode.None, communicator.CheckSDCardStatus(true));
+                Assert.True(communicator.DeleteFile(BaseMovieData.RecType.EVNT, "E0000000001"));
+                Assert.Equal(new[] { "E0000000002 JPEG 20240501090100 0" }, communicator.GetExFileList(events));
+
+                cam.Camera.Card["wp"] = "1";
+                Assert.Equal(MessageCode.Warning_WriteProtectionOnSD, communicator.CheckSDCardStatus(true));
+            }
+        }
+
+        [Fact]
+        public void Mp4ExportStopsAtTheDecoderStandIn()
+        {
+            using (var cam = CameraStandInFixture.Start("hwid=2D"))
+            {
+                byte[] avcC = { 1, 0x42, 0, 0x1E, 0xFF, 0xE1, 0, 5, 0x67, 0x42, 0x00, 0x1E, 0xAB, 1, 0, 4, 0x68, 0xCE, 0x3C, 0x80 };
+                byte[] slice = { 0, 0, 0, 4, 0x65, 0x88, 0x84, 0x00 };
+                cam.Camera.AddRecording("E0000000001", "H264", Nine, false, H264DataExtractorTests.Movie("avc1", H264DataExtractorTests.Box("avcC", avcC), 0, 90000, 3000, new[] { slice }, 1));
+                CameraCommunicator communicator = Connect(cam);
+
+                // what ConvertMp4Worker hands the FileWriter: the SPS/PPS and the slices of the movie file
+                byte[] movie = null;
+                Assert.Equal(CameraCommunicator.GetRecordFileDataResult.Success, communicator.GetRecordFileData(BaseMovieData.RecType.EVNT, BaseMovieData.CodecType.H264, "E0000000001", ref movie));
+                using (var extractor = new H264DataExtractor())
+                {
+                    H264DataExtractorBase.Frame[] frames = null;
+                    byte[] sps = null, pps = null;
+                    Assert.True(extractor.AnalyzeMoov(movie) && extractor.GetVideoFrame(ref frames));
+                    extractor.GetSPSPPS(ref sps, ref pps);
+                    Assert.Equal(new byte[] { 0x67, 0x42, 0x00, 0x1E, 0xAB }, sps);
+                    Assert.True(frames.Single().IsKeyFrame);
+                }
+
+                // the decoder library is outside code; its stand-in (or its absence) refuses, so no MP4 is written
+                bool loaded;
+                try
+                {
+                    loaded = H264DecControl.LoadDecLib();
+                }
+                catch (DllNotFoundException)
+                {
+                    loaded = false;
+                }
+                Assert.False(loaded);
+            }
+        }
+
+        [Fact]
+        public void KeepAliveIsAckedUntilTheCameraDropsTheSession()
+        {
+            using (var cam = CameraStandInFixture.Start("hwid=2D"))
+            {
+                CameraCommunicator communicator = Connect(cam);
+                Assert.True(communicator.SendAck());
+                cam.Camera.Sessions.Clear();
+                Assert.False(communicator.SendAck());
+            }
+        }
+
+        [Fact]
+        public void DisconnectUnlocksTheCardAndClosesTheSession()
+        {
+            using (var cam = CameraStandInFixture.Start("hwid=2D"))
+            {
+                Connect(cam).UnlockExMem();
+                Assert.Null(cam.Camera.LockedSession);
+                Assert.Empty(cam.Camera.Sessions);
+                Connect(cam);
+            }
+        }
+    }
+}
