@@ -700,7 +700,8 @@ namespace Selnevel.RecordedVideoUtility
             }
             catch (Exception exception)
             {
-                app.hasConnection = false;
+                // ロック済みなら解除する
+                Disconnect();
                 if (isStartUp)
                 {
                     NetworkExcept_StartUp(exception);

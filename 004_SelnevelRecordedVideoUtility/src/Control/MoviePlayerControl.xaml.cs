@@ -647,7 +647,6 @@ namespace Selnevel.RecordedVideoUtility.Control
                 bitmap.EndInit();
                 bitmap.Freeze();
                 this.Control_Image_Movie.Source = bitmap;
-                this.Control_Image_Movie.ToolTip = id;
                 if (this.ImageUpdated != null)
                 {
                     this.ImageUpdated();
