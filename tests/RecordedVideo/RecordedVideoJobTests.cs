@@ -18,7 +18,8 @@ namespace Selnevel.Tests
 {
     // The jobs of 004 (record.exe) against the camera stand-in. MainWindow, which joins them, is a WPF window and does
     // not run under Mono, so each test makes the calls under it in the order MainWindow's member makes them
-    // (Connect, ReloadWorker, DownloadWorker, DeleteWorker, ConvertMp4Worker, BackgroundAckWorker_DoWork, Disconnect).
+    // (Connect, DownloadWorker, DeleteWorker, ConvertMp4Worker, BackgroundAckWorker_DoWork, Disconnect). The list update
+    // (ReloadWorker), the unsupported model and the write-protection refusal of DeleteWorker are in CameraCommunicatorTests.
     public class RecordedVideoJobTests : IDisposable
     {
         static readonly DateTime Nine = new DateTime(2024, 5, 1, 9, 0, 0);
@@ -56,41 +57,12 @@ namespace Selnevel.Tests
         }
 
         [Fact]
-        public void ConnectIsRefusedWhileAnotherClientHoldsTheLockAndForModelsWithoutTheTool()
+        public void ConnectIsRefusedWhileAnotherClientHoldsTheLock()
         {
             using (var cam = CameraStandInFixture.Start("hwid=2D"))
             {
                 Connect(cam);
                 Assert.Equal(ErrorCode.CODE_ERROR_204, new CameraCommunicator(cam.Connection).LockExMem());
-                cam.Camera.Settings["hwid"] = "0D";
-                Assert.Equal(ErrorCode.CODE_ERROR_HWID, new CameraCommunicator(cam.Connection).LockExMem());
-            }
-        }
-
-        [Fact]
-        public void ListUpdateGetsEachTypeForTheDateSpan()
-        {
-            using (var cam = CameraStandInFixture.Start("hwid=2D"))
-            {
-                cam.Camera.AddRecording("E0000000001", "JPEG", Nine.AddHours(-1), false, new byte[] { 1 });
-                cam.Camera.AddRecording("E0000000002", "JPEG", Nine.AddMinutes(30), false, new byte[] { 2 });
-                cam.Camera.AddRecording("M0000000003", "H264", Nine.AddMinutes(40), true, new byte[] { 3 });
-                cam.Camera.AddRecording("R0000000004", "JPEG", Nine.AddMinutes(50), false, new byte[] { 4 });
-                cam.Camera.AddRecording("E0000000005", "JPEG", Nine.AddHours(2), false, new byte[] { 5 });
-                CameraCommunicator communicator = Connect(cam);
-
-                var events = communicator.GetExFileList(new ExFileParameter { type = ExFileParameter.ExFileType.E, fromDate = Nine, toDate = Nine.AddHours(1) });
-                Assert.Equal(new[] { "E0000000002 JPEG 20240501093000 0" }, events);
-                var manual = communicator.GetExFileList(new ExFileParameter { type = ExFileParameter.ExFileType.M });
-                Assert.Equal(new[] { "M0000000003 H264 20240501094000 1" }, manual);
-
-                // the older models list the stream recordings through exmem.cgi
-                cam.Camera.Settings["hwid"] = "15";
-                Assert.False(UtilFunction.IsSuppotWvdataCamera(communicator.GetHWID()));
-                List<string> list;
-                Assert.Equal(ErrorCode.CODE_NORMAL, communicator.GetFileListExMem(out list, Nine, Nine.AddHours(1)));
-                Assert.Contains("R0000000004 JPEG 20240501095000 0", list);
-                Assert.DoesNotContain(list, line => line.StartsWith("E0000000005"));
             }
         }
 
@@ -138,7 +110,7 @@ namespace Selnevel.Tests
         }
 
         [Fact]
-        public void DeleteRemovesTheRecordingFromTheCardUnlessTheCardIsWriteProtected()
+        public void DeleteRemovesTheRecordingFromTheCard()
         {
             using (var cam = CameraStandInFixture.Start("hwid=2D"))
             {
@@ -150,9 +122,6 @@ namespace Selnevel.Tests
                 Assert.Equal(MessageCode.None, communicator.CheckSDCardStatus(true));
                 Assert.True(communicator.DeleteFile(BaseMovieData.RecType.EVNT, "E0000000001"));
                 Assert.Equal(new[] { "E0000000002 JPEG 20240501090100 0" }, communicator.GetExFileList(events));
-
-                cam.Camera.Card["wp"] = "1";
-                Assert.Equal(MessageCode.Warning_WriteProtectionOnSD, communicator.CheckSDCardStatus(true));
             }
         }
 
@@ -179,17 +148,8 @@ namespace Selnevel.Tests
                     Assert.True(frames.Single().IsKeyFrame);
                 }
 
-                // the decoder library is outside code; its stand-in (or its absence) refuses, so no MP4 is written
-                bool loaded;
-                try
-                {
-                    loaded = H264DecControl.LoadDecLib();
-                }
-                catch (DllNotFoundException)
-                {
-                    loaded = false;
-                }
-                Assert.False(loaded);
+                // the decoder library is outside code; its stand-in (stubs/native) refuses, so no MP4 is written
+                Assert.False(H264DecControl.LoadDecLib());
             }
         }
 
