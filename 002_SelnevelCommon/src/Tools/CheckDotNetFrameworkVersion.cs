@@ -8,9 +8,13 @@ namespace Selnevel.Common.Tools
     {
         private const string NDP_V35_KEY = @"SOFTWARE\Microsoft\NET Framework Setup\NDP\v3.5";
 
-        // .NET Framework 3.5 SP1 以降がインストールされているか
+        // .NET Framework 3.5 SP1 以降がインストールされているか (CLR 4 以降で動作中ならそれ以降の版がある)
         public static bool IsInstalled3_5SP1Later()
         {
+            if (CLRInfo.GetRuntimeMajorVersion() >= 4)
+            {
+                return true;
+            }
             try
             {
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(NDP_V35_KEY))
