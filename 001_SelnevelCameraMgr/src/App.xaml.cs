@@ -15,7 +15,6 @@ using Selnevel.CameraMgrProc.Utilities;
 using Selnevel.CameraMgrProc.Utilities.Log;
 using Selnevel.Common.Tools;
 using CommonUtil = Selnevel.CameraMgrProc.Utilities.Utils;
-using Selnevel.CameraMgrProc.CameraMgrProc.Common;
 
 namespace Selnevel.CameraMgr
 {
@@ -86,7 +85,7 @@ namespace Selnevel.CameraMgr
 
                 MessageBox.Show(message, title, button, icon);
 
-                Log.PutLog(Log.LogLevel.Error, (int)ApplicationLogArea.OTHER, "END", string.Empty, "========= Not Installed .NET Framework 3.5. =========");
+                Log.PutLog(Log.LogLevel.ERROR, (int)ApplicationLogArea.OTHER, "END", string.Empty, "========= Not Installed .NET Framework 3.5. =========");
                 ((App)Application.Current).Shutdown();
                 return;
             }
@@ -161,23 +160,23 @@ namespace Selnevel.CameraMgr
                 new ResourceDictionary() { Source = new Uri("pack://application:,,,/CCMTCommon;component/CommonResources.xaml", UriKind.Absolute) });
 
             // 起動をログに出力
-            Log.PutLog(Log.LogLevel.Info, (int)ApplicationLogArea.OTHER, "START", string.Empty, "========= CameraManagementTool Start. =========");
+            Log.PutLog(Log.LogLevel.INFO, (int)ApplicationLogArea.OTHER, "START", string.Empty, "========= CameraManagementTool Start. =========");
 
             // バージョン情報をログに出力
             var fileVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
-            Log.PutLog(Log.LogLevel.Info, (int)ApplicationLogArea.OTHER, "START", string.Empty, "------- Ver. " + fileVersion.ProductVersion + " -------");
+            Log.PutLog(Log.LogLevel.INFO, (int)ApplicationLogArea.OTHER, "START", string.Empty, "------- Ver. " + fileVersion.ProductVersion + " -------");
 
             // OS/.NetFrameworkのバージョン情報をログに出力
-            Log.PutLog(Log.LogLevel.Info, (int)ApplicationLogArea.OTHER, "START", string.Empty, "------- PC Information -------");
+            Log.PutLog(Log.LogLevel.INFO, (int)ApplicationLogArea.OTHER, "START", string.Empty, "------- PC Information -------");
             string osVerInfo = ((App)Application.Current).MgrProc.GetOSVersion();
             string netFwVer = CLRInfo.GetRuntimeMajorVersion() < 4 ? "3.5" : "4.5";
-            Log.PutLog(Log.LogLevel.Info, (int)ApplicationLogArea.OTHER, "START", string.Empty,
+            Log.PutLog(Log.LogLevel.INFO, (int)ApplicationLogArea.OTHER, "START", string.Empty,
                               osVerInfo + " : .NET Framework " + netFwVer);
 
             // HDD・CPU情報をログに出力
             ((App)Application.Current).MgrProc.GetPCInfo();
 
-            Log.PutLog(Log.LogLevel.Info, (int)ApplicationLogArea.OTHER, "START", string.Empty, "------------------------------");
+            Log.PutLog(Log.LogLevel.INFO, (int)ApplicationLogArea.OTHER, "START", string.Empty, "------------------------------");
 
             // コマンドライン引数のチェック
             foreach (string arg in Environment.GetCommandLineArgs())
@@ -224,7 +223,7 @@ namespace Selnevel.CameraMgr
                 pInfo.CreateNoWindow = true;    // コンソール窓を開かない
                 pInfo.UseShellExecute = false;  // シェル経由で実行しない
                 Process p = Process.Start(pInfo);
-                Log.PutLog(Log.LogLevel.Info, (int)ApplicationLogArea.OTHER, "TOOL", string.Empty, "AutoIPConnector Start.");
+                Log.PutLog(Log.LogLevel.INFO, (int)ApplicationLogArea.OTHER, "TOOL", string.Empty, "AutoIPConnector Start.");
             }
         }
 
@@ -241,7 +240,7 @@ namespace Selnevel.CameraMgr
             ExclusiveStartControl.End();
 
             // 終了をログに出力
-            Log.PutLog(Log.LogLevel.Info, (int)ApplicationLogArea.OTHER, "END", string.Empty, "========= CameraManagementTool End. =========");
+            Log.PutLog(Log.LogLevel.INFO, (int)ApplicationLogArea.OTHER, "END", string.Empty, "========= CameraManagementTool End. =========");
         }
 
         /// <summary>
@@ -268,12 +267,12 @@ namespace Selnevel.CameraMgr
             if (e.Exception is OutOfMemoryException)
             {
                 // メモリ不足系
-                CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrProc.Utilities.Msg.CameraMgrMessageBox.MessageCode.P1_Error_OutOfMemory, false);
+                CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrProc.Utilities.Msg.CameraMgrMessageBox.MessageCode.Error_OutOfMemory, false);
             }
             else
             {
                 // 予期しないエラー
-                CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrProc.Utilities.Msg.CameraMgrMessageBox.MessageCode.P1_Error_UnExpectedError, false);
+                CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrProc.Utilities.Msg.CameraMgrMessageBox.MessageCode.Error_Other, false);
             }
 
             // アプリケーションのシャットダウン

@@ -655,7 +655,7 @@ namespace Selnevel.CameraMgr.CameraListCtrl.View
             }
             catch (Exception ex)
             {
-                Log.PutLog(Log.LogLevel.Error, 0, "COM", string.Empty, string.Format("SaveRecentFilteringToRegistry Exception!! {0}", ex.Message));
+                Log.PutLog(Log.LogLevel.ERROR, 0, "COM", string.Empty, string.Format("SaveRecentFilteringToRegistry Exception!! {0}", ex.Message));
             }
         }
         #endregion

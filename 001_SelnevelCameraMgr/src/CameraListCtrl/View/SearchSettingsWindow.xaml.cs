@@ -287,16 +287,16 @@ namespace Selnevel.CameraMgr.CameraListCtrl.View
             if (Control_ListView_AdminUser.Items.Count == 0)
             {
                 UserListValues item = new UserListValues();
-                item.UserID = CommonUserID.root;
+                item.UserID = CommonUserID.User1;
                 item.UserName = "root";
                 item.PasswordOriginal = string.Empty;
                 item.IsDefaultUser = true;
                 Control_ListView_AdminUser.Items.Add(item);
 
                 tempPriorityValues.Clear();
-                tempPriorityValues.Add(new List<object> { CommonUserID.root, true });
-                tempPriorityValues.Add(new List<object> { CommonUserID.user1, false });
-                tempPriorityValues.Add(new List<object> { CommonUserID.user2, false });
+                tempPriorityValues.Add(new List<object> { CommonUserID.User1, true });
+                tempPriorityValues.Add(new List<object> { CommonUserID.User2, false });
+                tempPriorityValues.Add(new List<object> { CommonUserID.User3, false });
             }
 
             //選択状態初期化
@@ -454,7 +454,7 @@ namespace Selnevel.CameraMgr.CameraListCtrl.View
             this.Control_Button_Up.IsEnabled = false;
 
             //ユーザ追加ボタン
-            if (this.Control_ListView_AdminUser.Items.Count < (int)CommonUserID.num)
+            if (this.Control_ListView_AdminUser.Items.Count < this.TempCommonUsers.Count)
             {
                 this.Control_Button_AddUser.IsEnabled = true;
             }
@@ -467,12 +467,12 @@ namespace Selnevel.CameraMgr.CameraListCtrl.View
             if (this.Control_ListView_AdminUser.Items.Count > 1)
             {
                 //先頭
-                if (this.Control_ListView_AdminUser.SelectedIndex == (int)CommonUserID.root)
+                if (this.Control_ListView_AdminUser.SelectedIndex == (int)CommonUserID.User1)
                 {
                     this.Control_Button_Down.IsEnabled = true;
                 }
                 //中間
-                else if (this.Control_ListView_AdminUser.SelectedIndex > (int)CommonUserID.root &&
+                else if (this.Control_ListView_AdminUser.SelectedIndex > (int)CommonUserID.User1 &&
                          this.Control_ListView_AdminUser.SelectedIndex < this.Control_ListView_AdminUser.Items.Count - 1)
                 {
                     this.Control_Button_Up.IsEnabled = true;
@@ -580,7 +580,7 @@ namespace Selnevel.CameraMgr.CameraListCtrl.View
             //存在の有無にかかわらず削除要求されているものの入力があるか、存在情報があれば確認ダイアログ対象
             if (!string.IsNullOrEmpty(selectItem.UserName) || !string.IsNullOrEmpty(selectItem.PasswordNew))
             {
-                if (Selnevel.CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Win0031_MessageText, false)
+                if (Selnevel.CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Information_ConfirmRemoveUser, false)
                     != MessageBoxResult.Yes)
                 {
                     return;
@@ -841,7 +841,7 @@ namespace Selnevel.CameraMgr.CameraListCtrl.View
                     {
                         //入力値有りエラーならユーザリストを選択状態に
                         this.Control_ListView_AdminUser.SelectedItem = item;
-                        return CameraMgrMessageBox.MessageCode.Msg0004_IllegalCharacterUserName;
+                        return CameraMgrMessageBox.MessageCode.Warning_InvalidUser;
                     }
                 }
 
@@ -851,7 +851,7 @@ namespace Selnevel.CameraMgr.CameraListCtrl.View
                 if (users.Count(x => x == username) > 1)
                 {
                     this.Control_ListView_AdminUser.SelectedItem = item;
-                    return CameraMgrMessageBox.MessageCode.Msg0005_IllegalCharacterDirectoryName;
+                    return CameraMgrMessageBox.MessageCode.Warning_DuplicateUser;
                 }
 
                 //ユーザ名Default以外は
@@ -863,7 +863,7 @@ namespace Selnevel.CameraMgr.CameraListCtrl.View
                     {
                         //入力値有りエラーならユーザリストを選択状態に
                         this.Control_ListView_AdminUser.SelectedItem = item;
-                        return CameraMgrMessageBox.MessageCode.Msg0016_IllegalCharacterPassword;
+                        return CameraMgrMessageBox.MessageCode.Warning_InvalidPassword_From1to32;
                     }
                 }
             }

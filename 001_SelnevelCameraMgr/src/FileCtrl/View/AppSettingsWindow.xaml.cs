@@ -130,12 +130,12 @@ namespace Selnevel.CameraMgr.FileCtrl.View
             if (CameraMgrMessageBox.MessageCode.None != msgCode)
             {
                 String strMessageVal = String.Empty;
-                if (CameraMgrMessageBox.MessageCode.Msg_ERR_30 == msgCode)  // 設定ファイルエラーメッセージ時
+                if (CameraMgrMessageBox.MessageCode.Warning_CameraListFile_Invalid == msgCode)  // 設定ファイルエラーメッセージ時
                 {
                     // 指定された場所にアクセスする権限がありません。カメラリスト ファイルの場所を確認して、ファイルに対する書き込み権限があることを確認してください。
                     strMessageVal = this.CameraListFilePath;
                 }
-                else if(CameraMgrMessageBox.MessageCode.Msg_ERR_20 == msgCode)  // 作業用フォルダエラーメッセージ時
+                else if(CameraMgrMessageBox.MessageCode.Warning_WorkFolderSettingFailed == msgCode)  // 作業用フォルダエラーメッセージ時
                 {
                     // 保存先フォルダにアクセスできません。このフォルダは別プロセスですでに使用されています。
                     strMessageVal = this.PreservationDirPath;
@@ -186,7 +186,7 @@ namespace Selnevel.CameraMgr.FileCtrl.View
             this.PreservationDirPath = this.Control_TextBox_WorkFolder.Text;
             if (this.IsUseCameraListFile && String.IsNullOrEmpty(this.CameraListFilePath))
             {
-                return CameraMgrMessageBox.MessageCode.Msg_ERR_29;
+                return CameraMgrMessageBox.MessageCode.Warning_CameraListFile_notInput;
             }
             #region File setting check
             try
@@ -196,17 +196,17 @@ namespace Selnevel.CameraMgr.FileCtrl.View
                     // ドライブ文字列がない場合はエラー
                     if (String.IsNullOrEmpty(Path.GetPathRoot(this.CameraListFilePath)))
                     {
-                        return CameraMgrMessageBox.MessageCode.Msg_ERR_30;
+                        return CameraMgrMessageBox.MessageCode.Warning_CameraListFile_Invalid;
                     }
                     if (!FileDlg.IsValidFolder(this.CameraListFilePath))
                     {
-                        return CameraMgrMessageBox.MessageCode.Msg_ERR_30;
+                        return CameraMgrMessageBox.MessageCode.Warning_CameraListFile_Invalid;
                     }
                 }
             }
             catch
             {
-                return CameraMgrMessageBox.MessageCode.Msg_ERR_30;
+                return CameraMgrMessageBox.MessageCode.Warning_CameraListFile_Invalid;
             }
             #endregion
 
@@ -217,17 +217,17 @@ namespace Selnevel.CameraMgr.FileCtrl.View
                 {
                     if (!Directory.Exists(this.PreservationDirPath))
                     {
-                        return CameraMgrMessageBox.MessageCode.Msg_ERR_20;
+                        return CameraMgrMessageBox.MessageCode.Warning_WorkFolderSettingFailed;
                     }
                     if (!FileDlg.IsValidFolder(this.PreservationDirPath))
                     {
-                        return CameraMgrMessageBox.MessageCode.Msg_ERR_20;
+                        return CameraMgrMessageBox.MessageCode.Warning_WorkFolderSettingFailed;
                     }
                 }
             }
             catch
             {
-                return CameraMgrMessageBox.MessageCode.Msg_ERR_20;
+                return CameraMgrMessageBox.MessageCode.Warning_WorkFolderSettingFailed;
             }
             #endregion
             return CameraMgrMessageBox.MessageCode.None;
@@ -287,13 +287,13 @@ namespace Selnevel.CameraMgr.FileCtrl.View
                 cameraFileDialog.FileName = string.IsNullOrEmpty(initialPath) ? "CCMT_CameraList.csv" : Path.GetFileName(initialPath);
                 cameraFileDialog.OverwritePrompt = false;
                 cameraFileDialog.Ext = ".csv";
-                cameraFileDialog.MsgCode = CameraMgrMessageBox.MessageCode.Other_FileDialog_SaveFile;
+                cameraFileDialog.MsgCode = CameraMgrMessageBox.MessageCode.Error_Save_Path_TooLong;
                 cameraFileDialog.ParentWindow = this;
             }
             catch
             {
                 cameraFileDialog = null;
-                CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Msg_ERR_30, this.Control_TextBox_Filepath.Text, false);
+                CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_CameraListFile_Invalid, this.Control_TextBox_Filepath.Text, false);
                 return;
             }
 
@@ -306,7 +306,7 @@ namespace Selnevel.CameraMgr.FileCtrl.View
             catch
             {
                 cameraFileDialog = null;
-                CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Msg_ERR_30, this.Control_TextBox_Filepath.Text, false);
+                CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_CameraListFile_Invalid, this.Control_TextBox_Filepath.Text, false);
                 return;
             }
 
@@ -340,7 +340,7 @@ namespace Selnevel.CameraMgr.FileCtrl.View
             catch
             {
                 cameraFolderDlg = null;
-                CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Msg_ERR_20, this.PreservationDirPath, false);
+                CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_WorkFolderSettingFailed, this.PreservationDirPath, false);
                 return;
             }
 
@@ -382,7 +382,7 @@ namespace Selnevel.CameraMgr.FileCtrl.View
                 // ' フォルダへアクセスできる事をこの時点で手間明確にして置きたいので、以下処理を使います。
                 if (!isCreateDirectory || !Directory.Exists(this.PreservationDirPath))
                 {
-                    CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Msg_ERR_20, this.PreservationDirPath, false);
+                    CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_WorkFolderSettingFailed, this.PreservationDirPath, false);
                     // ' プロセス終了前にフォルダ取得一時退避からフォルダエントリへ復旧。
                     this.PreservationDirPath = selExistDir;
                     return;

@@ -102,7 +102,7 @@ namespace Selnevel.CameraMgr.FileCtrl.View
             if (Control_ListView_AdminUser.Items.Count == 0)
             {
                 UserListValues values = new UserListValues();
-                values.UserID = CommonUserID.ID1;
+                values.UserID = CommonUserID.User1;
                 values.UserName = "root";
                 values.PasswordOriginal = string.Empty;
                 values.IsDefaultUser = true;
@@ -112,19 +112,19 @@ namespace Selnevel.CameraMgr.FileCtrl.View
                 tempPriorityValues.Clear();
                 tempPriorityValues.Add(new List<object>()
                     {
-                        CommonUserID.ID1,
+                        CommonUserID.User1,
                         true
                     }
                 );
                 tempPriorityValues.Add(new List<object>()
                     {
-                        CommonUserID.ID2,
+                        CommonUserID.User2,
                         false
                      }
                 );
                 tempPriorityValues.Add(new List<object>()
                     {
-                        CommonUserID.ID3,
+                        CommonUserID.User3,
                         false
                      }
                 );
@@ -141,7 +141,7 @@ namespace Selnevel.CameraMgr.FileCtrl.View
         private void Control_Button_ConnectionInfoSettingOK_Click(object sender, RoutedEventArgs e)
         {
             MessageCode msg = IsValidUsers();
-            if (msg != MessageCode.noerr)
+            if (msg != MessageCode.None)
             {
                 CameraMgrProc.CameraMgrProc.MessageBox.Show(msg, false);
                 return;
@@ -339,7 +339,7 @@ namespace Selnevel.CameraMgr.FileCtrl.View
 
             if (!string.IsNullOrEmpty(item.UserName) || !string.IsNullOrEmpty(item.PasswordNew))
             {
-                if (CameraMgrProc.CameraMgrProc.MessageBox.Show(MessageCode.ngAdminPassExists, false) != System.Windows.MessageBoxResult.Yes)
+                if (CameraMgrProc.CameraMgrProc.MessageBox.Show(MessageCode.Information_ConfirmRemoveUser, false) != System.Windows.MessageBoxResult.Yes)
                 {
                     return;
                 }
@@ -573,7 +573,7 @@ namespace Selnevel.CameraMgr.FileCtrl.View
                     {
                         Control_ListView_AdminUser.SelectedItem = users;
 
-                        return MessageCode.ngUsernameInvalid;
+                        return MessageCode.Warning_InvalidUser;
                     }
                 }
 
@@ -582,7 +582,7 @@ namespace Selnevel.CameraMgr.FileCtrl.View
                 {
                     Control_ListView_AdminUser.SelectedItem = users;
 
-                    return MessageCode.ngUsernameNotUnique;
+                    return MessageCode.Warning_DuplicateUser;
                 }
 
                 if (users.IsDefaultUser == false)
@@ -591,12 +591,12 @@ namespace Selnevel.CameraMgr.FileCtrl.View
                     {
                         Control_ListView_AdminUser.SelectedItem = users;
 
-                        return MessageCode.ngPasswordInvalidShort;
+                        return MessageCode.Warning_InvalidPassword_From1to32;
                     }
                 }
             }
 
-            return MessageCode.noerr;
+            return MessageCode.None;
         }
     }
 

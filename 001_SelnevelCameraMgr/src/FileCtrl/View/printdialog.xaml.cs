@@ -79,7 +79,7 @@ namespace Selnevel.CameraMgr.FileCtrl.View
                 saveFileDlg.Filter = Utils.GetResourceString("Other_FileDialog_Filter");
                 saveFileDlg.Ext = ".csv";
 
-                saveFileDlg.MsgCode = CameraMgrMessageBox.MessageCode.CCMTW0045;
+                saveFileDlg.MsgCode = CameraMgrMessageBox.MessageCode.Error_SaveCameraListFileFailed;
                 saveFileDlg.ParentWindow = this;
                 saveFileDlg.OverwritePrompt = true;
                 string InitialDirectory = string.IsNullOrEmpty(this.OutputFileName) ? AppData.PreservationDirPath : Path.GetDirectoryName(this.OutputFileName);
@@ -96,7 +96,7 @@ namespace Selnevel.CameraMgr.FileCtrl.View
                     if (FileDlg.IsValidFolder(this.OutputFileName) == false)
                     {
                         // エラーメッセージを表示してリターン
-                        CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.CCMTW0045, false);
+                        CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_SaveCameraListFileFailed, false);
                         return;
                     }
                 }
@@ -108,7 +108,7 @@ namespace Selnevel.CameraMgr.FileCtrl.View
             catch
             {
                 // エラーメッセージを表示してリターン
-                CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.CCMTW0045, false);
+                CameraMgrProc.CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Error_SaveCameraListFileFailed, false);
                 return;
             }
             finally

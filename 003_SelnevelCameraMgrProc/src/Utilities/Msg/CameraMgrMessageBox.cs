@@ -87,6 +87,7 @@ namespace Selnevel.CameraMgrProc.Utilities.Msg
             Warning_InvalidEncryptionPassword,      // The password is incorrect
             Warning_InvalidPassword_From8to31,      // The password does not satisfy the length requirements(from 8 to 31)
             Warning_InvalidPassword_LessThan8,      // The password does not satisfy the length requirements(less than 8)
+            Warning_InvalidPassword_From1to32,      // The password does not satisfy the length requirements(from 1 to 32)
             Warning_IpRangeTooWide,                 // IP address range exceeds 65536.
 
             /// <summary>
