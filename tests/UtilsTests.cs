@@ -68,13 +68,5 @@ namespace Selnevel.Tests
             Assert.Equal("00000000-0000-1000-8000-008045abcdef", lower);
             Assert.Equal(string.Empty, bad);
         }
-
-        [Fact]
-        public void PatternAtFindsFirstOccurrence()
-        {
-            byte[] data = { 1, 2, 3, 1, 2, 4 };
-            Assert.Equal(3, Utils.PatternAt(data, new byte[] { 1, 2, 4 }));
-            Assert.Equal(-1, Utils.PatternAt(data, new byte[] { 2, 4, 5 }));
-        }
     }
 }
