@@ -1,6 +1,5 @@
-// Camera-manager jobs (003) through the parts of 003 that run without WPF. The camera objects themselves
-// (CameraFactory → CameraBase + HWID_* series) cannot be made under Mono: CameraData holds a PresentationCore
-// ImageSource (Thumbnail) and CameraBase.Connect() builds `new ConnectionData()` (PresentationFramework).
+// Camera-manager jobs (003) through the parts of 003 that need no camera object; the jobs of the camera objects
+// (CameraFactory → CameraBase + HWID_* series) are in CameraJobTests.
 using System;
 using System.Collections.Generic;
 using System.Threading;

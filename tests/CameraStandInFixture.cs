@@ -3,6 +3,10 @@
 // to the test through Camera.
 using System;
 using System.IO;
+using System.Net;
+using System.Xml;
+using Selnevel.CameraMgrProc.Camera.Base;
+using Selnevel.CameraMgrProc.CameraConfiguration.Tools;
 using Selnevel.Common.NetWork;
 using Selnevel.Stubs;
 
@@ -18,6 +22,8 @@ namespace Selnevel.Tests
         /// <summary>Starts a camera whose settings are the given "id=value" lines.</summary>
         public static CameraStandInFixture Start(params string[] settings)
         {
+            // as the camera manager sets it at start (001 App): more HTTP connections to one camera than the default 2
+            ServicePointManager.DefaultConnectionLimit = 16;
             string folder = Path.Combine(Path.GetTempPath(), "camera-standin-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             File.WriteAllLines(Path.Combine(folder, "settings.txt"), settings);
@@ -30,6 +36,35 @@ namespace Selnevel.Tests
         public ConnectionData Connection
         {
             get { return new ConnectionData((ConnectionData)null) { HostName = Camera.HostName, UserName = User, Password = Password }; }
+        }
+
+        /// <summary>The admin items of a camera model, in the program's setting-template form (the per-model templates
+        /// that CameraFactory loads from xml\ are not in the tree): network, administrator, camera name.</summary>
+        public const string AdminTemplate = "<DeviceSettingFile version=\"3.0.0\"><Setting name=\"Network\">"
+            + "<Admin value=\"\" id=\"ca02\"><Data type=\"inaddr\" attribute=\"RW---\"/></Admin>"
+            + "<Admin value=\"\" id=\"ca03\"><Data type=\"inaddr\" attribute=\"RW---\"/></Admin>"
+            + "<Admin value=\"\" id=\"cc01\"><Data type=\"inaddr\" attribute=\"RWO--\"/></Admin></Setting><Setting name=\"Admin\">"
+            + "<Admin value=\"\" id=\"aa00\"><Data type=\"name[16]\" attribute=\"RW---\"/></Admin>"
+            + "<Admin value=\"\" id=\"aa01\"><Data type=\"pass[16]\" attribute=\"-W---\"/></Admin>"
+            + "<Admin value=\"\" id=\"aa02\"><Data type=\"pass[16]\" attribute=\"-W---\"/></Admin></Setting><Setting name=\"Camera\">"
+            + "<Admin value=\"\" id=\"db01-0\"><Data type=\"unicode[32]\" attribute=\"RW---\"/></Admin></Setting></DeviceSettingFile>";
+
+        /// <summary>A camera made as the program makes it (CameraFactory, for the HWID and firmware the stand-in reports),
+        /// with the admin items of AdminTemplate, found at the stand-in (MAC address, IPv4 address, HTTP port) and
+        /// entered with its user and password.</summary>
+        public CameraBase CreateCamera()
+        {
+            CameraBase camera = CameraMgrProc.CameraMgrProc.CamFactory.CreateCameraInstance(
+                Convert.ToInt32(Camera.Settings["hwid"], 16), Camera.Settings["ra01"].Replace("Ver. ", string.Empty));
+            var template = new XmlDocument();
+            template.LoadXml(AdminTemplate);
+            XmlFileCtrl.GetXmlAdminData(template, ref camera.CamAdminData.DataDictionary);
+            camera.CamData.MacAddress = Camera.Settings["ra02"];
+            camera.CamData.IPv4Address = "127.0.0.1";
+            camera.CamData.HttpPortNum = Camera.Port;
+            camera.CamData.User = User;
+            camera.CamData.Password = Password;
+            return camera;
         }
 
         public void Dispose()

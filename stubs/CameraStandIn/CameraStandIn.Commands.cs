@@ -138,6 +138,9 @@ namespace Selnevel.Stubs
             else if (pt == "4")
             {
                 bool reboot = pending.Any(item => NetworkPrefixes.Any(item.Key.StartsWith) && Settings[item.Key] != item.Value);
+                // the administrator (aa00) and its password (aa01) are the login from now on
+                UserName = pending.ContainsKey("aa00") ? pending["aa00"] : UserName;
+                Password = pending.ContainsKey("aa01") ? pending["aa01"] : Password;
                 foreach (var item in pending)
                 {
                     Settings[item.Key] = item.Value;

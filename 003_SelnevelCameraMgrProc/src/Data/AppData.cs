@@ -152,6 +152,8 @@ namespace Selnevel.CameraMgrProc.Data
         public AppData() 
         {
             CameraRebootTime = CAMERA_REBOOT_TIME_DEFAULT;
+            CameraThreadNum = CAMERA_THREAD_NUM_DEFAULT;
+            fwupConnectionTimeout = FWUP_CONNECTION_TIMEOUT_DEFAULT;
             IsSettingAtSearch = false;
             IsSpecifiedCameraByList = false;
             CommonUserPriority = new List<CommonUserID> { CommonUserID.User1, CommonUserID.User2, CommonUserID.User3 };

@@ -1,0 +1,375 @@
+// Camera-manager jobs (003) through the camera objects the program makes (CameraFactory → CameraBase + HWID_*
+// series), against the camera stand-in.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Xml;
+using Selnevel.CameraMgrProc.Camera.Base;
+using Selnevel.CameraMgrProc.Camera.Data;
+using Selnevel.CameraMgrProc.Camera.Network;
+using Selnevel.CameraMgrProc.Camera.TaskManagement;
+using Selnevel.CameraMgrProc.CameraConfiguration;
+using Selnevel.CameraMgrProc.CameraConfiguration.Tools;
+using Selnevel.CameraMgrProc.Maintenance.Tools;
+using Selnevel.CameraMgrProc.Search;
+using Selnevel.CameraMgrProc.Utilities;
+using Xunit;
+
+namespace Selnevel.Tests
+{
+    public class CameraJobTests
+    {
+        /// <summary>A camera of the HWID_79 series (HTTP for every job) as the stand-in answers it.</summary>
+        private static CameraStandInFixture StartCamera(params string[] more)
+        {
+            var settings = new List<string> { "hwid=79", "ra00=VB-S30D Mk II", "ra01=Ver. 1.2.0", "ra02=00:00:5E:00:53:01", "ra11=en",
+                "ca02=127.0.0.1", "ca03=255.0.0.0", "cc01=127.0.0.254", "aa00=root", "aa01=", "aa02=", "aa05=1", "db01-0=Camera" };
+            settings.AddRange(more);
+            return CameraStandInFixture.Start(settings.ToArray());
+        }
+
+        /// <summary>Sends the setting window's values to one camera as SettingExecution.Start does, without the window.</summary>
+        private static void StartSetting(CameraBase camera, TaskData.EnumTaskName task, Dictionary<string, AdminDataSet> sendData)
+        {
+            TaskList.SetTaskForCameraList(task, new List<CameraBase> { camera });
+            var cameras = new Dictionary<string, CameraBase> { { camera.CamData.MacAddress, camera } };
+            new BasicSetting().StartAutoIPSetting(sendData, ref cameras, null);
+        }
+
+        /// <summary>Puts a file into the stand-in camera's file system.</summary>
+        private static void PutFile(CameraStandInFixture cam, string path, string text)
+        {
+            string file = cam.Camera.FileFolder + path;
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, text);
+        }
+
+        // J4: a camera in the list updated as UpdateCameraData updates it (CameraSearcher: HWID probe, then the camera's
+        // information read into the entry)
+        [Fact]
+        public void UpdateCameraDataReadsTheCameraAgain()
+        {
+            using (var cam = StartCamera("ra12=SN0001"))
+            {
+                CameraBase camera = cam.CreateCamera();
+                camera.CameraStatus = CameraBase.CameraStatusType.Offline;
+                var searcher = new CameraSearcher { UpdateCameraDataUuidList = new List<string> { camera.CamData.MacAddress } };
+                var found = new BlockingCollection<CameraBase>();
+                searcher.CameraFound += (updated, overwrite) => found.Add(updated);
+                Assert.True(searcher.CameraInitilizeSetting(camera, camera.CamData));
+                CameraBase result;
+                Assert.True(found.TryTake(out result, 20000));
+                camera.Cleanup();
+                Assert.Same(camera, result);
+                Assert.Equal(CameraBase.CameraStatusType.Online, camera.CameraStatus);
+                Assert.Equal("Camera", camera.CamData.CameraName);
+                Assert.Equal("VB-S30D Mk II", camera.CamData.ModelName);
+                Assert.Equal("SN0001", camera.CamData.SerialNumber);
+                Assert.Empty(searcher.UpdateCameraDataUuidList);
+            }
+        }
+
+        // J8: a new IPv4 address, mask and gateway sent as BasicSetting sends them to one camera once it has its
+        // address: admin transaction opened (pt=1) and saved (pt=4); the camera reboots, so it is not closed (pt=5)
+        [Fact]
+        public void BasicSettingSendsTheNewAddressAndTheCameraReboots()
+        {
+            using (var cam = StartCamera())
+            {
+                CameraBase camera = cam.CreateCamera();
+                TaskList.SetTaskForCameraList(TaskData.EnumTaskName.BasicSettingWindow, new List<CameraBase> { camera });
+                var sendData = new AdminDataDictionary(AdminDataDictionary.AdminDataInitCode.BasicSetting).DataDictionary;
+                sendData["ca02"] = new AdminDataSet { Value = "192.168.0.20", SetFlag = true };
+                sendData["ca03"] = new AdminDataSet { Value = "255.255.255.0", SetFlag = true };
+                sendData["cc01"] = new AdminDataSet { Value = "192.168.0.1", SetFlag = true };
+                AdminSetManagerForCameraConfiguration.SetCameraConnection(ref camera, null, true);
+                camera.CamConfig.SendCameraParameter(camera, sendData);
+
+                Assert.Equal("192.168.0.20", cam.Camera.Settings["ca02"]);
+                Assert.Equal("255.255.255.0", cam.Camera.Settings["ca03"]);
+                Assert.Equal("192.168.0.1", cam.Camera.Settings["cc01"]);
+                Assert.Equal(TaskData.EnumTaskStatus.Succeeded, camera.CurrentTask.TaskStatus);
+                Assert.True(camera.CurrentTask.Rebooted);
+                Assert.Equal(CameraBase.CameraStatusType.Offline, camera.CameraStatus);
+                Assert.Equal("192.168.0.20", camera.CamData.IPv4Address);
+                Assert.Equal("255.255.255.0", camera.CamData.SubnetMask);
+            }
+        }
+
+        // J9: detailed settings from a setting file (read and its passwords decoded as DetailSettingSelectSrcWindow does;
+        // the file's items are the ones the tree checks) sent as DetailSettingTreeViewWindow sends them; the new
+        // administrator password becomes the camera's login
+        [Fact]
+        public void DetailSettingFromFileSendsTheFilesItems()
+        {
+            using (var cam = StartCamera())
+            {
+                var file = new XmlDocument();
+                file.LoadXml("<DeviceSettingFile version=\"3.0.0\"><Setting name=\"Camera\">"
+                    + "<Admin value=\"Entrance\" id=\"db01-0\"><Data type=\"unicode[32]\" attribute=\"RW---\"/></Admin>"
+                    + "<Admin value=\"" + Utils.EncryptString("newpass1") + "\" id=\"aa01\"><Data type=\"pass[16]\" attribute=\"-W---\"/></Admin>"
+                    + "</Setting></DeviceSettingFile>");
+                var setData = new Dictionary<string, AdminDataSet>();
+                XmlFileCtrl.GetXmlAdminData(file, ref setData);
+                Assert.True(DetailSetting.DecodingPasswordFromEditCameraDataSet(ref setData));
+                foreach (AdminDataSet item in setData.Values)
+                {
+                    item.SetFlag = true;
+                }
+                CameraBase camera = cam.CreateCamera();
+                StartSetting(camera, TaskData.EnumTaskName.DetailSettingTreeViewWindow, setData);
+
+                Assert.Equal("Entrance", cam.Camera.Settings["db01-0"]);
+                Assert.Equal("newpass1", cam.Camera.Password);
+                Assert.Equal(TaskData.EnumTaskStatus.Succeeded, camera.CurrentTask.TaskStatus);
+                Assert.Equal("Entrance", camera.CamData.CameraName);
+                Assert.Equal("newpass1", camera.CamData.Password);
+            }
+        }
+
+        // J11: the administrator of a camera in factory default (aa05=0) set as SetAdminUserWindow sets it
+        [Fact]
+        public void SetAdminUserSetsTheAdministratorOfAFactoryDefaultCamera()
+        {
+            using (var cam = StartCamera("aa05=0"))
+            {
+                CameraBase camera = cam.CreateCamera();
+                var adminData = new AdminDataDictionary(AdminDataDictionary.AdminDataInitCode.AdminSetting);
+                adminData.DataDictionary["aa00"].Value = "admin";
+                adminData.DataDictionary["aa01"].Value = "secret12";
+                adminData.DataDictionary["aa02"].Value = "secret12";
+                StartSetting(camera, TaskData.EnumTaskName.SetAdminUserWindow, adminData.DataDictionary);
+
+                Assert.Equal("admin", cam.Camera.UserName);
+                Assert.Equal("secret12", cam.Camera.Password);
+                Assert.Equal(TaskData.EnumTaskStatus.Succeeded, camera.CurrentTask.TaskStatus);
+                Assert.Equal("admin", camera.CamData.User);
+                Assert.Equal("secret12", camera.CamData.Password);
+            }
+        }
+
+        // J14: the system log and the SD card's log files, saved under the camera's MAC address
+        [Fact]
+        public void DownLogSavesTheSystemAndCardLogs()
+        {
+            using (var cam = StartCamera())
+            {
+                PutFile(cam, "/var/log/messages", "system log");
+                PutFile(cam, "/mnt/card/selnevel002/log/msg", "card log");
+                CameraBase camera = cam.CreateCamera();
+                string dir = Path.Combine(cam.Camera.DataFolder, "out");
+                Assert.True(camera.DownLog(dir));
+                Assert.Equal("system log", File.ReadAllText(dir + "\\00-00-5E-00-53-01_B_1.txt"));
+                Assert.Equal("card log", File.ReadAllText(dir + "\\00-00-5E-00-53-01_C_0.txt"));
+                Assert.False(File.Exists(dir + "\\00-00-5E-00-53-01_B_2.txt"));
+            }
+        }
+
+        // J15: default settings restored (params_init level 3 on this series) as RestoreCameraToDefaultSetting does
+        [Fact]
+        public void RestoreDefaultSettingResetsTheCameraAndItsEntry()
+        {
+            using (var cam = StartCamera())
+            {
+                cam.Camera.Settings["db01-0"] = "Gate";
+                CameraBase camera = cam.CreateCamera();
+                camera.CamData.CameraName = "Gate";
+                Assert.Equal(0, camera.ChkAuth());
+                Assert.Equal(0, camera.RestoreCameraToDefaultSetting());
+                Assert.Equal("Camera", cam.Camera.Settings["db01-0"]);
+                Assert.Equal("VB-S30D Mk II", camera.CamData.CameraName);
+                Assert.Equal(80, camera.CamData.HttpPortNum);
+            }
+        }
+
+        // J16: factory default (params_init level 2); a wrong password is refused
+        [Fact]
+        public void RestoreFactoryDefaultResetsTheCameraAndNeedsTheRightPassword()
+        {
+            using (var cam = StartCamera())
+            {
+                cam.Camera.Settings["db01-0"] = "Gate";
+                CameraBase camera = cam.CreateCamera();
+                camera.CamData.Password = "wrong";
+                Assert.NotEqual(0, camera.RestoreCameraToFactoryDefaultSetting());
+                Assert.Equal("Gate", cam.Camera.Settings["db01-0"]);
+
+                camera.CamData.Password = CameraStandInFixture.Password;
+                Assert.Equal(0, camera.RestoreCameraToFactoryDefaultSetting());
+                Assert.Equal("Camera", cam.Camera.Settings["db01-0"]);
+                Assert.Equal(80, camera.CamData.HttpPortNum);
+            }
+        }
+
+        // J17: reboot as RebootCamera's worker asks it; the reboot helper (SendReboot.dll stand-in) sends nothing and
+        // answers -1, which the camera keeps as its error
+        [Fact]
+        public void RebootReportsTheRebootHelpersFailure()
+        {
+            using (var cam = StartCamera())
+            {
+                CameraBase camera = cam.CreateCamera();
+                Assert.Equal(-1, camera.Reboot(true));
+                Assert.Equal(-1, camera.ErrorCode);
+
+                camera.CamData.Password = "wrong";
+                Assert.Equal(302, camera.Reboot(true));
+                Assert.Equal(CameraBase.CameraStatusType.AuthError, camera.CameraStatus);
+            }
+        }
+
+        // J22: SD card information, then unmount (mode 0) and mount (mode 1)
+        [Fact]
+        public void MemoryCardInformationAndUnmount()
+        {
+            using (var cam = StartCamera())
+            {
+                cam.Camera.Card["sdcc"] = "2048";
+                CameraBase camera = cam.CreateCamera();
+                Assert.Equal(0, camera.InformationMemCard());
+                Assert.Equal(1002, camera.DetailErrorCode);
+                Assert.Equal(2048, camera.DetailCapacity);
+
+                Assert.Equal(0, camera.UnMountMemCard(0));
+                Assert.Equal(0, camera.DetailErrorCode);
+                Assert.Equal("1", cam.Camera.Card["sdst"]);
+                Assert.Equal(0, camera.InformationMemCard());
+                Assert.Equal(1001, camera.DetailErrorCode);
+            }
+        }
+
+        /// <summary>A firmware file: the HWID list at 64, the version "x.y.z build F" at 144.</summary>
+        private static string FirmFile(CameraStandInFixture cam, string hwids, string version)
+        {
+            var data = new byte[256];
+            Encoding.ASCII.GetBytes(hwids).CopyTo(data, 64);
+            Encoding.ASCII.GetBytes(version).CopyTo(data, 144);
+            string file = Path.Combine(cam.Camera.DataFolder, "netcam.bin");
+            File.WriteAllBytes(file, data);
+            return file;
+        }
+
+        // J19: FirmUp refuses a file for another model and an older firmware; a newer one is analysed, checked against
+        // the camera's versions (fautils) and uploaded as FirmUp does it (the rest of FirmUp waits minutes for the
+        // reboot and stops the camera through the reboot helper)
+        [Fact]
+        public void FirmUpChecksTheFileAndUploadsANewerFirmware()
+        {
+            using (var cam = StartCamera())
+            {
+                cam.Camera.Versions["FIRM_VERSION"] = "1.2.0";
+                cam.Camera.Versions["FONTS_VERSION"] = "1.0.0";
+                CameraBase camera = cam.CreateCamera();
+                camera.CamData.FirmPath = FirmFile(cam, "7A:84", "1.3.0 130 F");
+                Assert.False(camera.FirmUp());
+                Assert.Equal(212, camera.ErrorCode);
+                camera.CamData.FirmPath = FirmFile(cam, "79:83", "1.1.0 110 F");
+                Assert.False(camera.FirmUp());
+                Assert.Equal(204, camera.ErrorCode);
+                Assert.False(File.Exists(cam.Camera.FileFolder + "/tmp/netcam_fw.0000"));
+
+                camera.CamData.FirmPath = FirmFile(cam, "79:83", "1.3.0 130 F");
+                var versions = new List<string>();
+                Assert.Equal(0, camera.AnalyzeFirmFile());
+                Assert.Equal(0, camera.CheckFirmVersion(versions));
+                Assert.Equal(new[] { "1", "3", "0", "130" }, versions);
+                Assert.Equal(0, camera.TransferFirmData());
+                Assert.Equal(File.ReadAllBytes(camera.CamData.FirmPath), File.ReadAllBytes(cam.Camera.FileFolder + "/tmp/netcam_fw.0000"));
+            }
+        }
+
+        // J20, J21: the settings backed up into a file (params_backup) and restored from it (params_restore, the
+        // restore's upload step; the rest of Restore stops the camera through the reboot helper); a camera on
+        // another firmware refuses the file
+        [Fact]
+        public void BackupAndRestoreRoundTrip()
+        {
+            using (var cam = StartCamera())
+            {
+                File.WriteAllBytes(Path.Combine(cam.Camera.DataFolder, "image.jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+                CameraBase camera = cam.CreateCamera();
+                camera.CamData.BackupPath = Path.Combine(cam.Camera.DataFolder, "backup.dat");
+                Assert.True(camera.Backup());
+
+                cam.Camera.Settings["db01-0"] = "Gate";
+                using (var file = new FileStream(camera.CamData.BackupPath, FileMode.Open))
+                {
+                    Assert.Equal(0, camera.Upload(file));
+                }
+                Assert.Equal("Camera", cam.Camera.Settings["db01-0"]);
+
+                cam.Camera.Settings["ra01"] = "Ver. 1.3.0";
+                using (var file = new FileStream(camera.CamData.BackupPath, FileMode.Open))
+                {
+                    Assert.Equal(212, camera.Upload(file));
+                }
+            }
+        }
+
+        // J23: the mobile viewer's build read as SupportFunc(MOB) reads it, and the package put where this series
+        // (HWID_201) puts it (MobileUp itself first calls WinForms' Application.DoEvents, which needs a display)
+        [Fact]
+        public void MobileUpReadsTheBuildAndUploadsThePackage()
+        {
+            using (var cam = StartCamera("hwid=201"))
+            {
+                cam.Camera.Versions["FIRM_VERSION"] = "1.0.0";
+                cam.Camera.Versions["mobile_id"] = "2.1.0";
+                CameraBase camera = cam.CreateCamera();
+                Assert.Equal(0, camera.ChkAuth());
+                var build = new List<string>();
+                Assert.Equal(0, camera.GetAppVersion(build));
+                Assert.Equal(new[] { "2.1.0" }, build);
+
+                camera.CamData.FirmData = new byte[] { 1, 2, 3 };
+                Assert.Equal(0, camera.TransferMobileDataMobileViewer());
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(cam.Camera.FileFolder + "/filetype/mobileviewer"));
+            }
+        }
+
+        // J24: a command file (List Num header, command lines) with an EXEC of a CGI, a DEL and an RMDIR, one result a
+        // command; a second run stops at the DEL of the file now gone (PUT/GET lines call WinForms'
+        // Application.DoEvents, which needs a display)
+        [Fact]
+        public void ExecuteRunsTheCommandFile()
+        {
+            using (var cam = StartCamera())
+            {
+                PutFile(cam, "/etc/app/a.conf", "old");
+                string commands = Path.Combine(cam.Camera.DataFolder, "patch.cmd");
+                File.WriteAllText(commands, "List Num : 3\r\nEXEC,\"/-wvhttp-01-/info.cgi\"\r\nDEL,\"/etc/app/a.conf\"\r\nRMDIR,\"/etc/app\"\r\n");
+                CameraBase camera = cam.CreateCamera();
+                Assert.Equal(0, camera.Execute(commands));
+                Assert.False(Directory.Exists(cam.Camera.FileFolder + "/etc/app"));
+                Assert.Equal(3, camera.CmdExecResultList.Count);
+                Assert.All(camera.CmdExecResultList, result => Assert.Equal(CmdRetType.retOK, result.ResultType));
+                Assert.StartsWith("s.hardware.id:=79", camera.CmdExecResultList[0].ResponseData);
+
+                camera.CmdExecResultList.Clear();
+                Assert.Equal(304, camera.Execute(commands));
+                Assert.Equal(2, camera.CmdExecResultList.Count);
+                Assert.Equal(CmdRetType.SentErr, camera.CmdExecResultList[1].ResultType);
+            }
+        }
+
+        // J25: the files of a folder uploaded into the camera's file system under the chosen path
+        [Fact]
+        public void FileUploadPutsTheFolderOnTheCamera()
+        {
+            using (var cam = StartCamera())
+            {
+                string from = Path.Combine(cam.Camera.DataFolder, "upload");
+                Directory.CreateDirectory(Path.Combine(from, "sub"));
+                File.WriteAllText(Path.Combine(from, "a.txt"), "A");
+                File.WriteAllText(Path.Combine(from, "sub", "b.txt"), "B");
+                CameraBase camera = cam.CreateCamera();
+                camera.UploadFromFiles = Directory.GetFiles(from, "*", SearchOption.AllDirectories);
+                Assert.Equal(0, camera.FileUpload("/mnt/card/app", from));
+                Assert.Equal("A", File.ReadAllText(cam.Camera.FileFolder + "/mnt/card/app/a.txt"));
+                Assert.Equal("B", File.ReadAllText(cam.Camera.FileFolder + "/mnt/card/app/sub/b.txt"));
+            }
+        }
+    }
+}
