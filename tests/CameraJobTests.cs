@@ -4,6 +4,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Xml;
 using Selnevel.CameraMgrProc.Camera.Base;
@@ -44,6 +45,18 @@ namespace Selnevel.Tests
             string file = cam.Camera.FileFolder + path;
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, text);
+        }
+
+        // J8-J11: the setting template that gives a camera its settable items ships for every model CameraFactory makes a
+        // camera for, and for no other (xml\setting_<HWID as X2>.xml, as XmlFileCtrl looks for it)
+        [Fact]
+        public void EveryModelTheFactoryMakesHasItsSettingTemplate()
+        {
+            var models = Enumerable.Range(0, 0x1000)
+                .Where(hwid => CameraMgrProc.CameraMgrProc.CamFactory.CreateCameraInstance(hwid, "1.0.0") != null)
+                .Select(hwid => Path.GetFileName(CameraStandInFixture.TemplatePath(hwid)));
+            var templates = Directory.GetFiles(Path.GetDirectoryName(CameraStandInFixture.TemplatePath(0))).Select(Path.GetFileName);
+            Assert.Equal(models.OrderBy(name => name), templates.OrderBy(name => name));
         }
 
         // J4: a camera in the list updated as UpdateCameraData updates it (CameraSearcher: HWID probe, then the camera's

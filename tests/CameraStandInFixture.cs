@@ -4,7 +4,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Xml;
 using Selnevel.CameraMgrProc.Camera.Base;
 using Selnevel.CameraMgrProc.CameraConfiguration.Tools;
 using Selnevel.Common.NetWork;
@@ -38,33 +37,28 @@ namespace Selnevel.Tests
             get { return new ConnectionData((ConnectionData)null) { HostName = Camera.HostName, UserName = User, Password = Password }; }
         }
 
-        /// <summary>The admin items of a camera model, in the program's setting-template form (the per-model templates
-        /// that CameraFactory loads from xml\ are not in the tree): network, administrator, camera name.</summary>
-        public const string AdminTemplate = "<DeviceSettingFile version=\"3.0.0\"><Setting name=\"Network\">"
-            + "<Admin value=\"\" id=\"ca02\"><Data type=\"inaddr\" attribute=\"RW---\"/></Admin>"
-            + "<Admin value=\"\" id=\"ca03\"><Data type=\"inaddr\" attribute=\"RW---\"/></Admin>"
-            + "<Admin value=\"\" id=\"cc01\"><Data type=\"inaddr\" attribute=\"RWO--\"/></Admin></Setting><Setting name=\"Admin\">"
-            + "<Admin value=\"\" id=\"aa00\"><Data type=\"name[16]\" attribute=\"RW---\"/></Admin>"
-            + "<Admin value=\"\" id=\"aa01\"><Data type=\"pass[16]\" attribute=\"-W---\"/></Admin>"
-            + "<Admin value=\"\" id=\"aa02\"><Data type=\"pass[16]\" attribute=\"-W---\"/></Admin></Setting><Setting name=\"Camera\">"
-            + "<Admin value=\"\" id=\"db01-0\"><Data type=\"unicode[32]\" attribute=\"RW---\"/></Admin></Setting></DeviceSettingFile>";
-
         /// <summary>A camera made as the program makes it (CameraFactory, for the HWID and firmware the stand-in reports),
-        /// with the admin items of AdminTemplate, found at the stand-in (MAC address, IPv4 address, HTTP port) and
-        /// entered with its user and password.</summary>
+        /// with the admin items of the setting template shipped for its model, found at the stand-in (MAC address, IPv4
+        /// address, HTTP port) and entered with its user and password.</summary>
         public CameraBase CreateCamera()
         {
             CameraBase camera = CameraMgrProc.CameraMgrProc.CamFactory.CreateCameraInstance(
                 Convert.ToInt32(Camera.Settings["hwid"], 16), Camera.Settings["ra01"].Replace("Ver. ", string.Empty));
-            var template = new XmlDocument();
-            template.LoadXml(AdminTemplate);
-            XmlFileCtrl.GetXmlAdminData(template, ref camera.CamAdminData.DataDictionary);
+            // the program looks for it in AppDomain.CurrentDomain.BaseDirectory + @"xml\", which under Mono finds nothing
+            // ("\" is no separator there, and the tests' base directory has no trailing one): the same call gets it by path
+            XmlFileCtrl.GetXmlAllBasicData(camera, ref camera.CamAdminData.DataDictionary, null, TemplatePath(camera.CamData.HWID));
             camera.CamData.MacAddress = Camera.Settings["ra02"];
             camera.CamData.IPv4Address = "127.0.0.1";
             camera.CamData.HttpPortNum = Camera.Port;
             camera.CamData.User = User;
             camera.CamData.Password = Password;
             return camera;
+        }
+
+        /// <summary>The setting template shipped for a model (003_SelnevelCameraMgrProc/xml/setting.targets).</summary>
+        public static string TemplatePath(int hwid)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xml", "setting_" + hwid.ToString("X2") + ".xml");
         }
 
         public void Dispose()
