@@ -5,6 +5,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
 using Selnevel.CameraMgrProc.Camera.Base;
@@ -321,13 +322,34 @@ namespace Selnevel.Tests
             }
         }
 
-        // J23: the mobile viewer's build read as SupportFunc(MOB) reads it, and the package put where this series
-        // (HWID_201) puts it (MobileUp itself first calls WinForms' Application.DoEvents, which needs a display)
+        /// <summary>A mobile viewer package: the payload's SHA-1, "HWIDs firmwares", the build and the payload, each set
+        /// as 00 01 &lt;set&gt; 00, a 4-byte big-endian length and the data.</summary>
+        private static string MobileFile(CameraStandInFixture cam, string models, string build, byte[] payload)
+        {
+            string file = Path.Combine(cam.Camera.DataFolder, "mobile.bin");
+            using (var stream = File.Create(file))
+            {
+                byte set = 1;
+                foreach (byte[] data in new[] { SHA1.Create().ComputeHash(payload), Encoding.ASCII.GetBytes(models), Encoding.ASCII.GetBytes(build), payload })
+                {
+                    stream.Write(new byte[] { 0, 1, set++, 0 }, 0, 4);
+                    stream.Write(BitConverter.GetBytes(data.Length).Reverse().ToArray(), 0, 4);
+                    stream.Write(data, 0, data.Length);
+                }
+            }
+            return file;
+        }
+
+        // J23: the mobile viewer's build read as SupportFunc(MOB) reads it; MobileUp refuses a package for another model;
+        // one for this series (HWID_201), newer than the camera's build, passes the file check, MobileUp waits for the
+        // camera and stops where it stops the camera through the reboot helper (-1); the payload it took out of the
+        // package is then put where this series puts it
         [Fact]
         public void MobileUpReadsTheBuildAndUploadsThePackage()
         {
             using (var cam = StartCamera("hwid=201"))
             {
+                File.WriteAllBytes(Path.Combine(cam.Camera.DataFolder, "image.jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
                 cam.Camera.Versions["FIRM_VERSION"] = "1.0.0";
                 cam.Camera.Versions["mobile_id"] = "2.1.0";
                 CameraBase camera = cam.CreateCamera();
@@ -335,35 +357,61 @@ namespace Selnevel.Tests
                 var build = new List<string>();
                 Assert.Equal(0, camera.GetAppVersion(build));
                 Assert.Equal(new[] { "2.1.0" }, build);
+                camera.GetMobileBuidNoNotice = uuid => build[0];
 
-                camera.CamData.FirmData = new byte[] { 1, 2, 3 };
+                byte[] payload = Enumerable.Range(0, 200).Select(i => (byte)i).ToArray();
+                camera.CamData.MobilePath = MobileFile(cam, "79 1.2.0", "2.2.0", payload);
+                Assert.False(camera.MobileUp());
+                Assert.Equal(CameraBase.ErrorDefine.FIMRWA_NOTMATCH_MODEL, camera.ErrorCode);
+                camera.CamData.MobilePath = MobileFile(cam, "201 1.2.0", "2.2.0", payload);
+                Assert.False(camera.MobileUp());
+                Assert.Equal(-1, camera.ErrorCode);
+
                 Assert.Equal(0, camera.TransferMobileDataMobileViewer());
-                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(cam.Camera.FileFolder + "/filetype/mobileviewer"));
+                Assert.Equal(payload, File.ReadAllBytes(cam.Camera.FileFolder + "/filetype/mobileviewer"));
             }
         }
 
-        // J24: a command file (List Num header, command lines) with an EXEC of a CGI, a DEL and an RMDIR, one result a
-        // command; a second run stops at the DEL of the file now gone (PUT/GET lines call WinForms'
-        // Application.DoEvents, which needs a display)
+        // J24: a command file (List Num header, command lines, then each PUT line's payload as a 4-byte length and the
+        // bytes) with an EXEC of a CGI, a GET saved into a local folder, PUT and PUTH into new folders, a PUTF whose FTP
+        // fails but is marked _IGNORE, a DEL and an RMDIR, one result a command; a second run stops at the DEL of the
+        // file now gone
         [Fact]
         public void ExecuteRunsTheCommandFile()
         {
             using (var cam = StartCamera())
             {
                 PutFile(cam, "/etc/app/a.conf", "old");
+                PutFile(cam, "/etc/app/old.conf", "old");
+                PutFile(cam, "/tmp/old/x.log", "log");
                 string commands = Path.Combine(cam.Camera.DataFolder, "patch.cmd");
-                File.WriteAllText(commands, "List Num : 3\r\nEXEC,\"/-wvhttp-01-/info.cgi\"\r\nDEL,\"/etc/app/a.conf\"\r\nRMDIR,\"/etc/app\"\r\n");
+                string[] lines = { "EXEC,\"/-wvhttp-01-/info.cgi\"", "GET,\"/etc/app/a.conf\",\"" + cam.Camera.DataFolder + "\"",
+                    "PUT,\"C:\\patch\\a.conf\",\"/etc/app\"", "PUTF_IGNORE,\"C:\\patch\\f.conf\",\"/etc/app\"",
+                    "PUTH,\"C:\\patch\\b.conf\",\"/etc/new/sub\"", "DEL,\"/etc/app/old.conf\"", "RMDIR,\"/tmp/old\"" };
+                using (var file = new BinaryWriter(File.Create(commands)))
+                {
+                    file.Write(Encoding.ASCII.GetBytes("List Num : " + lines.Length + "\r\n" + string.Join("\r\n", lines) + "\r\n"));
+                    foreach (string payload in new[] { "new", "ftp", "B" })
+                    {
+                        file.Write(payload.Length);
+                        file.Write(Encoding.ASCII.GetBytes(payload));
+                    }
+                }
                 CameraBase camera = cam.CreateCamera();
                 Assert.Equal(0, camera.Execute(commands));
-                Assert.False(Directory.Exists(cam.Camera.FileFolder + "/etc/app"));
-                Assert.Equal(3, camera.CmdExecResultList.Count);
-                Assert.All(camera.CmdExecResultList, result => Assert.Equal(CmdRetType.retOK, result.ResultType));
+                Assert.Equal("old", File.ReadAllText(cam.Camera.DataFolder + "\\a.conf"));
+                Assert.Equal("new", File.ReadAllText(cam.Camera.FileFolder + "/etc/app/a.conf"));
+                Assert.Equal("B", File.ReadAllText(cam.Camera.FileFolder + "/etc/new/sub/b.conf"));
+                Assert.False(File.Exists(cam.Camera.FileFolder + "/etc/app/old.conf"));
+                Assert.False(Directory.Exists(cam.Camera.FileFolder + "/tmp/old"));
+                Assert.Equal(new[] { CmdRetType.retOK, CmdRetType.retOK, CmdRetType.retOK, CmdRetType.NetErr, CmdRetType.retOK, CmdRetType.retOK, CmdRetType.retOK },
+                    camera.CmdExecResultList.Select(result => result.ResultType).ToArray());
                 Assert.StartsWith("s.hardware.id:=79", camera.CmdExecResultList[0].ResponseData);
 
                 camera.CmdExecResultList.Clear();
                 Assert.Equal(304, camera.Execute(commands));
-                Assert.Equal(2, camera.CmdExecResultList.Count);
-                Assert.Equal(CmdRetType.SentErr, camera.CmdExecResultList[1].ResultType);
+                Assert.Equal(6, camera.CmdExecResultList.Count);
+                Assert.Equal(CmdRetType.SentErr, camera.CmdExecResultList[5].ResultType);
             }
         }
 
