@@ -112,6 +112,30 @@ namespace Selnevel.Tests
             }
         }
 
+        // J8 video tab: a stream's bit rate (H.264 form) and size (form after NE), items of the shipped template, sent as
+        // BasicSetting sends them and read back as the basic-setting window reads the camera
+        [Fact]
+        public void BasicSettingSendsVideoValuesAndReadsThemBack()
+        {
+            using (var cam = StartCamera("dh02-0=4", "dc22-0=1280x720"))
+            {
+                CameraBase camera = cam.CreateCamera();
+                TaskList.SetTaskForCameraList(TaskData.EnumTaskName.BasicSettingWindow, new List<CameraBase> { camera });
+                var sendData = new AdminDataDictionary(AdminDataDictionary.AdminDataInitCode.BasicSetting).DataDictionary;
+                sendData["dh02-0"] = new AdminDataSet { Value = "9", SetFlag = true };
+                sendData["dc22-0"] = new AdminDataSet { Value = "1920x1080", SetFlag = true };
+                AdminSetManagerForCameraConfiguration.SetCameraConnection(ref camera, null, true);
+                camera.CamConfig.SendCameraParameter(camera, sendData);
+
+                Assert.Equal(TaskData.EnumTaskStatus.Succeeded, camera.CurrentTask.TaskStatus);
+                Assert.Equal("9", cam.Camera.Settings["dh02-0"]);
+                Assert.Equal("1920x1080", cam.Camera.Settings["dc22-0"]);
+                Assert.True(camera.CamConfig.GetCameraData(ref camera, false, null));
+                Assert.Equal("9", camera.CamAdminData.DataDictionary["dh02-0"].Value);
+                Assert.Equal("1920x1080", camera.CamAdminData.DataDictionary["dc22-0"].Value);
+            }
+        }
+
         // J9: detailed settings from a setting file (read and its passwords decoded as DetailSettingSelectSrcWindow does;
         // the file's items are the ones the tree checks) sent as DetailSettingTreeViewWindow sends them; the new
         // administrator password becomes the camera's login

@@ -2,6 +2,8 @@
 // (CameraFactory → CameraBase + HWID_* series) are in CameraJobTests.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using System.Xml;
 using Selnevel.Common.NetWork.AdminSet;
@@ -90,6 +92,15 @@ namespace Selnevel.Tests
             Assert.Equal(2 + 24 * 2, users.Split(',')[0].Length - "alice=".Length);
 
             Assert.Equal("alice=" + Utils.CharEncode("p&w 1"), BasicSetting.TransformAdminData("gb00", new AdminDataSet { Value = "alice=p&w 1" }));
+        }
+
+        // J32: the About window shows ELTEVEX.exe's product version and copyright as FileVersionInfo reads them
+        [Fact]
+        public void AboutShowsTheProgramsVersionAndCopyright()
+        {
+            FileVersionInfo info = FileVersionInfo.GetVersionInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ELTEVEX.exe"));
+            Assert.StartsWith("1.0.0", info.ProductVersion);
+            Assert.StartsWith("Copyright", info.LegalCopyright);
         }
     }
 }

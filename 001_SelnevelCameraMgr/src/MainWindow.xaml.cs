@@ -137,29 +137,27 @@ namespace Selnevel.CameraMgr
         /// </summary>
         private void Control_Window_Main_Closing(object sender, CancelEventArgs e)
         {
-            if (Control_CameraListView.CameraCount > 0)
+            if (isUseCameraListFile)
             {
-                if (isUseCameraListFile)
+                // 空の一覧も保存する（削除したカメラが次の起動で戻らないように）
+                if (!isNotSaveCameraListClosing)
                 {
-                    if (!isNotSaveCameraListClosing)
-                    {
-                        ExportCameraList(cameraListFilePath, 2);
-                    }
+                    ExportCameraList(cameraListFilePath, 2);
                 }
-                else
+            }
+            else if (Control_CameraListView.CameraCount > 0)
+            {
+                ExportCameraListWindow exportWindow = new ExportCameraListWindow(true);
+                bool? result = ShowChildDialog(exportWindow);
+                if (!exportWindow.IsExitTool)
                 {
-                    ExportCameraListWindow exportWindow = new ExportCameraListWindow(true);
-                    bool? result = ShowChildDialog(exportWindow);
-                    if (!exportWindow.IsExitTool)
-                    {
-                        // 中止
-                        e.Cancel = true;
-                        return;
-                    }
-                    if (result == true)
-                    {
-                        ExportCameraList(exportWindow.OutputFileName, GetContainsPassword(exportWindow));
-                    }
+                    // 中止
+                    e.Cancel = true;
+                    return;
+                }
+                if (result == true)
+                {
+                    ExportCameraList(exportWindow.OutputFileName, GetContainsPassword(exportWindow));
                 }
             }
 

@@ -2207,8 +2207,8 @@ namespace Selnevel.CameraMgrProc
                 if (newCamera == null)
                     newCamera = new HWID_Unknown();
                 newCamera.SetCameraInfoFromString(rowData, containsPassword, fileVersion);
-                newCamera.CamData.IPv4AddressFirst = newCamera.CamData.IPv4Address;
                 newCamera.CamData.PortNumFirst = newCamera.CamData.PortNum;
+                newCamera.CamData.IPv4AddressFirst = newCamera.CamData.IPv4Address;
                 camSearcher.UpdateCameraDataUuidList.Add(newCamera.CamData.IPv4Address);
 
                 try
