@@ -103,11 +103,6 @@ namespace Selnevel.RecordedVideoUtility
         /// </summary>
         private MovieListViewColumn sortColumn = null;
 
-        /// <summary>
-        /// mp4書き出し時のデコード用libのキューサイズ
-        /// </summary>
-        private const int MP4_QUEUE_SIZE = 300;
-
         #endregion
 
         /// <summary>
@@ -1619,28 +1614,21 @@ namespace Selnevel.RecordedVideoUtility
         }
 
         /// <summary>
-        /// mp4書き出しの実体。PCに保存された範囲内の動画ファイルのSPS/PPSとスライスを
-        /// デコード用lib（H264DecodeController.dll）のFileWriterに渡す
+        /// mp4書き出しの実体。PCに保存された範囲内の動画ファイルのSPS/PPSとフレームを
+        /// Mp4FileWriterで出力先に書き出す
         /// </summary>
         private void ConvertMp4Worker(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = (BackgroundWorker)sender;
             List<IndexData> indexDataList = (List<IndexData>)((object[])e.Argument)[0];
             string dstPath = (string)((object[])e.Argument)[1];
-            byte[] startCode = new byte[] { 0x00, 0x00, 0x00, 0x01 };
+            byte[] sps = null;
+            byte[] pps = null;
+            Size videoSize = Size.Empty;
             e.Result = false;
 
-            if (!H264DecControl.LoadDecLib())
+            using (Mp4FileWriter mp4FileWriter = new Mp4FileWriter(dstPath))
             {
-                return;
-            }
-            try
-            {
-                if (!H264DecControl.DecodeInit(MP4_QUEUE_SIZE))
-                {
-                    return;
-                }
-                int sliceIndex = 0;
                 foreach (IndexData indexData in indexDataList)
                 {
                     indexData.LocalIndexData.LoadImageList(worker);
@@ -1655,39 +1643,31 @@ namespace Selnevel.RecordedVideoUtility
                         using (H264DataExtractor h264DataExtractor = new H264DataExtractor())
                         {
                             H264DataExtractorBase.Frame[] frames = null;
-                            byte[] sps = null;
-                            byte[] pps = null;
                             if (!h264DataExtractor.AnalyzeMoov(File.ReadAllBytes(Path.Combine(indexData.LocalIndexData.DownloadFolderPath, LocalMovieData.GetFileName(imageList[i], false))))
                                 || !h264DataExtractor.GetVideoFrame(ref frames))
                             {
                                 return;
                             }
-                            h264DataExtractor.GetSPSPPS(ref sps, ref pps);
+                            //SPS/PPSと映像の大きさは先頭のファイルのものを使う
                             if (sps == null || pps == null)
                             {
-                                h264DataExtractor.GetSPSPPSOtherFormat(ref sps, ref pps);
+                                h264DataExtractor.GetSPSPPS(ref sps, ref pps);
+                                if (sps == null || pps == null)
+                                {
+                                    h264DataExtractor.GetSPSPPSOtherFormat(ref sps, ref pps);
+                                }
+                                videoSize = h264DataExtractor.VideoSize;
                             }
-                            byte[] spsPps = startCode.Concat(sps).Concat(startCode).Concat(pps).ToArray();
-                            H264DecControl.PutSPSPPSData_Rec(spsPps, spsPps.Length);
                             foreach (H264DataExtractorBase.Frame frame in frames)
                             {
-                                if (!H264DecControl.PutSliceData(frame.Data, sliceIndex++, frame.Data.Length, frame.IsKeyFrame))
-                                {
-                                    return;
-                                }
+                                mp4FileWriter.WriteFrame(frame);
                             }
                         }
                         worker.ReportProgress(i + 1, imageList.Count);
                     }
                 }
+                e.Result = mp4FileWriter.Close(sps, pps, videoSize);
             }
-            finally
-            {
-                H264DecControl.DecodeTerm();
-                H264DecControl.FreeDecLib();
-            }
-            // 書き出し先はデコード用libが作成する
-            e.Result = File.Exists(dstPath);
         }
 
         /// <summary>

@@ -125,31 +125,77 @@ namespace Selnevel.Tests
             }
         }
 
+        // what ConvertMp4Worker does with the downloaded files of the list it is given
+        string Export(IEnumerable<byte[]> files, string name)
+        {
+            string dstPath = Path.Combine(host, name);
+            byte[] sps = null, pps = null;
+            var videoSize = new System.Windows.Size();
+            using (var writer = new Mp4FileWriter(dstPath))
+            {
+                foreach (byte[] file in files)
+                {
+                    using (var extractor = new H264DataExtractor())
+                    {
+                        H264DataExtractorBase.Frame[] frames = null;
+                        Assert.True(extractor.AnalyzeMoov(file) && extractor.GetVideoFrame(ref frames));
+                        if (sps == null)
+                        {
+                            extractor.GetSPSPPS(ref sps, ref pps);
+                            videoSize = extractor.VideoSize;
+                        }
+                        foreach (H264DataExtractorBase.Frame frame in frames) writer.WriteFrame(frame);
+                    }
+                }
+                Assert.True(writer.Close(sps, pps, videoSize));
+            }
+            return dstPath;
+        }
+
         [Fact]
-        public void Mp4ExportStopsAtTheDecoderStandIn()
+        public void Mp4ExportWritesTheChosenFileFromTheFramesOfTheClip()
         {
             using (var cam = CameraStandInFixture.Start("hwid=2D"))
             {
-                byte[] avcC = { 1, 0x42, 0, 0x1E, 0xFF, 0xE1, 0, 5, 0x67, 0x42, 0x00, 0x1E, 0xAB, 1, 0, 4, 0x68, 0xCE, 0x3C, 0x80 };
-                byte[] slice = { 0, 0, 0, 4, 0x65, 0x88, 0x84, 0x00 };
-                cam.Camera.AddRecording("E0000000001", "H264", Nine, false, H264DataExtractorTests.Movie("avc1", H264DataExtractorTests.Box("avcC", avcC), 0, 90000, 3000, new[] { slice }, 1));
+                byte[] avcC = H264DataExtractorTests.Box("avcC", new byte[] { 1, 0x42, 0, 0x1E, 0xFF, 0xE1, 0, 5, 0x67, 0x42, 0x00, 0x1E, 0xAB, 1, 0, 4, 0x68, 0xCE, 0x3C, 0x80 });
+                byte[] key = { 0, 0, 0, 4, 0x65, 0x88, 0x84, 0x00 }, inter = { 0, 0, 0, 3, 0x41, 0x9A, 0x02 };
+                cam.Camera.AddRecording("E0000000001", "H264", Nine, false, H264DataExtractorTests.Movie("avc1", avcC, 0, 90000, 3000, new[] { key, inter, inter }, 1));
+                cam.Camera.AddRecording("E0000000002", "H264", Nine.AddMinutes(1), false, H264DataExtractorTests.Movie("avc1", avcC, 500, 90000, 6000, new[] { key, inter }, 1));
                 CameraCommunicator communicator = Connect(cam);
+                Directory.CreateDirectory(host);
 
-                // what ConvertMp4Worker hands the FileWriter: the SPS/PPS and the slices of the movie file
-                byte[] movie = null;
-                Assert.Equal(CameraCommunicator.GetRecordFileDataResult.Success, communicator.GetRecordFileData(BaseMovieData.RecType.EVNT, BaseMovieData.CodecType.H264, "E0000000001", ref movie));
+                // the clip as DownloadWorker fetches it from the card
+                var downloaded = new List<byte[]>();
+                List<byte[]> unused = null;
+                int count = 0;
+                Assert.Equal(CameraCommunicator.GetRecordFileDataResult.Success, communicator.GetRecordFileData(BaseMovieData.RecType.EVNT, BaseMovieData.CodecType.H264,
+                    Nine, Nine.AddMinutes(1), "E0000000001", ref unused, downloaded.Add, ref count));
+                Assert.Equal(2, downloaded.Count);
+
+                // the whole clip, and a range that RangeExport trims to the second recording
+                string whole = Export(downloaded, "out.mp4"), range = Export(downloaded.Skip(1), "range.mp4");
                 using (var extractor = new H264DataExtractor())
                 {
                     H264DataExtractorBase.Frame[] frames = null;
                     byte[] sps = null, pps = null;
-                    Assert.True(extractor.AnalyzeMoov(movie) && extractor.GetVideoFrame(ref frames));
+                    Assert.True(extractor.AnalyzeMoov(File.ReadAllBytes(whole)) && extractor.GetVideoFrame(ref frames));
+                    Assert.Equal(new[] { key, inter, inter, key, inter }, frames.Select(f => f.Data));
+                    Assert.Equal(new[] { true, false, false, true, false }, frames.Select(f => f.IsKeyFrame));
+                    // durations in 90 kHz units, as the two recordings have them
+                    Assert.Equal(new[] { 3000, 3000, 3000, 6000, 6000 }, frames.Select(f => (int)Math.Round(f.Duration * 90)));
                     extractor.GetSPSPPS(ref sps, ref pps);
                     Assert.Equal(new byte[] { 0x67, 0x42, 0x00, 0x1E, 0xAB }, sps);
-                    Assert.True(frames.Single().IsKeyFrame);
+                    Assert.Equal(new byte[] { 0x68, 0xCE, 0x3C, 0x80 }, pps);
+                    Assert.Equal(new System.Windows.Size(640, 360), extractor.VideoSize);
+
+                    Assert.True(extractor.AnalyzeMoov(File.ReadAllBytes(range)) && extractor.GetVideoFrame(ref frames));
+                    Assert.Equal(new[] { key, inter }, frames.Select(f => f.Data));
+                    Assert.Equal(new[] { true, false }, frames.Select(f => f.IsKeyFrame));
                 }
 
-                // the decoder library is outside code; its stand-in (stubs/native) refuses, so no MP4 is written
-                Assert.False(H264DecControl.LoadDecLib());
+                // a cancelled or failed export, never closed, leaves no file behind
+                using (new Mp4FileWriter(Path.Combine(host, "cancelled.mp4"))) { }
+                Assert.False(File.Exists(Path.Combine(host, "cancelled.mp4")));
             }
         }
 

@@ -27,6 +27,11 @@ namespace Selnevel.Common.Tools
         public DateTime VideoEndTime { get; private set; }
 
         /// <summary>
+        /// 映像の大きさ（ビデオトラックのtkhd）
+        /// </summary>
+        public System.Windows.Size VideoSize { get; private set; }
+
+        /// <summary>
         /// 映像のフレーム数
         /// </summary>
         public uint TotalVideoFrameCount
@@ -90,6 +95,7 @@ namespace Selnevel.Common.Tools
             this.videoFrames = frames;
             this.VideoStartTime = startTime;
             this.VideoEndTime = startTime.AddMilliseconds(video.Duration * 1000.0D / video.TimeScale);
+            this.VideoSize = video.VideoSize;
             return true;
         }
 

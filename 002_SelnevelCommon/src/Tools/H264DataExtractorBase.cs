@@ -444,11 +444,11 @@ namespace Selnevel.Common.Tools
             if (dataBuffer.Length >= (offset + (entryCount * byteData.Length * 2)))
             {
                 uint j = 0;
+                uint targetSampleIndex = 0;
                 for (j = 0; j < entryCount; j++)
                 {
                     uint sampleCount;
                     uint sampleDelta;
-                    uint targetSampleIndex = 0;
                     Array.Copy(dataBuffer, offset, byteData, 0, byteData.Length);
                     offset += byteData.Length;
                     Array.Reverse(byteData);
@@ -457,7 +457,7 @@ namespace Selnevel.Common.Tools
                     offset += byteData.Length;
                     Array.Reverse(byteData);
                     sampleDelta = BitConverter.ToUInt32(byteData, 0);
-                    if (track.SampleCount <= 0)
+                    if (track.SampleCount <= targetSampleIndex)
                     {
                         if (((long)targetSampleIndex + sampleCount) > int.MaxValue)
                         {
@@ -469,7 +469,7 @@ namespace Selnevel.Common.Tools
                     {
                         break;
                     }
-                    for (uint i = targetSampleIndex; i < sampleCount; i++)
+                    for (uint i = targetSampleIndex; i < targetSampleIndex + sampleCount; i++)
                     {
                         if (track.Samples[i] == null)
                         {
