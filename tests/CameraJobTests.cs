@@ -7,13 +7,16 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Xml;
+using Selnevel.CameraMgrProc.Camera;
 using Selnevel.CameraMgrProc.Camera.Base;
 using Selnevel.CameraMgrProc.Camera.Data;
 using Selnevel.CameraMgrProc.Camera.Network;
 using Selnevel.CameraMgrProc.Camera.TaskManagement;
 using Selnevel.CameraMgrProc.CameraConfiguration;
 using Selnevel.CameraMgrProc.CameraConfiguration.Tools;
+using Selnevel.CameraMgrProc.Data;
 using Selnevel.CameraMgrProc.Maintenance.Tools;
 using Selnevel.CameraMgrProc.Search;
 using Selnevel.CameraMgrProc.Utilities;
@@ -21,6 +24,8 @@ using Xunit;
 
 namespace Selnevel.Tests
 {
+    // one at a time with the other tests of the camera manager's static state (AppData's common users, the search flags)
+    [Collection("Camera manager state")]
     public class CameraJobTests
     {
         /// <summary>A camera of the HWID_79 series (HTTP for every job) as the stand-in answers it.</summary>
@@ -58,6 +63,108 @@ namespace Selnevel.Tests
                 .Select(hwid => Path.GetFileName(CameraStandInFixture.TemplatePath(hwid)));
             var templates = Directory.GetFiles(Path.GetDirectoryName(CameraStandInFixture.TemplatePath(0))).Select(Path.GetFileName);
             Assert.Equal(models.OrderBy(name => name), templates.OrderBy(name => name));
+        }
+
+        /// <summary>The camera manager as 001 holds it (App.MgrProc), with its searcher at hand: CameraMgrProc.CameraFound,
+        /// where a found camera joins the list, cannot run under Mono (it names Dispatcher.Invoke(Action), which Mono's
+        /// WindowsBase lacks), so the searcher is one of the manager's own kind without that handler, and the test takes its
+        /// camera-found event.</summary>
+        private class SearchingManager : CameraMgrProc.CameraMgrProc
+        {
+            public SearchingManager(bool isCameraFoundTaken)
+            {
+                if (isCameraFoundTaken)
+                {
+                    camSearcher = new CameraSearcher();
+                }
+            }
+
+            public CameraSearcher Searcher { get { return camSearcher; } }
+        }
+
+        /// <summary>A camera manager (see SearchingManager) with the list size 001 MainWindow gives it and the stand-ins'
+        /// login as the search settings window stores it for the common user tried first; its search's Probe goes to the
+        /// cameras' WS-Discovery ports (CAMERADISCOVERY_PROBE_ADDRESS, the setting of the CameraDiscovery stand-in).</summary>
+        private static SearchingManager StartManager(bool isCameraFoundTaken, params CameraStandInFixture[] cameras)
+        {
+            Environment.SetEnvironmentVariable("CAMERADISCOVERY_PROBE_ADDRESS", string.Join(",", cameras.Select(cam =>
+            {
+                cam.Camera.Settings["ia00"] = cam.Camera.Port.ToString(); // its HTTP port setting: where it listens
+                cam.Camera.StartDiscovery();
+                return "127.0.0.1:" + cam.Camera.DiscoveryPort;
+            })));
+            var manager = new SearchingManager(isCameraFoundTaken);
+            AppData.SetCommonUsers(new List<AppData.CommonUserID> { AppData.CommonUserID.User1, AppData.CommonUserID.User2, AppData.CommonUserID.User3 },
+                new List<List<string>> { new List<string> { CameraStandInFixture.User, CameraStandInFixture.Password }, new List<string> { "", "" }, new List<string> { "", "" } });
+            CameraMgrProc.CameraMgrProc.CAMERA_LIST_COUNT_MAX = 256;
+            return manager;
+        }
+
+        // J1: a search as the Search menu starts it (CameraMgrProc.SearchCameraByWsDiscovery → CameraSearcher →
+        // WsDiscoverySearcher → CameraDiscovery) reaches both cameras that answer its Probe; each is made as its model's
+        // series, with the model and firmware its HWID probe read
+        [Fact]
+        public void SearchFindsTwoCamerasAndReadsTheirModelAndFirmware()
+        {
+            using (var first = StartCamera())
+            using (var second = StartCamera("ra00=VB-S800D Mk II", "ra01=Ver. 1.3.1", "ra02=00:00:5E:00:53:02"))
+            {
+                SearchingManager manager = StartManager(true, first, second);
+                var found = new BlockingCollection<CameraBase>();
+                manager.Searcher.CameraFound += (camera, isOverWrite) => found.Add(camera);
+                var cameras = new List<CameraBase>();
+                try
+                {
+                    manager.SearchCameraByWsDiscovery(false);
+                    CameraBase found1, found2;
+                    Assert.True(found.TryTake(out found1, 30000));
+                    cameras.Add(found1);
+                    Assert.True(found.TryTake(out found2, 30000));
+                    cameras.Add(found2);
+
+                    Assert.Equal(new[] { first.Camera.Settings["ra02"], second.Camera.Settings["ra02"] },
+                        cameras.Select(camera => camera.CamData.MacAddress).OrderBy(mac => mac));
+                    foreach (CameraBase camera in cameras)
+                    {
+                        CameraStandInFixture cam = camera.CamData.MacAddress == first.Camera.Settings["ra02"] ? first : second;
+                        Assert.IsType<HWID_79_Series>(camera);
+                        Assert.Equal(cam.Camera.Settings["ra00"], camera.CamData.ModelName);
+                        Assert.Equal(cam.Camera.Settings["ra01"].Replace("Ver. ", string.Empty), camera.CamData.FirmVersion);
+                        Assert.Equal("127.0.0.1", camera.CamData.IPv4Address);
+                        Assert.Equal(cam.Camera.Port, camera.CamData.HttpPortNum);
+                        Assert.Equal(CameraBase.CameraStatusType.Online, camera.CameraStatus);
+                    }
+                }
+                finally
+                {
+                    manager.SearchCameraByWsDiscoveryStopped();
+                    cameras.ForEach(camera => camera.Cleanup());
+                }
+            }
+        }
+
+        // J1: a cancelled search tells the main window that it has ended (SearchCameraComplated, where 001 MainWindow clears
+        // IsCameraSearching and IsCanceledCameraSearching). That handler is a WPF window's and cannot run under Mono, nor
+        // can the end of a search that is not cancelled (WsDiscoverySearcher.SearchCompleted names Dispatcher.Invoke(Action))
+        [Fact]
+        public void CancelledSearchReportsItsEnd()
+        {
+            using (var cam = StartCamera())
+            {
+                SearchingManager manager = StartManager(false, cam);
+                var ended = new ManualResetEvent(false);
+                manager.SearchCameraComplated += count => ended.Set();
+                try
+                {
+                    manager.SearchCameraByWsDiscovery(false);
+                    manager.SearchCameraByWsDiscoveryCanceled();
+                    Assert.True(ended.WaitOne(20000));
+                }
+                finally
+                {
+                    manager.SearchCameraByWsDiscoveryStopped();
+                }
+            }
         }
 
         // J4: a camera in the list updated as UpdateCameraData updates it (CameraSearcher: HWID probe, then the camera's

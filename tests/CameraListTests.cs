@@ -10,6 +10,7 @@ using MessageCode = Selnevel.CameraMgrProc.Utilities.Msg.CameraMgrMessageBox.Mes
 namespace Selnevel.Tests
 {
     // 001 MainWindow のカメラリストの書き出し・読み込み（CameraListFile）と、検索設定の共通ユーザーの優先順
+    [Collection("Camera manager state")]
     public class CameraListTests : IDisposable
     {
         readonly string path = Path.GetTempFileName();

@@ -79,9 +79,14 @@ namespace Selnevel.CameraMgr
             MgrProc.RemoveAllCamerasFromList += () => Dispatcher.Invoke(new Action(() => Control_CameraListView.RemoveAllCameras()));
             MgrProc.SelectedCamerasFromListBySort += () => Dispatcher.Invoke(() => Control_CameraListView.GetSelectedCameras().Select(x => x.Key).ToList());
 
-            // 検索・更新の通知
-            MgrProc.SearchCameraComplated += count => Dispatcher.BeginInvoke(new Action(() =>
-                Control_TextBlock_Status.Text = string.Format(Utils.GetResourceString("Other_SearchCameraComplated"), count)));
+            // 検索・更新の通知（検索の終了で検索中・中止の状態を戻す）
+            MgrProc.SearchCameraComplated += count =>
+            {
+                Proc.IsCameraSearching = false;
+                Proc.IsCanceledCameraSearching = false;
+                Dispatcher.BeginInvoke(new Action(() =>
+                    Control_TextBlock_Status.Text = string.Format(Utils.GetResourceString("Other_SearchCameraComplated"), count)));
+            };
             MgrProc.AddCandidateCameraFound += count => Dispatcher.BeginInvoke(new Action(() =>
             {
                 candidateCameraCount = count;

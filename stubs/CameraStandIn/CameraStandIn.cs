@@ -43,6 +43,8 @@ namespace Selnevel.Stubs
     public partial class CameraStandIn : IDisposable
     {
         private const string Realm = "camera";
+        /// <summary>The camera's Server header, sent with every reply (401 included).</summary>
+        private const string ServerName = "VB";
         private readonly string nonce = Guid.NewGuid().ToString("N");
         private readonly object sync = new object();
         private TcpListener listener;
@@ -98,6 +100,10 @@ namespace Selnevel.Stubs
             if (listener != null)
             {
                 listener.Stop();
+            }
+            if (discovery != null)
+            {
+                discovery.Close();
             }
         }
 
@@ -214,6 +220,7 @@ namespace Selnevel.Stubs
                         reply = IsAuthorized(request) ? Dispatch(request) : Unauthorized();
                     }
                     var head = new StringBuilder("HTTP/1.1 " + reply.Status + " " + (HttpStatusCode)reply.Status + "\r\n");
+                    head.Append("Server: " + ServerName + "\r\n");
                     head.Append("Content-Type: " + reply.ContentType + "\r\nContent-Length: " + reply.Body.Length + "\r\nConnection: close\r\n");
                     foreach (string header in reply.Headers)
                     {

@@ -1,11 +1,11 @@
 /* Stand-in for CameraDiscovery.dll, the outside WS-Discovery client that 003 Search/WsDiscoverySearcher.cs
  * calls (cdecl). It does the work in a small form: StartSearch sends one WS-Discovery Probe (with the types and
- * scopes of InitializeSetting) over UDP to the address in the environment variable CAMERADISCOVERY_PROBE_ADDRESS
- * ("host:port"; unset: 239.255.255.250:3702, the protocol's multicast group) and hands each ProbeMatch to the
- * ProbeMatch/Hello callback; after PROBE_WAIT_MS it calls SearchComplete. With isHelloByeWait it instead keeps
- * listening until StopSearch, also for Hello (ProbeMatch/Hello callback) and Bye (Bye callback) sent to the
- * multicast group when the address is an IPv4 multicast one. A socket error goes to SearchFailed (errno).
- * isIpv6 is not used: the probe goes to the one address of the setting. Built by stubs/native/native.targets. */
+ * scopes of InitializeSetting) over UDP to each address in the environment variable CAMERADISCOVERY_PROBE_ADDRESS
+ * ("host:port", several separated by commas; unset: 239.255.255.250:3702, the protocol's multicast group) and hands
+ * each ProbeMatch to the ProbeMatch/Hello callback; after PROBE_WAIT_MS it calls SearchComplete. With isHelloByeWait
+ * it instead keeps listening until StopSearch, also for Hello (ProbeMatch/Hello callback) and Bye (Bye callback) sent
+ * to the multicast group of the first IPv4 multicast address. A socket error goes to SearchFailed (errno).
+ * isIpv6 is not used: the probe goes to the addresses of the setting. Built by stubs/native/native.targets. */
 #include <errno.h>
 #include <netdb.h>
 #include <netinet/in.h>
@@ -22,6 +22,7 @@
 #define ADDRESS_SETTING "CAMERADISCOVERY_PROBE_ADDRESS"
 #define DEFAULT_ADDRESS "239.255.255.250:3702"
 #define PROBE_WAIT_MS 3000
+#define MAX_ADDRESSES 16
 
 /* NotifiedCameraInfo of WsDiscoverySearcher.cs: four LPStr, each a space-separated list. */
 typedef struct { const char *Uuid, *XAddrsList, *TypesList, *ScopesList; } NotifiedCameraInfo;
@@ -135,6 +136,18 @@ static int OpenListener(const struct addrinfo *address)
     return listener;
 }
 
+/* Resolves one "host:port" of the setting ("[v6]:port" too; no port: 3702). */
+static int Resolve(const char *item, struct addrinfo **address)
+{
+    struct addrinfo hints = { .ai_socktype = SOCK_DGRAM };
+    char host[256];
+    snprintf(host, sizeof host, "%s", item[0] == '[' ? item + 1 : item);
+    char *colon = strrchr(host, ':');
+    if (colon) *colon = 0;
+    host[strcspn(host, "]")] = 0;
+    return getaddrinfo(host, colon ? colon + 1 : "3702", &hints, address);
+}
+
 static long long NowMs(void)
 {
     struct timespec t;
@@ -145,20 +158,20 @@ static long long NowMs(void)
 static void *Search(void *argument)
 {
     int myGeneration = (int)((intptr_t)argument >> 1), helloByeWait = (int)((intptr_t)argument & 1), error = 0;
-    int sockets[2] = { -1, -1 };
-    struct addrinfo hints = { .ai_socktype = SOCK_DGRAM }, *address = NULL;
-    char host[256], message[65536];
-    const char *setting = getenv(ADDRESS_SETTING), *port;
+    int sockets[2] = { -1, -1 }, count = 0;
+    struct addrinfo *addresses[MAX_ADDRESSES];
+    char list[1024], message[65536], *next;
+    const char *setting = getenv(ADDRESS_SETTING);
     if (!setting || !*setting) setting = DEFAULT_ADDRESS;
-    snprintf(host, sizeof host, "%s", setting[0] == '[' ? setting + 1 : setting); /* "[v6]:port" too */
-    char *colon = strrchr(host, ':');
-    if (colon) *colon = 0;
-    port = colon ? colon + 1 : "3702";
-    host[strcspn(host, "]")] = 0;
+    snprintf(list, sizeof list, "%s", setting);
+    for (char *item = strtok_r(list, ", ", &next); item && count < MAX_ADDRESSES && !error; item = strtok_r(NULL, ", ", &next)) {
+        if (Resolve(item, &addresses[count])) error = EHOSTUNREACH;
+        else count++;
+    }
 
-    if (getaddrinfo(host, port, &hints, &address)) error = EHOSTUNREACH;
-    else if ((sockets[0] = socket(address->ai_family, SOCK_DGRAM, 0)) < 0) error = errno;
-    else {
+    if (!error && !count) error = EHOSTUNREACH;
+    else if (!error && (sockets[0] = socket(addresses[0]->ai_family, SOCK_DGRAM, 0)) < 0) error = errno;
+    else if (!error) {
         unsigned char id[16];
         unsigned seed = (unsigned)NowMs() ^ (unsigned)getpid();
         for (int i = 0; i < 16; i++) id[i] = (unsigned char)rand_r(&seed);
@@ -175,8 +188,10 @@ static void *Search(void *argument)
             "</s:Header><s:Body><d:Probe><d:Types>%s</d:Types><d:Scopes>%s</d:Scopes></d:Probe></s:Body></s:Envelope>",
             id[0], id[1], id[2], id[3], id[4], id[5], id[6] & 15, id[7], (id[8] & 0x3f) | 0x80, id[9],
             id[10], id[11], id[12], id[13], id[14], id[15], typesSetting, scopesSetting);
-        if (helloByeWait) sockets[1] = OpenListener(address);
-        if (sendto(sockets[0], message, length, 0, address->ai_addr, address->ai_addrlen) < 0) error = errno;
+        for (int i = 0; i < count && !error; i++) {
+            if (helloByeWait && sockets[1] < 0) sockets[1] = OpenListener(addresses[i]);
+            if (sendto(sockets[0], message, length, 0, addresses[i]->ai_addr, addresses[i]->ai_addrlen) < 0) error = errno;
+        }
     }
 
     long long deadline = NowMs() + PROBE_WAIT_MS;
@@ -197,7 +212,7 @@ static void *Search(void *argument)
         else if (!error && !helloByeWait && searchCompleteCallback) searchCompleteCallback();
     }
     for (int i = 0; i < 2; i++) if (sockets[i] >= 0) close(sockets[i]);
-    if (address) freeaddrinfo(address);
+    for (int i = 0; i < count; i++) freeaddrinfo(addresses[i]);
     return NULL;
 }
 
