@@ -9,6 +9,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Xml;
+using Selnevel.CameraMgr.FileCtrl;
 using Selnevel.CameraMgrProc.Camera;
 using Selnevel.CameraMgrProc.Camera.Base;
 using Selnevel.CameraMgrProc.Camera.Data;
@@ -20,6 +21,7 @@ using Selnevel.CameraMgrProc.Data;
 using Selnevel.CameraMgrProc.Maintenance.Tools;
 using Selnevel.CameraMgrProc.Search;
 using Selnevel.CameraMgrProc.Utilities;
+using Selnevel.CameraMgrProc.Utilities.Msg;
 using Xunit;
 
 namespace Selnevel.Tests
@@ -164,6 +166,34 @@ namespace Selnevel.Tests
                 {
                     manager.SearchCameraByWsDiscoveryStopped();
                 }
+            }
+        }
+
+        // J28: an address-only camera list (address and HTTP port) read as 001 reads it and imported: the camera is asked on
+        // the file's port with the common user, and is found with the information read from it
+        [Fact]
+        public void AddressOnlyListAsksTheCameraOnTheFilesPort()
+        {
+            using (var cam = StartCamera("db01-0=Gate"))
+            {
+                SearchingManager manager = StartManager(true);
+                var found = new BlockingCollection<CameraBase>();
+                manager.Searcher.CameraFound += (camera, isOverWrite) => found.Add(camera);
+                string path = Path.Combine(cam.Camera.DataFolder, "list.csv");
+                File.WriteAllLines(path, new[] { "Version,2.5", ",,,,,127.0.0.1,,,,,,,," + cam.Camera.Port });
+                List<string[]> rows;
+                int containsPassword;
+                List<List<string>> users;
+                string version;
+                Assert.Equal(CameraMgrMessageBox.MessageCode.None, CameraListFile.Read(path, out rows, out containsPassword, out users, out version));
+                Assert.True(manager.UpdateCameraListFromFile(rows, containsPassword, users, version));
+
+                CameraBase result;
+                Assert.True(found.TryTake(out result, 20000));
+                result.Cleanup();
+                Assert.Equal(cam.Camera.Port, result.CamData.PortNum);
+                Assert.Equal(cam.Camera.Settings["ra02"], result.CamData.MacAddress);
+                Assert.Equal("Gate", result.CamData.CameraName);
             }
         }
 

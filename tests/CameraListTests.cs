@@ -1,12 +1,8 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Selnevel.CameraMgr.FileCtrl;
-using Selnevel.CameraMgrProc.Camera.Base;
 using Selnevel.CameraMgrProc.Data;
-using Selnevel.CameraMgrProc.Search;
 using Selnevel.CameraMgrProc.Utilities;
 using Xunit;
 using MessageCode = Selnevel.CameraMgrProc.Utilities.Msg.CameraMgrMessageBox.MessageCode;
@@ -82,40 +78,6 @@ namespace Selnevel.Tests
             Assert.Equal("192.168.0.20", rows[0][5]);
             Assert.Equal("", rows[0][18]);
             Assert.Equal(CameraListFile.CAMERA_INFO_COUNT, rows[0].Length);
-        }
-
-        // J28: アドレスとポートだけの一覧を 001 と同じく読んで取り込むと、ファイルのポートでカメラに問い合わせ、カメラの情報を
-        // 読んだカメラが見つかる（ユーザーは検索設定の共通ユーザー）。CameraMgrProc.CameraFound は Mono の WindowsBase に無い
-        // Dispatcher.Invoke(Action) を呼ぶので、カメラは CameraMgrProc の検索器が一覧へ渡すところで受け取る
-        [Fact]
-        public void AddressOnlyListAsksTheCameraOnTheFilesPort()
-        {
-            using (var cam = CameraStandInFixture.Start("hwid=79", "ra00=VB-S30D Mk II", "ra01=Ver. 1.2.0", "ra02=00:00:5E:00:53:02", "ra11=en",
-                "ca02=127.0.0.1", "aa00=root", "aa05=1", "db01-0=Gate"))
-            {
-                var proc = new CameraMgrProc.CameraMgrProc();
-                AppData.SetCommonUsers(new List<AppData.CommonUserID> { AppData.CommonUserID.User1, AppData.CommonUserID.User2, AppData.CommonUserID.User3 },
-                    new List<List<string>> { new List<string> { CameraStandInFixture.User, CameraStandInFixture.Password }, new List<string> { "", "" }, new List<string> { "", "" } });
-                var searcher = (CameraSearcher)typeof(CameraMgrProc.CameraMgrProc).GetField("camSearcher", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proc);
-                typeof(CameraSearcher).GetField("CameraFound", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(searcher, null);
-                var found = new BlockingCollection<CameraBase>();
-                searcher.CameraFound += (camera, isOverWrite) => found.Add(camera);
-
-                File.WriteAllLines(path, new[] { "Version,2.5", ",,,,,127.0.0.1,,,,,,,," + cam.Camera.Port });
-                List<string[]> rows;
-                int containsPassword;
-                List<List<string>> users;
-                string version;
-                Assert.Equal(MessageCode.None, CameraListFile.Read(path, out rows, out containsPassword, out users, out version));
-                Assert.True(proc.UpdateCameraListFromFile(rows, containsPassword, users, version));
-
-                CameraBase result;
-                Assert.True(found.TryTake(out result, 20000));
-                result.Cleanup();
-                Assert.Equal(cam.Camera.Port, result.CamData.PortNum);
-                Assert.Equal("00:00:5E:00:53:02", result.CamData.MacAddress);
-                Assert.Equal("Gate", result.CamData.CameraName);
-            }
         }
 
         // 検索設定で決めた共通ユーザーの優先順に、次に試すユーザーが従う（空のユーザーは試さない）
