@@ -5,8 +5,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Xml;
 using Selnevel.CameraMgrProc.Camera.Base;
 using Selnevel.CameraMgrProc.Camera.Data;
@@ -24,7 +24,7 @@ namespace Selnevel.Tests
     public class CameraJobTests
     {
         /// <summary>A camera of the HWID_79 series (HTTP for every job) as the stand-in answers it.</summary>
-        private static CameraStandInFixture StartCamera(params string[] more)
+        internal static CameraStandInFixture StartCamera(params string[] more)
         {
             var settings = new List<string> { "hwid=79", "ra00=VB-S30D Mk II", "ra01=Ver. 1.2.0", "ra02=00:00:5E:00:53:01", "ra11=en",
                 "ca02=127.0.0.1", "ca03=255.0.0.0", "cc01=127.0.0.254", "aa00=root", "aa01=", "aa02=", "aa05=1", "db01-0=Camera" };
@@ -41,7 +41,7 @@ namespace Selnevel.Tests
         }
 
         /// <summary>Puts a file into the stand-in camera's file system.</summary>
-        private static void PutFile(CameraStandInFixture cam, string path, string text)
+        internal static void PutFile(CameraStandInFixture cam, string path, string text)
         {
             string file = cam.Camera.FileFolder + path;
             Directory.CreateDirectory(Path.GetDirectoryName(file));
@@ -143,13 +143,17 @@ namespace Selnevel.Tests
             }
         }
 
-        // J11: the administrator of a camera in factory default (aa05=0) set as SetAdminUserWindow sets it
+        // J11: the administrator of a camera in factory default (aa05=0), found without a login as CameraSearcher finds
+        // it, set as SetAdminUserWindow sets it: it becomes the camera's login and ends the factory default
         [Fact]
         public void SetAdminUserSetsTheAdministratorOfAFactoryDefaultCamera()
         {
             using (var cam = StartCamera("aa05=0"))
             {
                 CameraBase camera = cam.CreateCamera();
+                camera.CameraStatus = CameraBase.CameraStatusType.FactoryDefault;
+                camera.CamData.User = string.Empty;
+                camera.CamData.Password = string.Empty;
                 var adminData = new AdminDataDictionary(AdminDataDictionary.AdminDataInitCode.AdminSetting);
                 adminData.DataDictionary["aa00"].Value = "admin";
                 adminData.DataDictionary["aa01"].Value = "secret12";
@@ -158,6 +162,7 @@ namespace Selnevel.Tests
 
                 Assert.Equal("admin", cam.Camera.UserName);
                 Assert.Equal("secret12", cam.Camera.Password);
+                Assert.Equal("1", cam.Camera.Settings["aa05"]);
                 Assert.Equal(TaskData.EnumTaskStatus.Succeeded, camera.CurrentTask.TaskStatus);
                 Assert.Equal("admin", camera.CamData.User);
                 Assert.Equal("secret12", camera.CamData.Password);
@@ -181,24 +186,29 @@ namespace Selnevel.Tests
             }
         }
 
-        // J15: default settings restored (params_init level 3 on this series) as RestoreCameraToDefaultSetting does
+        // J15: default settings restored (params_init level 3 on this series) as RestoreCameraToDefaultSetting does; the
+        // login stays
         [Fact]
         public void RestoreDefaultSettingResetsTheCameraAndItsEntry()
         {
             using (var cam = StartCamera())
             {
                 cam.Camera.Settings["db01-0"] = "Gate";
+                cam.Camera.Settings["aa00"] = "admin";
                 CameraBase camera = cam.CreateCamera();
                 camera.CamData.CameraName = "Gate";
                 Assert.Equal(0, camera.ChkAuth());
                 Assert.Equal(0, camera.RestoreCameraToDefaultSetting());
                 Assert.Equal("Camera", cam.Camera.Settings["db01-0"]);
+                Assert.Equal("admin", cam.Camera.Settings["aa00"]);
+                Assert.Equal("1", cam.Camera.Settings["aa05"]);
                 Assert.Equal("VB-S30D Mk II", camera.CamData.CameraName);
                 Assert.Equal(80, camera.CamData.HttpPortNum);
             }
         }
 
-        // J16: factory default (params_init level 2); a wrong password is refused
+        // J16: factory default (params_init level 2): the camera has no login until its administrator is set again
+        // (aa05=0); a wrong password is refused
         [Fact]
         public void RestoreFactoryDefaultResetsTheCameraAndNeedsTheRightPassword()
         {
@@ -213,20 +223,26 @@ namespace Selnevel.Tests
                 camera.CamData.Password = CameraStandInFixture.Password;
                 Assert.Equal(0, camera.RestoreCameraToFactoryDefaultSetting());
                 Assert.Equal("Camera", cam.Camera.Settings["db01-0"]);
+                Assert.Equal("0", cam.Camera.Settings["aa05"]);
                 Assert.Equal(80, camera.CamData.HttpPortNum);
             }
         }
 
-        // J17: reboot as RebootCamera's worker asks it; the reboot helper (SendReboot.dll stand-in) sends nothing and
-        // answers -1, which the camera keeps as its error
+        // J17: reboot as RebootCamera's worker asks it: the reboot helper's request (mode 0) reaches the camera, which
+        // answers nothing while it reboots and again after it; a wrong password is refused first
         [Fact]
-        public void RebootReportsTheRebootHelpersFailure()
+        public void RebootRebootsTheCamera()
         {
             using (var cam = StartCamera())
             {
+                cam.Camera.RebootTime = TimeSpan.FromSeconds(2);
                 CameraBase camera = cam.CreateCamera();
-                Assert.Equal(-1, camera.Reboot(true));
-                Assert.Equal(-1, camera.ErrorCode);
+                Assert.Equal(0, camera.Reboot(true));
+                Assert.Equal(0, camera.ErrorCode);
+                Assert.Equal(new[] { "0" }, cam.Camera.RebootRequests);
+                Assert.Equal(301, camera.ChkAuth());
+                Thread.Sleep(2500);
+                Assert.Equal(0, camera.ChkAuth());
 
                 camera.CamData.Password = "wrong";
                 Assert.Equal(302, camera.Reboot(true));
@@ -254,121 +270,25 @@ namespace Selnevel.Tests
             }
         }
 
-        /// <summary>A firmware file: the HWID list at 64, the version "x.y.z build F" at 144.</summary>
-        private static string FirmFile(CameraStandInFixture cam, string hwids, string version)
-        {
-            var data = new byte[256];
-            Encoding.ASCII.GetBytes(hwids).CopyTo(data, 64);
-            Encoding.ASCII.GetBytes(version).CopyTo(data, 144);
-            string file = Path.Combine(cam.Camera.DataFolder, "netcam.bin");
-            File.WriteAllBytes(file, data);
-            return file;
-        }
-
-        // J19: FirmUp refuses a file for another model and an older firmware; a newer one is analysed, checked against
-        // the camera's versions (fautils) and uploaded as FirmUp does it (the rest of FirmUp waits minutes for the
-        // reboot and stops the camera through the reboot helper)
+        // J26: abnormal detection as a camera in the list starts it (AbnDetectStart): the entries of the camera's event
+        // log are listed for the result window, and the camera is marked and shown again in the list
         [Fact]
-        public void FirmUpChecksTheFileAndUploadsANewerFirmware()
+        public void AbnormalDetectionListsTheCamerasLogEntries()
         {
-            using (var cam = StartCamera())
+            using (var cam = StartCamera("hwid=4F"))
             {
-                cam.Camera.Versions["FIRM_VERSION"] = "1.2.0";
-                cam.Camera.Versions["FONTS_VERSION"] = "1.0.0";
+                File.WriteAllLines(Path.Combine(cam.Camera.DataFolder, "loginfo.txt"), new[] { "date=2024/05/01 10:00:00", "code=A201", "Fan stopped" });
                 CameraBase camera = cam.CreateCamera();
-                camera.CamData.FirmPath = FirmFile(cam, "7A:84", "1.3.0 130 F");
-                Assert.False(camera.FirmUp());
-                Assert.Equal(212, camera.ErrorCode);
-                camera.CamData.FirmPath = FirmFile(cam, "79:83", "1.1.0 110 F");
-                Assert.False(camera.FirmUp());
-                Assert.Equal(204, camera.ErrorCode);
-                Assert.False(File.Exists(cam.Camera.FileFolder + "/tmp/netcam_fw.0000"));
-
-                camera.CamData.FirmPath = FirmFile(cam, "79:83", "1.3.0 130 F");
-                var versions = new List<string>();
-                Assert.Equal(0, camera.AnalyzeFirmFile());
-                Assert.Equal(0, camera.CheckFirmVersion(versions));
-                Assert.Equal(new[] { "1", "3", "0", "130" }, versions);
-                Assert.Equal(0, camera.TransferFirmData());
-                Assert.Equal(File.ReadAllBytes(camera.CamData.FirmPath), File.ReadAllBytes(cam.Camera.FileFolder + "/tmp/netcam_fw.0000"));
-            }
-        }
-
-        // J20, J21: the settings backed up into a file (params_backup) and restored from it (params_restore, the
-        // restore's upload step; the rest of Restore stops the camera through the reboot helper); a camera on
-        // another firmware refuses the file
-        [Fact]
-        public void BackupAndRestoreRoundTrip()
-        {
-            using (var cam = StartCamera())
-            {
-                File.WriteAllBytes(Path.Combine(cam.Camera.DataFolder, "image.jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
-                CameraBase camera = cam.CreateCamera();
-                camera.CamData.BackupPath = Path.Combine(cam.Camera.DataFolder, "backup.dat");
-                Assert.True(camera.Backup());
-
-                cam.Camera.Settings["db01-0"] = "Gate";
-                using (var file = new FileStream(camera.CamData.BackupPath, FileMode.Open))
-                {
-                    Assert.Equal(0, camera.Upload(file));
-                }
-                Assert.Equal("Camera", cam.Camera.Settings["db01-0"]);
-
-                cam.Camera.Settings["ra01"] = "Ver. 1.3.0";
-                using (var file = new FileStream(camera.CamData.BackupPath, FileMode.Open))
-                {
-                    Assert.Equal(212, camera.Upload(file));
-                }
-            }
-        }
-
-        /// <summary>A mobile viewer package: the payload's SHA-1, "HWIDs firmwares", the build and the payload, each set
-        /// as 00 01 &lt;set&gt; 00, a 4-byte big-endian length and the data.</summary>
-        private static string MobileFile(CameraStandInFixture cam, string models, string build, byte[] payload)
-        {
-            string file = Path.Combine(cam.Camera.DataFolder, "mobile.bin");
-            using (var stream = File.Create(file))
-            {
-                byte set = 1;
-                foreach (byte[] data in new[] { SHA1.Create().ComputeHash(payload), Encoding.ASCII.GetBytes(models), Encoding.ASCII.GetBytes(build), payload })
-                {
-                    stream.Write(new byte[] { 0, 1, set++, 0 }, 0, 4);
-                    stream.Write(BitConverter.GetBytes(data.Length).Reverse().ToArray(), 0, 4);
-                    stream.Write(data, 0, data.Length);
-                }
-            }
-            return file;
-        }
-
-        // J23: the mobile viewer's build read as SupportFunc(MOB) reads it; MobileUp refuses a package for another model;
-        // one for this series (HWID_201), newer than the camera's build, passes the file check, MobileUp waits for the
-        // camera and stops where it stops the camera through the reboot helper (-1); the payload it took out of the
-        // package is then put where this series puts it
-        [Fact]
-        public void MobileUpReadsTheBuildAndUploadsThePackage()
-        {
-            using (var cam = StartCamera("hwid=201"))
-            {
-                File.WriteAllBytes(Path.Combine(cam.Camera.DataFolder, "image.jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
-                cam.Camera.Versions["FIRM_VERSION"] = "1.0.0";
-                cam.Camera.Versions["mobile_id"] = "2.1.0";
-                CameraBase camera = cam.CreateCamera();
-                Assert.Equal(0, camera.ChkAuth());
-                var build = new List<string>();
-                Assert.Equal(0, camera.GetAppVersion(build));
-                Assert.Equal(new[] { "2.1.0" }, build);
-                camera.GetMobileBuidNoNotice = uuid => build[0];
-
-                byte[] payload = Enumerable.Range(0, 200).Select(i => (byte)i).ToArray();
-                camera.CamData.MobilePath = MobileFile(cam, "79 1.2.0", "2.2.0", payload);
-                Assert.False(camera.MobileUp());
-                Assert.Equal(CameraBase.ErrorDefine.FIMRWA_NOTMATCH_MODEL, camera.ErrorCode);
-                camera.CamData.MobilePath = MobileFile(cam, "201 1.2.0", "2.2.0", payload);
-                Assert.False(camera.MobileUp());
-                Assert.Equal(-1, camera.ErrorCode);
-
-                Assert.Equal(0, camera.TransferMobileDataMobileViewer());
-                Assert.Equal(payload, File.ReadAllBytes(cam.Camera.FileFolder + "/filetype/mobileviewer"));
+                var listed = new BlockingCollection<CameraBase>();
+                camera.SetModifyCameraToList(listed.Add);
+                camera.AbnDetectStart();
+                CameraBase result;
+                Assert.True(listed.TryTake(out result, 20000));
+                string[] entries = camera.AbnormalDetectList.Cast<string>().ToArray();
+                camera.Cleanup();
+                Assert.Same(camera, result);
+                Assert.Equal(CameraBase.CameraStatusType.OnlineError, camera.CameraStatus);
+                Assert.Equal(new[] { "2024/05/01 10:00:00    (A201) :  Fan stopped" }, entries);
             }
         }
 

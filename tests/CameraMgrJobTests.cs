@@ -19,7 +19,7 @@ namespace Selnevel.Tests
         [Fact]
         public void HwidProbeReadsTheCameraIdsAndTellsAWrongPassword()
         {
-            using (var cam = CameraStandInFixture.Start("hwid=79", "ra02=00:00:5E:00:53:01", "ra00=VB-S30D Mk II", "aa05=0", "ra01=Ver. 1.2.0", "ra13=120", "ra12=SN0001"))
+            using (var cam = CameraStandInFixture.Start("hwid=79", "ra02=00:00:5E:00:53:01", "ra00=VB-S30D Mk II", "aa05=1", "ra01=Ver. 1.2.0", "ra13=120", "ra12=SN0001"))
             {
                 var done = new ManualResetEvent(false);
                 string[] names = null, values = null;
@@ -31,7 +31,7 @@ namespace Selnevel.Tests
                 Assert.True(done.WaitOne(10000));
                 Assert.Equal(AdminSetManager.Code.RetNrml, code);
                 Assert.Equal(AdminSetManagerForHWID.ADMIN_HWID_PARAM.Split(','), names);
-                Assert.Equal(new[] { "79", "00:00:5E:00:53:01", "VB-S30D Mk II", "0", "Ver. 1.2.0", "120", "SN0001" }, values);
+                Assert.Equal(new[] { "79", "00:00:5E:00:53:01", "VB-S30D Mk II", "1", "Ver. 1.2.0", "120", "SN0001" }, values);
 
                 var connection = cam.Connection;
                 connection.Password = "wrong";

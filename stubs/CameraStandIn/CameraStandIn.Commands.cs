@@ -39,7 +39,7 @@ namespace Selnevel.Stubs
                 case "/-wvhttp-01-/access.cgi":
                     return Text("c.count==" + Sessions.Count + "\n" + string.Concat(Sessions.Select((s, i) => "c." + i + ".s==" + s + "\n")));
                 case "/-wvhttp-01-/image.cgi":
-                    return FileReply(Path.Combine(DataFolder, "image.jpg"), "image/jpeg");
+                    return ImageServiceStopped ? Status(404) : FileReply(Path.Combine(DataFolder, "image.jpg"), "image/jpeg");
                 case "/-wvhttp-01-/exmem.cgi":
                     return Exmem(request);
                 case "/-wvdata-/ExFileList":
@@ -63,12 +63,13 @@ namespace Selnevel.Stubs
                 case "/cgi-bin/fautils":
                     return Text(string.Concat(Versions.Select(v => v.Key + "=" + v.Value + (request["getappver"] != null ? "\r\n" : "\n"))));
                 case "/cgi-bin/params_init.cgi":
-                    ResetSettings(Defaults);
-                    return Text("I000\n");
+                    return ParamsInit(request);
                 case "/cgi-bin/params_backup.cgi":
                     return new Reply { ContentType = "application/octet-stream", Body = Encoding.UTF8.GetBytes(string.Concat(Settings.Select(s => s.Key + "=" + s.Value + "\n"))) };
                 case "/cgi-bin/params_restore.cgi":
                     return Restore(request);
+                case "/-sendreboot-":
+                    return RebootRequest(request);
                 case "/cgi-bin/appfs":
                 case "/cgi-bin/addonfs":
                     return Text(string.Empty);
@@ -141,6 +142,10 @@ namespace Selnevel.Stubs
                 // the administrator (aa00) and its password (aa01) are the login from now on
                 UserName = pending.ContainsKey("aa00") ? pending["aa00"] : UserName;
                 Password = pending.ContainsKey("aa01") ? pending["aa01"] : Password;
+                if (pending.ContainsKey("aa01"))
+                {
+                    pending["aa05"] = "1";   // a password set ends the factory default
+                }
                 foreach (var item in pending)
                 {
                     Settings[item.Key] = item.Value;
@@ -156,7 +161,7 @@ namespace Selnevel.Stubs
             string el = Unescape(string.Join(",", request.Query.Where(item => item.Key == "el").Select(item => item.Value)));
             foreach (string id in el == "*" ? Settings.Keys.ToArray() : el.Split(','))
             {
-                reply.Append(Settings.ContainsKey(id) ? "Val" + id + "=" + Uri.EscapeDataString(Settings[id]) + "\n" : string.Empty);
+                reply.Append(Settings.ContainsKey(id) ? "Val" + id + "=" + Uri.EscapeDataString(Settings[id]).Replace("%20", "+") + "\n" : string.Empty);
             }
             string tl = Unescape(request["tl"]);
             foreach (string id in tl == "*" ? Types.Keys.ToArray() : tl.Split(','))
@@ -341,6 +346,10 @@ namespace Selnevel.Stubs
                     }
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
                     File.WriteAllBytes(path, request.Body);
+                    if (request["fwupdate"] == "yes")
+                    {
+                        Reboot();   // the camera installs the firmware at its reboot
+                    }
                     return Text(Entry(new FileInfo(path)));
                 case "/-wvdata-/FileList":
                     if (Directory.Exists(path))

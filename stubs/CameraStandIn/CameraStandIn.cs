@@ -1,11 +1,14 @@
 // Stand-in for a network camera, which is a device and is not rebuilt: a small HTTP server on 127.0.0.1 that answers,
 // from its own state, the camera commands that 002, 003 and 004 send (admin/-set-, -wvhttp-01-, -wvdata-, cgi-bin),
-// for one user and password by Digest or Basic authentication. Its state lives in a data folder:
+// for one user and password by Digest or Basic authentication (none while in factory default, aa05=0); the reboot
+// helper's stand-in reaches it in a wire format of their own (CameraStandIn.Maintenance.cs). Its state lives in a
+// data folder:
 //   settings.txt  id=value admin settings (hwid, ra00 model, ra01 firmware, ra02 MAC, ca02 address, bc00 GMT offset …)
 //   types.txt     id=type admin types (answered to tl=); defaults.txt id=value (pt=7, params_init; else settings at start)
 //   card.txt      SD-card state: sdst, sdac, sdmi, sddr, sdcc (capacity MB), wp (1 = write-protected)
 //   versions.txt  key=value lines answered by fautils (e.g. FIRM_VERSION, FONTS_VERSION, FONTS_BUILD, mobile_id)
 //   image.jpg     the picture answered by image.cgi
+//   loginfo.txt   the event log answered by -wvlog-/loginfo.cgi: entries of a date=, a code= and a message line
 //   sd/           the recordings on the card, one file each: <ID>_<codec>_<yyyyMMddHHmmss>_<0|1 DST>.<ext>
 //   files/        the camera's file system seen through -wvdata-/FileList, FileData, FileDelete, FileAttrib
 using System;
@@ -99,6 +102,7 @@ namespace Selnevel.Stubs
             {
                 listener.Stop();
             }
+            stopped.Set();
         }
 
         /// <summary>Puts a recording on the SD card; returns its file.</summary>
@@ -204,7 +208,7 @@ namespace Selnevel.Stubs
                 {
                     NetworkStream stream = client.GetStream();
                     Request request = ReadRequest(stream);
-                    if (request == null)
+                    if (request == null || Intercept(request, stream))
                     {
                         return;
                     }
@@ -309,6 +313,10 @@ namespace Selnevel.Stubs
 
         private bool IsAuthorized(Request request)
         {
+            if (Value(Settings, "aa05") == "0")
+            {
+                return true;   // a camera in factory default has no login yet
+            }
             string authorization = request.Header("Authorization") ?? string.Empty;
             try
             {
