@@ -208,6 +208,8 @@ namespace Selnevel.Tests
                 var searcher = new CameraSearcher { UpdateCameraDataUuidList = new List<string> { camera.CamData.MacAddress } };
                 var found = new BlockingCollection<CameraBase>();
                 searcher.CameraFound += (updated, overwrite) => found.Add(updated);
+                var completed = new ManualResetEvent(false);
+                searcher.UpdateCameraDataComplated += () => completed.Set();
                 Assert.True(searcher.CameraInitilizeSetting(camera, camera.CamData));
                 CameraBase result;
                 Assert.True(found.TryTake(out result, 20000));
@@ -217,6 +219,8 @@ namespace Selnevel.Tests
                 Assert.Equal("Camera", camera.CamData.CameraName);
                 Assert.Equal("VB-S30D Mk II", camera.CamData.ModelName);
                 Assert.Equal("SN0001", camera.CamData.SerialNumber);
+                // the camera leaves the list of cameras to update after it is handed on
+                Assert.True(completed.WaitOne(20000));
                 Assert.Empty(searcher.UpdateCameraDataUuidList);
             }
         }
