@@ -33,7 +33,6 @@ namespace Selnevel.Tests
             using (var cam = CameraJobTests.StartCamera("hwid=4F"))
             {
                 File.WriteAllBytes(Path.Combine(cam.Camera.DataFolder, "image.jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
-                Directory.CreateDirectory(cam.Camera.FileFolder + "/tmp/video");
                 cam.Camera.Versions["FIRM_VERSION"] = "1.2.0";
                 cam.Camera.Versions["FONTS_VERSION"] = "1.0.0";
                 CameraBase camera = cam.CreateCamera();

@@ -20,6 +20,8 @@ namespace Selnevel.Stubs
         /// <summary>Where the firmware is uploaded (FileData path, or ?filetype=netcam) and where the mobile viewer is.</summary>
         private static readonly string[] FirmwareFiles = { "tmp/netcam_fw.0000", "tmp/ex/netcam_fw.0000", "filetype/netcam" };
         private static readonly string[] MobileViewerFiles = { "filetype/mobileviewer", "mnt_flash/ftp/local/mobile.squashfs" };
+        /// <summary>The RAM folder that the camera has after every start (the uploads delete it first).</summary>
+        private const string RamFolder = "tmp/video";
         /// <summary>Setting ids of the login, which params_init.cgi level=3 keeps.</summary>
         private static readonly string[] LoginKeys = { "aa00", "aa01", "aa05" };
         private readonly ManualResetEvent stopped = new ManualResetEvent(false);
@@ -121,6 +123,7 @@ namespace Selnevel.Stubs
             Sessions.Clear();
             LockedSession = null;
             ImageServiceStopped = false;
+            Directory.CreateDirectory(Path.Combine(FileFolder, RamFolder));
             foreach (string file in FirmwareFiles.Select(name => Path.Combine(FileFolder, name)).Where(File.Exists))
             {
                 byte[] data = File.ReadAllBytes(file);

@@ -10,7 +10,8 @@
 //   image.jpg     the picture answered by image.cgi
 //   loginfo.txt   the event log answered by -wvlog-/loginfo.cgi: entries of a date=, a code= and a message line
 //   sd/           the recordings on the card, one file each: <ID>_<codec>_<yyyyMMddHHmmss>_<0|1 DST>.<ext>
-//   files/        the camera's file system seen through -wvdata-/FileList, FileData, FileDelete, FileAttrib
+//   files/        the camera's file system seen through -wvdata-/FileList, FileData, FileDelete, FileAttrib; its RAM
+//                 folder tmp/video is made at start and after each reboot
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -76,7 +77,7 @@ namespace Selnevel.Stubs
             UserName = userName;
             Password = password;
             Directory.CreateDirectory(SdFolder);
-            Directory.CreateDirectory(FileFolder);
+            Directory.CreateDirectory(Path.Combine(FileFolder, RamFolder));
             Settings = Load("settings.txt");
             Types = Load("types.txt");
             Defaults = File.Exists(Path.Combine(DataFolder, "defaults.txt")) ? Load("defaults.txt") : new Dictionary<string, string>(Settings);

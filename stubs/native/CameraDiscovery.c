@@ -5,7 +5,8 @@
  * each ProbeMatch to the ProbeMatch/Hello callback; after PROBE_WAIT_MS it calls SearchComplete. With isHelloByeWait
  * it instead keeps listening until StopSearch, also for Hello (ProbeMatch/Hello callback) and Bye (Bye callback) sent
  * to the multicast group of the first IPv4 multicast address. A socket error goes to SearchFailed (errno).
- * isIpv6 is not used: the probe goes to the addresses of the setting. Built by stubs/native/native.targets. */
+ * isIpv6 is not used: the probe goes to the addresses of the setting. Its blocking calls are retried on EINTR: Mono
+ * stops threads with signals for its garbage collector. Built by stubs/native/native.targets. */
 #include <errno.h>
 #include <netdb.h>
 #include <netinet/in.h>
@@ -190,7 +191,9 @@ static void *Search(void *argument)
             id[10], id[11], id[12], id[13], id[14], id[15], typesSetting, scopesSetting);
         for (int i = 0; i < count && !error; i++) {
             if (helloByeWait && sockets[1] < 0) sockets[1] = OpenListener(addresses[i]);
-            if (sendto(sockets[0], message, length, 0, addresses[i]->ai_addr, addresses[i]->ai_addrlen) < 0) error = errno;
+            ssize_t sent;
+            while ((sent = sendto(sockets[0], message, length, 0, addresses[i]->ai_addr, addresses[i]->ai_addrlen)) < 0 && errno == EINTR) continue;
+            if (sent < 0) error = errno;
         }
     }
 
@@ -200,7 +203,8 @@ static void *Search(void *argument)
         if (poll(polls, sockets[1] >= 0 ? 2 : 1, 100) < 0 && errno != EINTR) error = errno;
         for (int i = 0; i < 2 && !error; i++) {
             if (!(polls[i].revents & POLLIN)) continue;
-            ssize_t n = recv(sockets[i], message, sizeof message - 1, 0);
+            ssize_t n;
+            while ((n = recv(sockets[i], message, sizeof message - 1, 0)) < 0 && errno == EINTR) continue;
             if (n < 0) continue;
             message[n] = 0;
             HandleMessage(message, myGeneration);

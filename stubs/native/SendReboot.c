@@ -4,9 +4,11 @@
  * srv_addr:port and sends "GET /-sendreboot-?mode=<mode>" with the user and password by Basic authentication.
  * It returns the codes its callers (CameraBase.2/.4/.5/.6.cs, CameraBaseModel.cs) handle: 0 when the camera takes
  * the request, 302 when it refuses the login (401), 304 when it refuses the request, 301 when no answer comes
- * (no connection, or useSSL, which this stand-in does not speak). Strings arrive as BSTR. Built by
- * stubs/native/native.targets. */
+ * (no connection, or useSSL, which this stand-in does not speak). Strings arrive as BSTR. Its blocking calls are
+ * retried on EINTR: Mono stops threads with signals for its garbage collector. Built by stubs/native/native.targets. */
+#include <errno.h>
 #include <netdb.h>
+#include <poll.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <string.h>
@@ -51,6 +53,32 @@ static void Base64(const char *in, char *out)
     *out = 0;
 }
 
+/* connect, which a signal interrupts without stopping it: the connection goes on, and its end is waited for. */
+static int ConnectSocket(int sock, const struct sockaddr *address, socklen_t length)
+{
+    struct pollfd connecting = { sock, POLLOUT, 0 };
+    int error = 0, ready;
+    socklen_t size = sizeof error;
+    if (!connect(sock, address, length)) return 0;
+    if (errno != EINTR) return -1;
+    while ((ready = poll(&connecting, 1, TIMEOUT_SECONDS * 1000)) < 0 && errno == EINTR) continue;
+    if (ready <= 0 || getsockopt(sock, SOL_SOCKET, SO_ERROR, &error, &size) || error) return -1;
+    return 0;
+}
+
+/* Sends all of data; 0 when it could not. */
+static int SendAll(int sock, const char *data, size_t length)
+{
+    ssize_t sent;
+    while (length > 0) {
+        if ((sent = send(sock, data, length, MSG_NOSIGNAL)) < 0 && errno == EINTR) continue;
+        if (sent <= 0) return 0;
+        data += sent;
+        length -= sent;
+    }
+    return 1;
+}
+
 /* A connected TCP socket to host:port with send and receive timeouts, or -1. */
 static int Connect(const char *host, int port)
 {
@@ -66,7 +94,7 @@ static int Connect(const char *host, int port)
         if ((sock = socket(a->ai_family, a->ai_socktype, a->ai_protocol)) < 0) continue;
         setsockopt(sock, SOL_SOCKET, SO_RCVTIMEO, &timeout, sizeof timeout);
         setsockopt(sock, SOL_SOCKET, SO_SNDTIMEO, &timeout, sizeof timeout);
-        if (connect(sock, a->ai_addr, a->ai_addrlen)) {
+        if (ConnectSocket(sock, a->ai_addr, a->ai_addrlen)) {
             close(sock);
             sock = -1;
         }
@@ -87,9 +115,11 @@ int SendReboot(int mode, BSTR srv_addr, int port, BSTR userId, BSTR passWd, int 
     Base64(login, credentials);
     n = snprintf(request, sizeof request, "GET /-sendreboot-?mode=%d HTTP/1.0\r\nAuthorization: Basic %s\r\n\r\n", mode, credentials);
     if (n < 0 || (size_t)n >= sizeof request || (sock = Connect(host, port)) < 0) return 301;
-    if (send(sock, request, n, MSG_NOSIGNAL) == n) {
+    if (SendAll(sock, request, n)) {
         /* the status line: "HTTP/1.x <status> ..." */
-        while (used < sizeof reply - 1 && (got = recv(sock, reply + used, sizeof reply - 1 - used, 0)) > 0) {
+        while (used < sizeof reply - 1) {
+            if ((got = recv(sock, reply + used, sizeof reply - 1 - used, 0)) < 0 && errno == EINTR) continue;
+            if (got <= 0) break;
             used += got;
             reply[used] = 0;
             if (strchr(reply, '\n')) break;
