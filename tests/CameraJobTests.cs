@@ -252,27 +252,40 @@ namespace Selnevel.Tests
             }
         }
 
-        // J8 video tab: a stream's bit rate (H.264 form) and size (form after NE), items of the shipped template, sent as
-        // BasicSetting sends them and read back as the basic-setting window reads the camera
+        // J8 video tab on two cameras in one go, as the basic-setting window sends its values: each model's template holds
+        // only its own video form, so the H.264 form's bit rate reaches only the camera of the HWID_79 series and the
+        // stream size of the form after NE only the camera of the HWID_201 series; both take the new name and read their
+        // value back as the window reads the camera
         [Fact]
-        public void BasicSettingSendsVideoValuesAndReadsThemBack()
+        public void BasicSettingSendsEachCameraOnlyItsOwnVideoForm()
         {
-            using (var cam = StartCamera("dh02-0=4", "dc22-0=1280x720"))
+            using (var h264 = StartCamera("dh02-0=4"))
+            using (var afterNE = StartCamera("hwid=201", "ra00=VB-S805D", "ra02=00:00:5E:00:53:02", "dc22-0=1280x720"))
             {
-                CameraBase camera = cam.CreateCamera();
-                TaskList.SetTaskForCameraList(TaskData.EnumTaskName.BasicSettingWindow, new List<CameraBase> { camera });
+                var cameras = new[] { h264.CreateCamera(), afterNE.CreateCamera() }.ToDictionary(camera => camera.CamData.MacAddress);
+                TaskList.SetTaskForCameraList(TaskData.EnumTaskName.BasicSettingWindow, cameras.Values.ToList());
                 var sendData = new AdminDataDictionary(AdminDataDictionary.AdminDataInitCode.BasicSetting).DataDictionary;
                 sendData["dh02-0"] = new AdminDataSet { Value = "9", SetFlag = true };
                 sendData["dc22-0"] = new AdminDataSet { Value = "1920x1080", SetFlag = true };
-                AdminSetManagerForCameraConfiguration.SetCameraConnection(ref camera, null, true);
-                camera.CamConfig.SendCameraParameter(camera, sendData);
+                sendData["db01-0"] = new AdminDataSet { Value = "Gate", SetFlag = true };
+                new BasicSetting().StartAutoIPSetting(sendData, ref cameras, null);
 
-                Assert.Equal(TaskData.EnumTaskStatus.Succeeded, camera.CurrentTask.TaskStatus);
-                Assert.Equal("9", cam.Camera.Settings["dh02-0"]);
-                Assert.Equal("1920x1080", cam.Camera.Settings["dc22-0"]);
-                Assert.True(camera.CamConfig.GetCameraData(ref camera, false, null));
-                Assert.Equal("9", camera.CamAdminData.DataDictionary["dh02-0"].Value);
-                Assert.Equal("1920x1080", camera.CamAdminData.DataDictionary["dc22-0"].Value);
+                Assert.Equal("9", h264.Camera.Settings["dh02-0"]);
+                Assert.False(h264.Camera.Settings.ContainsKey("dc22-0"));
+                Assert.Equal("1920x1080", afterNE.Camera.Settings["dc22-0"]);
+                Assert.False(afterNE.Camera.Settings.ContainsKey("dh02-0"));
+                foreach (CameraStandInFixture cam in new[] { h264, afterNE })
+                {
+                    Assert.Equal("Gate", cam.Camera.Settings["db01-0"]);
+                }
+                foreach (CameraBase camera in cameras.Values.ToList())
+                {
+                    CameraBase read = camera;
+                    Assert.Equal(TaskData.EnumTaskStatus.Succeeded, camera.CurrentTask.TaskStatus);
+                    Assert.True(camera.CamConfig.GetCameraData(ref read, false, null));
+                }
+                Assert.Equal("9", cameras["00:00:5E:00:53:01"].CamAdminData.DataDictionary["dh02-0"].Value);
+                Assert.Equal("1920x1080", cameras["00:00:5E:00:53:02"].CamAdminData.DataDictionary["dc22-0"].Value);
             }
         }
 

@@ -83,10 +83,9 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.View
                     item.Value.SetFlag = item.Value.SetFlag && camera.CamAdminData.DataDictionary.ContainsKey(item.Key);
                 }
 
-                // 映像設定は機種に合わせてどちらかを表示する（テンプレートは両方を持つので、カメラが値を答えた方）
-                AdminDataSet dc02, dh00;
-                bool isAfterNE = camera.CamAdminData.DataDictionary.TryGetValue("dc02-0", out dc02) && !string.IsNullOrEmpty(dc02.Value);
-                bool isVideo = !isAfterNE && camera.CamAdminData.DataDictionary.TryGetValue("dh00-0", out dh00) && !string.IsNullOrEmpty(dh00.Value);
+                // 映像設定は機種のテンプレートが持つ方を表示する
+                bool isAfterNE = camera.CamAdminData.DataDictionary.ContainsKey("dc02-0");
+                bool isVideo = camera.CamAdminData.DataDictionary.ContainsKey("dh00-0");
                 this.Control_TabItem_BasicSetting_VideoAfterNE.Visibility = isAfterNE ? Visibility.Visible : Visibility.Collapsed;
                 this.Control_TabItem_BasicSetting_Video.Visibility = isVideo ? Visibility.Visible : Visibility.Collapsed;
 

@@ -239,7 +239,8 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
                 case 3: return Utils.GetResourceString("Support_ProcStopMsg");
                 case 202: return Utils.GetResourceString("Support_FormatErrMsg");
                 case 204: return Utils.GetResourceString("Support_VersionErrMsg");
-                case 206: return Utils.GetResourceString("Support_ModelErrMsg");
+                case 206:
+                case 212: return Utils.GetResourceString("Support_ModelErrMsg");
                 case 215: return Utils.GetResourceString("Error_CameraServiceStopMsg");
                 case 302: return Utils.GetResourceString("Warning_CameraAuthentication");
                 case 304: return Utils.GetResourceString("Error_NotFoundMsg");
