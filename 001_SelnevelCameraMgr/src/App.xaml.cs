@@ -136,9 +136,16 @@ namespace Selnevel.CameraMgr
             {
                 if (process.Id != current.Id)
                 {
-                    if (string.Compare(process.MainModule.FileName, current.MainModule.FileName) == 0)
+                    try
                     {
-                        return process;
+                        if (string.Compare(process.MainModule.FileName, current.MainModule.FileName) == 0)
+                        {
+                            return process;
+                        }
+                    }
+                    catch
+                    {
+                        // 何もしない
                     }
                 }
             }
@@ -215,14 +222,19 @@ namespace Selnevel.CameraMgr
         private void ExecAutoIPConnector()
         {
             ProcessStartInfo pInfo = new ProcessStartInfo();
-            var ret = System.IO.File.Exists(@".\AutoIPConnector.exe");
+            string connectorPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AutoIPConnector.exe");
+            var ret = System.IO.File.Exists(connectorPath);
             if (ret)
             {
-                pInfo.FileName = "AutoIPConnector.exe";
+                pInfo.FileName = connectorPath;
                 pInfo.Arguments = System.Diagnostics.Process.GetCurrentProcess().Id.ToString();   // プロセスIDを引数に与える
                 pInfo.CreateNoWindow = true;    // コンソール窓を開かない
                 pInfo.UseShellExecute = false;  // シェル経由で実行しない
                 Process p = Process.Start(pInfo);
+                if (p != null)
+                {
+                    p.Dispose();
+                }
                 Log.PutLog(Log.LogLevel.INFO, (int)ApplicationLogArea.OTHER, "TOOL", string.Empty, "AutoIPConnector Start.");
             }
         }
