@@ -258,13 +258,15 @@ namespace Selnevel.CameraMgr.FileCtrl.View
             int newIndex = Control_ListView_AdminUser.SelectedIndex - 1;
 
             UserListValues selectedItem = (UserListValues)Control_ListView_AdminUser.SelectedItem;
+            UserListValues otherItem = (UserListValues)Control_ListView_AdminUser.Items[newIndex];
 
             var value = tempPriorityValues.FirstOrDefault(x => (CommonUserID)x[0] == selectedItem.UserID);
-            if (value != null)
+            var other = tempPriorityValues.FirstOrDefault(x => (CommonUserID)x[0] == otherItem.UserID);
+            if (value != null && other != null)
             {
                 tempPriorityValues.Remove(value);
 
-                tempPriorityValues.Insert(newIndex, new List<object>()
+                tempPriorityValues.Insert(tempPriorityValues.IndexOf(other), new List<object>()
                 {
                     selectedItem.UserID,
                     true
@@ -287,13 +289,15 @@ namespace Selnevel.CameraMgr.FileCtrl.View
             int newIndex = Control_ListView_AdminUser.SelectedIndex + 1;
 
             UserListValues selectedItem = (UserListValues)Control_ListView_AdminUser.SelectedItem;
+            UserListValues otherItem = (UserListValues)Control_ListView_AdminUser.Items[newIndex];
 
             var value = tempPriorityValues.FirstOrDefault(x => (CommonUserID)x[0] == selectedItem.UserID);
-            if (value != null)
+            var other = tempPriorityValues.FirstOrDefault(x => (CommonUserID)x[0] == otherItem.UserID);
+            if (value != null && other != null)
             {
                 tempPriorityValues.Remove(value);
 
-                tempPriorityValues.Insert(newIndex, new List<object>()
+                tempPriorityValues.Insert(tempPriorityValues.IndexOf(other) + 1, new List<object>()
                 {
                     selectedItem.UserID,
                     true
