@@ -523,6 +523,11 @@ namespace Selnevel.Common.Control
         value = MIN_YEAR;
       }
 
+      if (value > MAX_YEAR)
+      {
+        value = MAX_YEAR;
+      }
+
       if (!DateTime.IsLeapYear(value))
       {
         maxDay = MAX_DAY_FEBRUARY;
@@ -635,10 +640,9 @@ namespace Selnevel.Common.Control
       TextBox tb = sender as TextBox;
       if (tb != null)
       {
-        if (IsNumber(tb.Text))
+        int curValue = 0;
+        if (IsNumber(tb.Text) && Int32.TryParse(tb.Text.Normalize(System.Text.NormalizationForm.FormKC), out curValue))
         {
-          int curValue = 0;
-          Int32.TryParse(tb.Text, out curValue);
           if (key == Key.Up)
           {
             if (tb.Equals(Control_TextBox_Year))
@@ -702,11 +706,9 @@ namespace Selnevel.Common.Control
       TextBox tb = sender as TextBox;
       if (tb != null)
       {
-        if (IsNumber(tb.Text))
+        int curValue = 0;
+        if (IsNumber(tb.Text) && Int32.TryParse(tb.Text.Normalize(System.Text.NormalizationForm.FormKC), out curValue))
         {
-          int curValue = 0;
-          Int32.TryParse(tb.Text, out curValue);
-
           if (tb.Equals(Control_TextBox_Year))
           {
             tb.Text = this.FormatYearToString(curValue);
