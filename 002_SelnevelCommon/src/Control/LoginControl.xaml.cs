@@ -57,7 +57,7 @@ namespace Selnevel.Common.Control
         {
             get
             {
-                if (IsProxyAuthVersion == true)
+                if (IsProxyAuthVersion == true || BrowserInteropHelper.Source == null)
                 {
                     return this.hostName;
                 }
@@ -94,7 +94,7 @@ namespace Selnevel.Common.Control
         {
             get
             {
-                if (IsProxyAuthVersion == true)
+                if (IsProxyAuthVersion == true || BrowserInteropHelper.Source == null)
                 {
                     return this.portNumber;
                 }
@@ -293,7 +293,10 @@ namespace Selnevel.Common.Control
 
                 if (this.Control_CheckBox_IsUseSSL.Visibility != Visibility.Collapsed)
                 {
-                    this.Control_CheckBox_IsUseSSL.IsChecked = (BrowserInteropHelper.Source.Scheme == "https");
+                    if (BrowserInteropHelper.Source != null)
+                    {
+                        this.Control_CheckBox_IsUseSSL.IsChecked = (BrowserInteropHelper.Source.Scheme == "https");
+                    }
                 }
             }
             else if (isFailedAuthAdminTool == true && connectionData != null) // ログインパラメータによるAdminToolの認証失敗時
@@ -347,7 +350,9 @@ namespace Selnevel.Common.Control
 
                 if (this.Control_CheckBox_IsUseSSL.Visibility != Visibility.Collapsed)
                 {                 
+                    string parsedPortNumber = this.Control_CommonControl_PortNumber.Text;
                     this.Control_CheckBox_IsUseSSL.IsChecked = (connectionData.ConnectType == ConnectionData.ConnectionType.SSL);
+                    this.Control_CommonControl_PortNumber.Text = parsedPortNumber;
                     Control_CheckBox_IsUseSSL.IsEnabled      = !isFailedAuthAdminTool.Value;
                 }
             }
@@ -634,7 +639,7 @@ namespace Selnevel.Common.Control
             }
 
             // 保持しているHostName値に戻す。
-            this.Control_TextBox_HostName.Text = this.HostName;
+            this.Control_TextBox_HostName.Text = this.HostName.TrimStart('[').TrimEnd(']');
 
             // 保持しているSSL利用の有無に戻す
             if (this.Control_CheckBox_IsUseSSL.Visibility != Visibility.Collapsed)
