@@ -182,6 +182,10 @@ namespace Selnevel.Common.NetWork.AdminSet
           //response read.
           ReadAllString();
         }
+        else
+        {
+          return false;
+        }
       }
       catch
       {
