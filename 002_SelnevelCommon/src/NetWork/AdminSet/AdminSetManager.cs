@@ -391,7 +391,7 @@ namespace Selnevel.Common.NetWork.AdminSet
             }
             else
             {
-                return this.Close();
+                return this.Close(requestSetting);
             }
         }
 
@@ -460,7 +460,7 @@ namespace Selnevel.Common.NetWork.AdminSet
             }
             else
             {
-                return this.Save();
+                return this.Save(requestSetting);
             }
         }
 
@@ -798,7 +798,7 @@ namespace Selnevel.Common.NetWork.AdminSet
 
             if (this.isOpen == false)
             {
-                this.OpenExcept(code);
+                (this.OpenExcept ?? this.Except)(code);
             }
             else
             {
@@ -967,7 +967,7 @@ namespace Selnevel.Common.NetWork.AdminSet
                     string nameValue = nameValues[i];
                     if (!string.IsNullOrEmpty(nameValue))
                     {
-                        string[] Values = nameValue.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] Values = nameValue.Split(new char[] { '=' }, 2);
                         names[i] = string.Empty;
                         values[i] = string.Empty;
                         if (Values.Length > 0)
