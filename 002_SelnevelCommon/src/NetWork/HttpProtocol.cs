@@ -112,16 +112,15 @@ namespace Selnevel.Common.NetWork
                     httpWebRequest.Timeout = reqSettingsData.ConnectTimeout;                                        //タイムアウト
                     httpWebRequest.CachePolicy = new RequestCachePolicy(reqSettingsData.CacheLevel);                //キャッシュポリシー
                     httpWebRequest.KeepAlive = reqSettingsData.KeepAlive;                                           //keep-alive接続
+                    if (null != reqSettingsData.Headers)                                                            //カスタムヘッダー
+                    {
+                        httpWebRequest.Headers = reqSettingsData.Headers;
+                    }
                     httpWebRequest.UserAgent = reqSettingsData.UserAgent;                                           //ユーザーエージェント
                     httpWebRequest.PreAuthenticate = reqSettingsData.PreAuthenticate;                               //カメラ向け事前認証
                     if (DateTime.MinValue != reqSettingsData.IfModifiedSince)                                       //If-Modified-Since
                     {
                         httpWebRequest.IfModifiedSince = reqSettingsData.IfModifiedSince;
-                    }
-
-                    if (null != reqSettingsData.Headers)                                                            //カスタムヘッダー
-                    {
-                        httpWebRequest.Headers = reqSettingsData.Headers;
                     }
 
                     //カメラ認証
@@ -206,6 +205,7 @@ namespace Selnevel.Common.NetWork
                     responseStream = httpWebResponse.GetResponseStream();
                     responseStream.ReadTimeout = reqSettingsData.ReadTimeout;
                     responseStream.WriteTimeout = reqSettingsData.WriteTimeout;
+                    dnsRetryCount = 0;
                 }
                 else
                 {
@@ -258,6 +258,7 @@ namespace Selnevel.Common.NetWork
                     return true;
                 }
 
+                dnsRetryCount = 0;
                 Disconnect();
                 throw e;
             }
@@ -398,7 +399,7 @@ namespace Selnevel.Common.NetWork
                 if ('\n' != temp[0])
                     lineArray.Add((byte)'\n');
 
-                if (1 < lineArray.Count)
+                if (0 < lineArray.Count && '\n' != (byte)lineArray[0])
                 {
                     return encode.GetString((byte[])lineArray.ToArray(typeof(byte)));
                 }
