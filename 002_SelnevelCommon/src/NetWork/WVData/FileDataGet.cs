@@ -96,7 +96,7 @@ namespace Selnevel.Common.NetWork.WVData
       BackgroundWorker worker = (BackgroundWorker)sender;
       try
       {
-        if (Connect("-wvdata-/FileData?path=" + (filePath == null ? string.Empty : filePath), (requestSetting == null ? new RequestSettings() : requestSetting)))
+        if (Connect("-wvdata-/FileData?path=" + (filePath == null ? string.Empty : Uri.EscapeDataString(filePath).Replace("%2F", "/")), (requestSetting == null ? new RequestSettings() : requestSetting)))
         {
           //Get FileData
           if (httpWebResponse.ContentLength > 0)
@@ -128,6 +128,30 @@ namespace Selnevel.Common.NetWork.WVData
               throw new WebException("The reception data is not enough.", null, WebExceptionStatus.Success, httpWebResponse);
             }
             args.Result = totalreceiveddata;
+          }
+          else if (httpWebResponse.ContentLength < 0)
+          {
+            List<Byte> totalreceiveddata = new List<Byte>();
+
+            Byte[] receiveddata = null;
+            do
+            {
+              if (worker.CancellationPending)
+              {
+                args.Cancel = true;
+                break;
+              }
+
+              receiveddata = ReadByte(1024);
+              if (receiveddata != null)
+              {
+                totalreceiveddata.AddRange(receiveddata);
+              }
+
+            } while (receiveddata != null);
+
+            args.Result = totalreceiveddata.ToArray();
+            worker.ReportProgress(100);
           }
           else
           {
