@@ -75,9 +75,12 @@ namespace Selnevel.Common.NetWork.WVHttp
         /// <returns>double型で変換されたカメラ情報タイムスタンプです。</returns>
         public double GetLastTimestampDouble()
         {
-            // [NonReturn]tryの戻り値を使わない（変換処理が正常に働いたかどうか判定しない）
-            double result = -1;
-            double.TryParse(lastContents.Timestamp, out result);
+            // 変換に失敗した場合は-1を返却する
+            double result;
+            if (!double.TryParse(lastContents.Timestamp, out result))
+            {
+                result = -1;
+            }
 
             return result;
         }
@@ -290,6 +293,8 @@ namespace Selnevel.Common.NetWork.WVHttp
 
             backgroundWorker = new BackgroundWorker();
             backgroundWorker.WorkerSupportsCancellation = true;
+            backgroundWorker.WorkerReportsProgress = true;
+            backgroundWorker.ProgressChanged += new ProgressChangedEventHandler(CameraInformationWorkerProgressChanged);
             backgroundWorker.DoWork += new DoWorkEventHandler(CameraInformationWorker);
             backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(CameraInformationWorkerCompleted);
             backgroundWorker.RunWorkerAsync(new object[] { new RequestInfo(sessionID, item, type, timeout), requestSetting });
@@ -378,19 +383,13 @@ namespace Selnevel.Common.NetWork.WVHttp
                             rawResponse.Add(responseValue = ReadLine());
                             if (responseValue.StartsWith("timestamp="))//指定された文字列で始まるか判定
                             {
-                                lastContents.Timestamp = responseValue.Substring("timestamp=".Length);
+                                Contents newContents = (Contents)lastContents.Clone();
+                                newContents.Timestamp = responseValue.Substring("timestamp=".Length);
                                 int infoLength = contentLength - (responseValue.Length + "\n".Length);
-                                rawResponse.Add(lastContents.Information = infoLength > 0 ? ReadString(infoLength) : string.Empty);
+                                rawResponse.Add(newContents.Information = infoLength > 0 ? ReadString(infoLength) : string.Empty);
+                                lastContents = newContents;
 
-                                if (CameraInformationCompleted != null)
-                                {
-                                    CameraInformationCompleted(this);
-                                }
-
-                                if (rawResponse.Count > 0 && CameraInformationForRawStreamCompleted != null)
-                                {
-                                    CameraInformationForRawStreamCompleted(string.Join("\r\n", (string[])rawResponse.ToArray(typeof(string))));
-                                }
+                                bw.ReportProgress(0, string.Join("\r\n", (string[])rawResponse.ToArray(typeof(string))));
                             }
                             rawResponse.Clear();
                         }
@@ -452,6 +451,25 @@ namespace Selnevel.Common.NetWork.WVHttp
             else if (CameraInformationCompleted != null)
             {
                 CameraInformationCompleted(this);
+            }
+        }
+
+        /// <summary>
+        /// 情報監視要求で受信したカメラ情報を呼び出し元スレッドで通知します。
+        /// </summary>
+        /// <param name="sender">BackgroundWorkerです。</param>
+        /// <param name="args">受信したRawデータを含む進捗情報です。</param>
+        private void CameraInformationWorkerProgressChanged(object sender, ProgressChangedEventArgs args)
+        {
+            if (CameraInformationCompleted != null)
+            {
+                CameraInformationCompleted(this);
+            }
+
+            string raw = args.UserState as string;
+            if (raw != null && CameraInformationForRawStreamCompleted != null)
+            {
+                CameraInformationForRawStreamCompleted(raw);
             }
         }
 
