@@ -175,6 +175,10 @@ namespace Selnevel.Common.NetWork.WVHttp
                     } while (!string.IsNullOrEmpty(strLine));
                     args.Result = sessionInfo;
                 }
+                else
+                {
+                    throw new InvalidOperationException();
+                }
             }
             catch
             {
@@ -350,6 +354,10 @@ namespace Selnevel.Common.NetWork.WVHttp
                 if (this.Connect("-wvhttp-01-/close.cgi?s=" + sessionID, (requestSetting == null ? new RequestSettings() : requestSetting)))
                 {
                     this.ReadAll();
+                }
+                else
+                {
+                    return false;
                 }
             }
             catch
