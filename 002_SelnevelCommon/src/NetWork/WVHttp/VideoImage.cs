@@ -94,7 +94,7 @@ namespace Selnevel.Common.NetWork.WVHttp
                     byte[] imageBinary = this.ReadAll();
                     if (imageBinary != null)
                     {
-                        response.JpegImageData = Marshal.AllocCoTaskMem(imageBinary.Length * Marshal.SizeOf(imageBinary[0]));
+                        response.JpegImageData = Marshal.AllocCoTaskMem(imageBinary.Length * Marshal.SizeOf(typeof(byte)));
                         response.JpegDataSize = imageBinary.Length;
                         Marshal.Copy(imageBinary, 0, response.JpegImageData, imageBinary.Length);
                         imageBinary = null;
