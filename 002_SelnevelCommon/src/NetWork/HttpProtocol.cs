@@ -41,6 +41,8 @@ namespace Selnevel.Common.NetWork
         protected HttpWebResponse httpWebResponse;
         /// <summary>The response data.</summary>
         private Stream responseStream;
+        /// <summary>Whether the last ReadLine reached the end of the response data.</summary>
+        protected bool isEndOfStream;
 
         /// <summary>The http request data.</summary>
         private HttpWebRequest httpWebRequest;
@@ -381,19 +383,22 @@ namespace Selnevel.Common.NetWork
         /// <returns>The new line character '\n' until it reaches it, and remove the new line character at the end of the return, returns a row of string without a line feed.</returns>
         protected string ReadLine()
         {
+            isEndOfStream = true;
             if (null != responseStream)
             {
                 ArrayList lineArray = new ArrayList();
                 byte[] temp = new byte[1];
                 Encoding encode = Encoding.GetEncoding("utf-8");
+                int readSize;
 
                 // 一行取得
-                while (0 != responseStream.Read(temp, 0, 1) && '\n' != temp[0])
+                while (0 != (readSize = responseStream.Read(temp, 0, 1)) && '\n' != temp[0])
                 {
                     // 改行時は除外する
                     if (13 != temp[0])
                         lineArray.Add(temp[0]);
                 }
+                isEndOfStream = (0 == readSize);
 
                 // 改行追加
                 if ('\n' != temp[0])

@@ -93,7 +93,9 @@ namespace Selnevel.Common.NetWork.WVHttp
                              * ContentType -> Content-Length -> JpegData -> ...
                              * -> BoundaryEnd
                             */
-                            if (!string.IsNullOrEmpty(BoundaryStartText = ReadLine()))
+                            if (string.IsNullOrEmpty(BoundaryStartText = ReadLine()) && isEndOfStream)
+                                break;
+                            if (!string.IsNullOrEmpty(BoundaryStartText))
                             {
                                 if (BoundaryStartText.CompareTo("--" + BoundaryEndText + "--") == 0)
                                 {
