@@ -30,6 +30,7 @@ namespace Selnevel.Common.NetWork
                 Guid iidUnknown = typeof(IServiceProvider).GUID;
                 IntPtr ppvUnk;
                 Marshal.QueryInterface(ppvClientSite, ref iidUnknown, out ppvUnk);
+                Marshal.Release(ppvClientSite);
                 IServiceProvider serviceProvider = (IServiceProvider)Marshal.GetObjectForIUnknown(ppvUnk);
                 Marshal.Release(ppvUnk);
                 Guid SID_SWebBrowserApp = new Guid("0002DF05-0000-0000-C000-000000000046");
@@ -105,7 +106,7 @@ namespace Selnevel.Common.NetWork
                     var hwndsource = HwndSource.FromHwnd(helper.Handle);
                     if (hwndsource != null)
                     {
-                        Graphics gr = Graphics.FromHwnd(hwndsource.Handle);
+                        using (Graphics gr = Graphics.FromHwnd(hwndsource.Handle))
                         if (gr != null)
                         {
                             dpiX = gr.DpiX;
