@@ -10,6 +10,7 @@ namespace Selnevel.Common.Tools
     {
         // メンバー
         private Mutex mutex;
+        private Boolean owned;
         private const String MUTEX_NAME_FOR_VB = "VB Administrator Tools for xx"; // 変更禁止
 
         // プロパティ
@@ -56,6 +57,7 @@ namespace Selnevel.Common.Tools
             {
                 // 新しいMutexの生成
                 this.mutex = new Mutex(true, mutexName, out result);
+                this.owned = result;
             }
             return result;
         }
@@ -69,7 +71,7 @@ namespace Selnevel.Common.Tools
                 try
                 {
                     // 所有できれば解放する (放棄されたmutexも取得して解放する)
-                    if (mutex.WaitOne(0)) mutex.ReleaseMutex();
+                    if (mutex.WaitOne(0)) { mutex.ReleaseMutex(); if (this.owned) mutex.ReleaseMutex(); }
                 }
                 catch (AbandonedMutexException)
                 {
@@ -80,6 +82,7 @@ namespace Selnevel.Common.Tools
 
                 // mutexオブジェクトを削除
                 mutex = null;
+                this.owned = false;
             }
         }
 
