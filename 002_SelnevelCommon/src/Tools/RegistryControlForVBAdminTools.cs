@@ -74,7 +74,7 @@ namespace Selnevel.Common.Tools
             if (regKey != null)
             {
                 // 指定された値を削除
-                regKey.DeleteValue(registryKeyName);
+                regKey.DeleteValue(registryKeyName, false);
                 // キーの解放
                 regKey.Close();
             }

@@ -311,7 +311,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             }
             catch
             {
-                //ファイルが存在しない場合ここにくる
+                //レジストリを操作できない場合ここにくる
             }
             string uriV6 = (this.CamData.IsUseSSL ? "https://" : "http://") + this.CamData.AutoIP
                 + (this.CamData.PortNum != 80 && this.CamData.PortNum != 443 ? ":" + this.CamData.PortNum.ToString() : string.Empty);
@@ -321,7 +321,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             }
             catch
             {
-                //ファイルが存在しない場合ここにくる
+                //レジストリを操作できない場合ここにくる
             }
         }
         /// <summary>
