@@ -80,7 +80,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 
                 // コマンドリストの読み込み
                 var xLine = new ArrayList();
-                string[] strList = null;
+                string[] strList = new string[0];
                 for (var i = 0; i < nLineNum; i++)
                 {
                     lineBuf = fp.ReadLine();
@@ -302,8 +302,11 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                                     if (IsFTP)
                                                     {
                                                         ret = FtpConnect(CamData.GetValidIPAddress(false, false), CamData.User, CamData.Password);
-                                                        ret = FtpCreateDir(rootDir);
-                                                        FtpClose();
+                                                        if (ret == (int)ErrorType.SUCCESS)
+                                                        {
+                                                            ret = FtpCreateDir(rootDir);
+                                                            FtpClose();
+                                                        }
                                                     }
                                                     else
                                                     {
@@ -426,6 +429,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         }
                         catch
                         {
+                            Disconnect();
                             if (!switchfor_castpoint3)
                             {
                                 ret = (int)ErrorType.NETWORK_ERROR;
