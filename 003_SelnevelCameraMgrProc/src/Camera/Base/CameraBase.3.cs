@@ -29,6 +29,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 		public virtual bool DownLog(String strSaveDir)
 		{
 			bool IsSucceed = false;
+			FileStream fileStream = null;
 
 			try
 			{
@@ -78,7 +79,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 				
 				// 保存先ファイルの作成
 				String filenameOfMAC = CamData.MacAddress.Replace(':', '-');
-				FileStream fileStream = new FileStream(strSaveDir + "\\" + filenameOfMAC + "_B_1" + ".txt", FileMode.Create, FileSystemRights.Write, FileShare.None, 8, FileOptions.None, fileSec);
+				fileStream = new FileStream(strSaveDir + "\\" + filenameOfMAC + "_B_1" + ".txt", FileMode.Create, FileSystemRights.Write, FileShare.None, 8, FileOptions.None, fileSec);
 				if (fileStream == null)
 				{
 					Log.PutLog(Log.LogLevel.ERROR, code, "LOG", CamData.GetValidIPAddress(), "Body-File Save error at DownLog.");
@@ -218,7 +219,8 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 						if (code != 0)
 						{
 							Log.PutLog(Log.LogLevel.ERROR, code, "LOG", CamData.GetValidIPAddress(), "CARD-File Download error at DownLog.");
-							break;
+							this.Disconnect();
+							return IsSucceed;
 						}
 
 						// 保存先ファイルの作成
@@ -248,6 +250,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 			catch
 			{
 				Log.PutLog(Log.LogLevel.ERROR, 0, "LOG", CamData.GetValidIPAddress(), "Exception occured at DownLog.");
+				if (fileStream != null) fileStream.Close();
 				this.Disconnect();	// ここでもコネクションクローズしとく。
 			}
 
