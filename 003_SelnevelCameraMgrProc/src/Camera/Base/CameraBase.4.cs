@@ -676,7 +676,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                     Disconnect();
                     return 3;
                 }
-                SendURL("/-wvhttp-01-/access.cgi", null);
+                SendURL("/-wvhttp-01-/close.cgi?s=" + connectionIdList[index], null);
             }
             Disconnect();
             return errorCode;
@@ -1216,7 +1216,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             char[] charArySpr = { '.' };
             string[] array1 = version1.Split(charArySpr);
             string[] array2 = version2.Split(charArySpr);
-            for (int i = 0; i < array1.Length; i++)
+            for (int i = 0; i < array1.Length && i < array2.Length; i++)
             {
                 if (Convert.ToInt32(array1[i]) > Convert.ToInt32(array2[i]))
                 {
