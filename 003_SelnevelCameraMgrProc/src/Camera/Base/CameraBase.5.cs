@@ -681,6 +681,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             catch
             {
                 //通信エラー
+                nStatus = Message.StaCode.CM_SEND_ERROR;
             }
             return nStatus;
         }
@@ -779,6 +780,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 // モデル名が一致する場合は許可
                 if (nStatus == Message.StaCode.CM_BKRS_VERSIONERROR &&
                     !string.IsNullOrEmpty(this.CamData.ModelName) &&
+                    sHWnam.Length > 0 &&
                     this.CamData.ModelName.IndexOf(sHWnam) == 0)
                 {
                     nStatus = Message.StaCode.OK;
@@ -1090,7 +1092,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         else
                         {
                             Disconnect();
-                            return Message.StaCode.OK;
+                            return nStatus;
                         }
                     }
                 }
@@ -1340,6 +1342,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             }
             catch
             {
+                nstatus = Message.StaCode.CM_BKRS_ERROR;
             }
             Disconnect();
 
@@ -1404,6 +1407,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             catch
             {
                 //通信エラー
+                nStatus = Message.StaCode.CM_SEND_ERROR;
             }
             return nStatus;
         }
@@ -1446,6 +1450,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             catch
             {
                 //通信エラー
+                nStatus = Message.StaCode.CM_SEND_ERROR;
             }
             return nStatus;
         }
