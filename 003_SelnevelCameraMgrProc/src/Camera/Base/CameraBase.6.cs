@@ -422,6 +422,8 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             }
             catch
             {
+                retErrorCode = 301;
+                Disconnect();
             }
 
             return retErrorCode;
@@ -674,6 +676,8 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             try
             {
                 Connect();
+                cameraStopWatch.Reset();
+                cameraStopWatch.Start();
                 while (true)
                 {
                     lock (connectLock)
@@ -681,11 +685,20 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         if (SendURL("admin/config?el=bc01") == 304)
                             break;
                     }
+                    if (cameraStopWatch.ElapsedMilliseconds > FirmUpTimeOutMinute * 60000L)
+                    {
+                        throw new TimeoutException();
+                    }
+                    System.Threading.Thread.Sleep(1000);
                 }
                 Disconnect();
             }
             catch
             {
+                Disconnect();
+                FirmUpErrorReboot();
+                ErrorCode = 301;
+                TempIPaddr = "";
                 return false;
             }
 
@@ -767,6 +780,17 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 
             var VersionList = new List<string>();
             ErrorCode = GetCameraVersion(VersionList);
+
+            if (ErrorCode != 0 || VersionList.Count < 4)
+            {
+                if (ErrorCode == 0)
+                {
+                    ErrorCode = 301;
+                }
+                TempIPaddr = "";
+
+                return retValue;
+            }
 
             var tVer = VersionList[0] + "." + VersionList[1] + "." + VersionList[2];
             CamData.FirmVersion = tVer;
@@ -965,7 +989,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             CamData.SerialNumber = infoArray[10];
             CamData.MacAddress = infoArray[11];
 
-            if (Double.Parse(fileVersion) >= 2.5)
+            if (Double.Parse(fileVersion, Utils.CultureInfoUS) >= 2.5)
             {
                 // For V2.5 and later
                 CamData.CameraNameMulti = infoArray[27];
