@@ -390,7 +390,10 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 
                 CamData.FirmData = setContainer4;
             }
-            catch { }
+            catch
+            {
+                nRet = ErrorDefine.FIMRWA_INVALID_FILE_NG;
+            }
 
             return nRet;
         }
@@ -411,6 +414,10 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             Array.Copy(CamData.FirmData, 112, firmDataSystemVersion, 0, 16);
             str = Encoding.UTF8.GetString(firmDataSystemVersion);
             int indexOfDoubleNull = str.IndexOf("\0\0");
+            if (indexOfDoubleNull < 0)
+            {
+                return ErrorDefine.FIMRWA_INVALID_FILE_NG;
+            }
             str = str.Substring(0, indexOfDoubleNull);
             if (str.Length >= 16)
             {
@@ -550,7 +557,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         Disconnect();
 
                         int indexOfver = readAllStr.IndexOf("FONTS_VERSION=");
-                        if (indexOfver > 0)
+                        if (indexOfver >= 0)
                         {
                             indexOfver += "FONTS_VERSION=".Length;
                             font_buildno = readAllStr.Substring(indexOfver);
@@ -562,7 +569,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         }
 
                         int indexOfbld = readAllStr.IndexOf("FONTS_BUILD=");
-                        if (indexOfbld > 0)
+                        if (indexOfbld >= 0)
                         {
                             indexOfbld += "FONTS_BUILD=".Length;
                             ifudl_version = readAllStr.Substring(indexOfbld);
@@ -764,7 +771,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                     ret = JudgeWhetherPossibleToUpdate(ver);
                 }
             }
-            else
+            else if (ver.fileVersion != null)
             {
                 ret = ErrorDefine.NO_ERROR;
             }
@@ -1005,7 +1012,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             {
                 return ErrorDefine.FIMRWA_BKUP_FILE_INVALID;
             }
-            if (string.Compare(CamData.FirmVersion, strModelVer[1]) < 0)
+            if (Utilities.Utils.CompareVersion(CamData.FirmVersion, strModelVer[1]) < 0)
             {
                 return ErrorDefine.FIMWRA_BKUP_VER_INVALID;
             }
@@ -1124,13 +1131,11 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 return ErrorDefine.NO_ERROR;
             }
 
-            pos = strInBuff.IndexOf(lineSeparater);
-            if (pos <= 0)
+            if (!strInBuff.EndsWith(lineSeparater))
             {
-                outList = new string[1];
-                outList[0] = strInBuff;
-                return ErrorDefine.NO_ERROR;
+                strInBuff += lineSeparater;
             }
+            pos = strInBuff.IndexOf(lineSeparater);
 
             do
             {
@@ -1281,7 +1286,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 int setPoint = strBuff.IndexOf("aa02=");
                 int newline = strBuff.IndexOf("\n", setPoint);
                 newline++;
-                string rewriteFil = strPassword + strPassword.Substring(newline);
+                string rewriteFil = strPassword + strBuff.Substring(newline);
                 fileData = Encoding.Unicode.GetBytes(rewriteFil);
 
             }
