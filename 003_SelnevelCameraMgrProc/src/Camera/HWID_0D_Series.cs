@@ -215,10 +215,15 @@ namespace Selnevel.CameraMgrProc.Camera
                             break;
                     }
                     Disconnect();
+                    if (ret == 202 && confList[i].BKRStype == Maintenance.Tools.BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION)
+                        ret = 0;
+                    if (ret != 0)
+                        break;
                 }
             }
             catch
             {
+                ret = 301;
             }
 
             Disconnect();
@@ -234,6 +239,7 @@ namespace Selnevel.CameraMgrProc.Camera
         {
             int ret = 212;
             string wkBuf = GetFileVersion(fs);
+            isConfig100 = false;
 
             if (wkBuf != null)
             {
@@ -346,6 +352,7 @@ namespace Selnevel.CameraMgrProc.Camera
             }
             catch
             {
+                ret = 205;
             }
 
             return ret;
@@ -433,7 +440,7 @@ namespace Selnevel.CameraMgrProc.Camera
                         }
 
                         Disconnect();
-                        return 0;
+                        return ret;
                     }
                 }
 
