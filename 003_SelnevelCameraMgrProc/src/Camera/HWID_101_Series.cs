@@ -140,6 +140,8 @@ namespace Selnevel.CameraMgrProc.Camera
                 return 202;
             }
 
+            try
+            {
             for (int ii = 0; ii < splitPeriod.Length; ii++)
             {
                 if (System.Convert.ToInt32(splitPeriod[ii]) > System.Convert.ToInt32(splitcamverdot[ii]))
@@ -166,6 +168,13 @@ namespace Selnevel.CameraMgrProc.Camera
                 {
                     isVerincluded = true;
                 }
+            }
+
+            }
+            catch
+            {
+                //ファイルの構成が不正です
+                return 202;
             }
 
             if (this.IsAllowedDownGrade == true)
@@ -395,7 +404,7 @@ namespace Selnevel.CameraMgrProc.Camera
         protected override bool isFileSizeRange(long size)
         {
 
-            if (size < 208) return false;
+            if (size < 240) return false;
 
             return true;
         }
@@ -494,12 +503,17 @@ namespace Selnevel.CameraMgrProc.Camera
                 // モデル名が同じなら、M20などの一つのモデル名に複数のモデルIDがある機種のために、中断しない
                 if (ret == 206 &&
                     string.IsNullOrEmpty(CamData.ModelName) == false &&
+                    strHWIDList.Length > 0 &&
                     CamData.ModelName.IndexOf(strHWIDList) == 0)
                 {
                     ret = 0;
                 }
             }
-            catch { }
+            catch
+            {
+                //ファイルの構成が不正です
+                ret = 202;
+            }
 
             return ret;
         }
