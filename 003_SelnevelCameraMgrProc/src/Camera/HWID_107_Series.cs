@@ -141,6 +141,12 @@ namespace Selnevel.CameraMgrProc.Camera
 
             for (int ii = 0; ii < splitPeriod.Length; ii++)
             {
+                int num;
+                if (!int.TryParse(splitPeriod[ii], out num))
+                {
+                    //ファイルの構成が不正です
+                    return 202;
+                }
                 if (System.Convert.ToInt32(splitPeriod[ii]) > System.Convert.ToInt32(splitcamverdot[ii]))
                 {
                     isVerincluded = true;
@@ -156,6 +162,12 @@ namespace Selnevel.CameraMgrProc.Camera
 
             if (isVerincluded == false)
             {
+                int build;
+                if (!int.TryParse(strBuildNo, out build))
+                {
+                    //ファイルの構成が不正です
+                    return 202;
+                }
                 if (System.Convert.ToInt32(strBuildNo) <= System.Convert.ToInt32(this.CamData.BuildNo))
                 {
                     //バージョンが古いファイルです
@@ -394,7 +406,7 @@ namespace Selnevel.CameraMgrProc.Camera
         protected override bool isFileSizeRange(long size)
         {
 
-            if (size < 208) return false;
+            if (size < 240) return false;
 
             return true;
         }
@@ -493,12 +505,17 @@ namespace Selnevel.CameraMgrProc.Camera
                 // モデル名が同じなら、M20などの一つのモデル名に複数のモデルIDがある機種のために、中断しない
                 if (ret == 206 &&
                     string.IsNullOrEmpty(CamData.ModelName) == false &&
+                    string.IsNullOrEmpty(strHWIDList) == false &&
                     CamData.ModelName.IndexOf(strHWIDList) == 0)
                 {
                     ret = 0;
                 }
             }
-            catch { }
+            catch
+            {
+                //ファイルの構成が不正です
+                ret = 202;
+            }
 
             return ret;
         }
