@@ -221,11 +221,15 @@ namespace Selnevel.CameraMgrProc.Camera
                             break;
                     }
                     Disconnect();
+                    if (result == RTN.AD_SRVERR && confList[i].BKRStype == BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION)
+                        result = RTN.OK;
+                    if (result != RTN.OK)
+                        break;
                 }
             }
             catch
             {
-                // 何もしない
+                result = RTN.NG_SENDURL;
             }
             Disconnect();
             return result;
@@ -240,6 +244,7 @@ namespace Selnevel.CameraMgrProc.Camera
         {
             int result = RTN.BK_VERSIONERR;
             String verStr = GetFileVersion(fs);
+            isConfig100 = false;
             if (verStr != null)
             {
                 if (String.Compare(verStr, BASE_BACKUPFILEVERSION) == 0)
@@ -309,7 +314,7 @@ namespace Selnevel.CameraMgrProc.Camera
                     BkConf[i] = new BackupDataInfo();
                 for (int i = 0; i < loopCount; i++)
                 {
-                    if (nFileSize <= (nPos + 4))  //終端確認
+                    if (nFileSize <= (nPos + 8))  //終端確認
                         return RTN.BK_DATAERR;
 
                     fs.Seek(nPos, SeekOrigin.Begin);
@@ -334,6 +339,8 @@ namespace Selnevel.CameraMgrProc.Camera
                     BkConf[i].nSize = nData; // data size
                     nPos = nPos + 4 * 2; // data
                     BkConf[i].nPos = nPos;
+                    if (nData > 0 && nFileSize < ((long)nPos + nData))
+                        return RTN.BK_DATAERR;
                     if (nData > 0)
                     {
                         nPos = nPos + nData;  // data
@@ -342,7 +349,7 @@ namespace Selnevel.CameraMgrProc.Camera
             }
             catch
             {
-                // 何もしない
+                result = RTN.BK_DATAERR;
             }
             return result;
         }
@@ -429,7 +436,7 @@ namespace Selnevel.CameraMgrProc.Camera
                             break;
 
                         Disconnect();
-                        return RTN.OK;
+                        return result;
                     }
                 }
 
