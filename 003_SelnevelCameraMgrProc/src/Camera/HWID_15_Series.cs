@@ -197,6 +197,11 @@ namespace Selnevel.CameraMgrProc.Camera
                     strFilelistCgi += tgtDirList[i].BKRSpath;
 
                     nRet = SendURL(strFilelistCgi, req_set);
+                    if (nRet != (int)BackupRestore.ERR_OK)
+                    {
+                        Disconnect();
+                        break;
+                    }
                     string body = string.Empty;
                     if (nRet == (int)BackupRestore.ERR_OK)
                     {
@@ -233,6 +238,8 @@ namespace Selnevel.CameraMgrProc.Camera
             }
             catch
             {
+                Disconnect();
+                nRet = (int)BackupRestore.ERR_InternalError;
             }
 
             return(nRet);
@@ -308,7 +315,7 @@ namespace Selnevel.CameraMgrProc.Camera
                 fs.Seek(nFileOffSet, System.IO.SeekOrigin.Begin);
                 for (int i = 0; i < file_count; i++)
                 {
-                    if (nFileSize <= (nFileOffSet + 4))
+                    if (nFileSize < (nFileOffSet + 8))
                         return (int)BackupRestore.ERR_Invalid;
                     //The file size
                     int nSize = BitConverter.ToInt32(reader.ReadBytes(4), 0);
@@ -329,6 +336,7 @@ namespace Selnevel.CameraMgrProc.Camera
             }
             catch
             {
+                iRet = (int)BackupRestore.ERR_Invalid;
             }
 
             return(iRet);
