@@ -194,6 +194,7 @@ namespace Selnevel.CameraMgrProc.Camera.Network
                 expected = HttpUtility.UrlDecode(camera.HttpProt.ReadAllString());
                 Log.SendAdminErrorForLog(camera, expected);
 
+                string allErrMsg = string.Empty;
                 foreach (string result in expected.Split('\n').ToList())
                 {
                     try
@@ -202,6 +203,8 @@ namespace Selnevel.CameraMgrProc.Camera.Network
                         {
                             camera.CurrentTask.StrErrMsg = "\n" + CheckData.GetErrorMessageString(result, camera);
                             SetErrMsg(ref camera, result, sendName);
+                            allErrMsg += camera.CurrentTask.StrErrMsg;
+                            camera.CurrentTask.StrErrMsg = allErrMsg;
                             Log.SendAdminErrorForLog(camera, result);
                         }
                     }
@@ -254,13 +257,19 @@ namespace Selnevel.CameraMgrProc.Camera.Network
             }
             finally
             {
-                if (false == rebootFlag)
+                try
                 {
-                    camera.SendURL("admin/-set-?em=2&pt=5", req);
-                    expected = camera.HttpProt.ReadAllString();
+                    if (false == rebootFlag)
+                    {
+                        camera.SendURL("admin/-set-?em=2&pt=5", req);
+                        expected = camera.HttpProt.ReadAllString();
+                    }
                 }
-                camera.Disconnect();
-                BasicSetting.SetRecentlyTool(ref camera);
+                finally
+                {
+                    camera.Disconnect();
+                    BasicSetting.SetRecentlyTool(ref camera);
+                }
             }
         }
 
@@ -313,6 +322,11 @@ namespace Selnevel.CameraMgrProc.Camera.Network
             }
             catch (System.Exception ex)
             {
+                // 切断処理
+                if (camera.HttpProt != null)
+                {
+                    camera.HttpProt.Disconnect();
+                }
                 if (camera.CurrentTask == null)
                 {
                     if (ex.ToString().Contains("401"))
@@ -374,6 +388,11 @@ namespace Selnevel.CameraMgrProc.Camera.Network
             }
             catch (System.Exception ex)
             {
+                // 切断処理
+                if (camera.HttpProt != null)
+                {
+                    camera.HttpProt.Disconnect();
+                }
                 //エラーメッセージを設定
                 camera.CurrentTask.TaskStatus = TaskData.EnumTaskStatus.Failed;
                 if (ex.ToString().Contains("401"))
