@@ -362,6 +362,10 @@ namespace Selnevel.CameraMgrProc.Camera.Network
 					// キャンセル
 					args.Cancel = true;
 				}
+				else
+				{
+					throw;
+				}
 			}
 			finally
 			{
@@ -462,7 +466,10 @@ namespace Selnevel.CameraMgrProc.Camera.Network
 		{
 			double result = -1;
 
-			double.TryParse(this.lastContents.Timestamp, out result);
+			if (!double.TryParse(this.lastContents.Timestamp, out result))
+			{
+				result = -1;
+			}
 
 			return result;
 		}
