@@ -47,6 +47,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration
             }
 
             inputFileData = fData;
+            currentBc31Value = -1;
 
             tItem = new TreeViewItemNode<TreeViewItemValues>();
             CreateTreeViewDataList(xmlDoc.DocumentElement, tItem);
@@ -687,7 +688,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration
                 }
                 else if (node.Name == "DeviceSettingFile")
                 {
-                    IEnumerator ienum = node.ChildNodes.GetEnumerator();
+                    IEnumerator ienum = node.ChildNodes.Cast<XmlNode>().ToList().GetEnumerator();
                     while (ienum.MoveNext())
                     {
                         node.RemoveChild((XmlNode)ienum.Current);
