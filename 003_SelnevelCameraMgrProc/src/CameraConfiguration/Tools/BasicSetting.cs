@@ -284,7 +284,13 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                     }
 
                     // ThreadPool処理が終わるまで、待ち判定する
-                    System.Threading.WaitHandle.WaitAll(waitHandle);
+                    foreach (var handle in waitHandle)
+                    {
+                        if (handle != null)
+                        {
+                            handle.WaitOne();
+                        }
+                    }
                 }
             }
             catch (Exception ex)
