@@ -66,9 +66,11 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                     return false;
                 }
 
-                FileStream fileStrem = MakeFileAccessRight(outputFileName);
-                xmlElementData.Save(fileStrem);
-                fileStrem.Close();
+                using (FileStream fileStrem = MakeFileAccessRight(outputFileName))
+                {
+                    xmlElementData.Save(fileStrem);
+                    fileStrem.Close();
+                }
                 return true;
             }
             catch (Exception e)
