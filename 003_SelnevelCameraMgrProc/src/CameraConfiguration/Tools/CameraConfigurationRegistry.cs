@@ -56,12 +56,14 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                 string registryVal = RegistryControl.ReadRegistryValue(REGISTRY_KEY_SETTING_FROM_FILE) as string;
 
                 // If registry formatting is correct, load
-                if ((registryVal != null) && (new Regex(",").Matches(registryVal).Count == (REGISTRY_SETTING_FROM_FILE_COUNT - 1)))
+                if ((registryVal != null) && (new Regex(",").Matches(registryVal).Count >= (REGISTRY_SETTING_FROM_FILE_COUNT - 1)))
                 {
                     // Item 0: File name of saved configuration information 
                     // Item 1: IP address ping response presence/absence
                     string[] geted = new string[REGISTRY_SETTING_FROM_FILE_COUNT];
-                    geted = registryVal.Split(',');
+                    int separator = registryVal.LastIndexOf(',');
+                    geted[0] = registryVal.Substring(0, separator);
+                    geted[1] = registryVal.Substring(separator + 1);
 
                     this.FileName = geted[0];
                     this.IsPing = Convert.ToBoolean(geted[1]);
