@@ -199,7 +199,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
             }
             finally
             {
-                FinishBackGroundWorker++;
+                Interlocked.Increment(ref FinishBackGroundWorker);
             }
             return;
         }
