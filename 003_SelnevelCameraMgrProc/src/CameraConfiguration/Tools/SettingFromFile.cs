@@ -100,6 +100,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                 int num = camDicObj.Keys.Count();
                 var ar = new IAsyncResult[num];
                 var handle = new WaitHandle[num];
+                var acts = new Action[num];
                 foreach (var val in camDicObj.Select((v, i) => new { Value = v, Index = i }))
                 {
                     if (IsEditCancel)
@@ -130,6 +131,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                         {
                             val.Value.Value.CamConfig.SendCameraParameter(val.Value.Value, data.DataDictionary);
                         };
+                        acts[val.Index] = act;
                         ar[val.Index] = act.BeginInvoke(null, null);
                         handle[val.Index] = ar[val.Index].AsyncWaitHandle;
                         // NWメモ　ネットワーク負荷軽減のためWaitを入れる　#845 2016/4/25　障害発行のための修正
@@ -138,10 +140,24 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                 }
                 if (!IsCheckNetWork)
                 {
-                    WaitHandle[] started = handle.Where(h => h != null).ToArray();
-                    if (started.Length > 0)
+                    for (int i = 0; i < num; i++)
                     {
-                        WaitHandle.WaitAll(started);
+                        if (ar[i] == null)
+                        {
+                            continue;
+                        }
+                        try
+                        {
+                            acts[i].EndInvoke(ar[i]);
+                        }
+                        catch (Exception ex)
+                        {
+                            ExceptionHandling.OnException(ex);
+                        }
+                        finally
+                        {
+                            handle[i].Close();
+                        }
                     }
                 }
 
@@ -279,9 +295,10 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
             Dictionary<string, CameraBase> cameraDictionary)
         {
             StreamReader sr = null;
+            TextFieldParser csvParser = null;
             try
             {
-                TextFieldParser csvParser = new TextFieldParser(csvFile, System.Text.Encoding.UTF8);
+                csvParser = new TextFieldParser(csvFile, System.Text.Encoding.UTF8);
                 //文字列が項目ごとに区切られているかを示す FieldType の値を設定します
                 csvParser.TextFieldType = FieldType.Delimited;
                 //項目の区切り文字を設定する
@@ -380,6 +397,10 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                 if (sr != null)
                 {
                     sr.Close();
+                }
+                if (csvParser != null)
+                {
+                    csvParser.Close();
                 }
             }
         }
