@@ -12,6 +12,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
     public class TreeViewItemValues : INotifyPropertyChanged
     {
         private TreeViewItemValues _parent = null;
+        private bool _hasRbootChild = false;
         public string ID { get; set; }
         public TreeViewItemValues Parent
         {
@@ -28,9 +29,10 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                 _parent = value;
                 if (IsRboot && null != Parent)
                 {
+                    Parent._hasRbootChild = true;
                     Parent.RebootIconVisibility = Visibility.Visible;
                 }
-                else if(null != Parent)
+                else if(null != Parent && !Parent._hasRbootChild)
                 {
                     Parent.RebootIconVisibility = Visibility.Hidden;
                 }
@@ -144,7 +146,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                     {
                         if (DataType.StartsWith("int"))
                         {
-                            int x = int.MaxValue;
+                            int x = int.MinValue;
                             return x.ToString().Length;
                         }
                         else if (DataType.StartsWith("uint"))
@@ -157,10 +159,9 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                             return 256;
                         }
                     }
-                    else if (!string.IsNullOrEmpty(MinValue) &&
-                        string.IsNullOrEmpty(MaxDataSize))
+                    else if (string.IsNullOrEmpty(MaxDataSize))
                     {
-                        return MaxValue.Length;
+                        return Math.Max(MaxValue.Length, MinValue == null ? 0 : MinValue.Length);
                     }
                     else
                     {
