@@ -42,6 +42,10 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
             try
             {
                 XmlDocumentLoad(ref xmlElementData, xmlFilePath, cam);
+                if (xmlElementData == null)
+                {
+                    return;
+                }
 
                 GetXmlAdminData(xmlElementData, ref dataDictionary);
             }
