@@ -490,11 +490,13 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.View
                     // On this file path too, the not-apply list comes from the listed target
                     // camera rather than from the file.
                     NotApplyAdminList = targetCamera.CamConfig.GetNotApplyAdminList();
+                    Mouse.OverrideCursor = null;
                 }
                 catch (Exception ex)
                 {
                     // Any exception in the load, merge or fetch goes to the shared handler and is
                     // then reported to the user as a file load failure.
+                    Mouse.OverrideCursor = null;
                     ExceptionHandling.OnException(ex);
 
                     CameraMgrProc.MessageBox.Show(Utilities.Msg.CameraMgrMessageBox.MessageCode.Information_NotExistFileUpload, false);
@@ -598,6 +600,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.View
 
                 // 選択中のカメラ
                 CameraBase selctedCamera = (CameraBase)this.Control_ListView_FromCameraList.SelectedItem;
+                CameraBase selectedTarget = (this.Control_ListView_FromCameraList.SelectedIndex >= 0) ? this.targetList[this.Control_ListView_FromCameraList.SelectedIndex] : null;
                 // The selection is cleared before rows are replaced; SelectionChanged then
                 // disables the source-camera button.
                 if (this.Control_ListView_FromCameraList.SelectedIndex >= 0)
@@ -633,10 +636,10 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.View
                     j++;
                 }
 
-                // The reselection uses the object that was selected before the rows were replaced.
+                // The reselection uses the new row at the sorted position of the previously selected target.
                 if (selctedCamera != null)
                 {
-                    this.Control_ListView_FromCameraList.SelectedItem = selctedCamera;
+                    this.Control_ListView_FromCameraList.SelectedIndex = this.targetList.IndexOf(selectedTarget);
                 }
 
                 // 列ヘッダのソート方向の矢印を初期化
