@@ -115,8 +115,9 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.View
                 // after stripping separators, so the PC time overwrites bc20 in the same
                 // yyyyMMdd:HHmmss form. Utils.CultureInfoUS fixes the formatting culture instead
                 // of using the PC's current one.
-                string datastr = DateTime.Now.ToString("yyyyMMdd", Utils.CultureInfoUS);
-                string timestr = DateTime.Now.ToString("HHmmss", Utils.CultureInfoUS);
+                DateTime now = DateTime.Now;
+                string datastr = now.ToString("yyyyMMdd", Utils.CultureInfoUS);
+                string timestr = now.ToString("HHmmss", Utils.CultureInfoUS);
                 // bc20 is flagged whenever the PC clock is taken, even though the date and time
                 // boxes are then disabled.
                 currentValueDialog.DataDictionary["bc20"].SetFlag = true;
@@ -236,14 +237,19 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.View
         /// <returns>国・地域</returns>
         private string GetComboBoxValueTimeZoneCountry(ComboBox cBox)
         {
-            // Returns the selected ComboBoxItem's Tag as a string, or empty text when nothing is
-            // selected. A Tag that is not a string comes back as null.
+            // Returns the selected ComboBoxItem's Tag as a string, or empty text when nothing or the
+            // blank first item (a plain string) is selected. A Tag that is not a string comes back as null.
             string timeZoneCountry = "";
             if (cBox.SelectedItem == null)
             {
                 return timeZoneCountry;
             }
-            timeZoneCountry = (cBox.SelectedItem as ComboBoxItem).Tag as string;
+            ComboBoxItem selectedItem = cBox.SelectedItem as ComboBoxItem;
+            if (selectedItem == null)
+            {
+                return timeZoneCountry;
+            }
+            timeZoneCountry = selectedItem.Tag as string;
             return timeZoneCountry;
         }
 
