@@ -82,7 +82,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.View
 
                 // The second tab is Hidden when the second stream is off. In that case every -1
                 // key is flagged as not set, overriding the enabled states the loop above copied.
-                if (!Control_TabItem_Setting_H264_1_2_Select_2.IsVisible)
+                if (Control_TabItem_Setting_H264_1_2_Select_2.Visibility != System.Windows.Visibility.Visible)
                 {
                     currentValueDialog.DataDictionary["dh03-1"].SetFlag = false;
                     currentValueDialog.DataDictionary["dh00-1"].SetFlag = false;
@@ -508,30 +508,45 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.View
                         switch (System.Linq.Enumerable.ToList(dh03_0.RestrictionDictionary.Keys)[0])
                         {
                             case "320 x 240":
-                                box.Items.Add("1280 x 960 / 640 x 480 / 320 x 240");
-                                dp00.RestrictionDictionary.Add("1280 x 960 / 640 x 480 / 320 x 240", "0");
+                                if (!dp00.RestrictionDictionary.ContainsKey("1280 x 960 / 640 x 480 / 320 x 240"))
+                                {
+                                    box.Items.Add("1280 x 960 / 640 x 480 / 320 x 240");
+                                    dp00.RestrictionDictionary.Add("1280 x 960 / 640 x 480 / 320 x 240", "0");
+                                }
                                 // Returning here leaves the size-set box enabled with its
                                 // selection unchanged, skipping the steps below that lock it.
                                 return;
 
                             case "320x240":
-                                box.Items.Add("1280x960 / 640x480 / 320x240");
-                                dp00.RestrictionDictionary.Add("1280x960 / 640x480 / 320x240", "0");
+                                if (!dp00.RestrictionDictionary.ContainsKey("1280x960 / 640x480 / 320x240"))
+                                {
+                                    box.Items.Add("1280x960 / 640x480 / 320x240");
+                                    dp00.RestrictionDictionary.Add("1280x960 / 640x480 / 320x240", "0");
+                                }
                                 return;
 
                             case "320 x 180":
-                                box.Items.Add("1280 x 720 / 640 x 360 / 320 x 180");
-                                dp00.RestrictionDictionary.Add("1280 x 720 / 640 x 360 / 320 x 180", "1");
+                                if (!dp00.RestrictionDictionary.ContainsKey("1280 x 720 / 640 x 360 / 320 x 180"))
+                                {
+                                    box.Items.Add("1280 x 720 / 640 x 360 / 320 x 180");
+                                    dp00.RestrictionDictionary.Add("1280 x 720 / 640 x 360 / 320 x 180", "1");
+                                }
                                 return;
 
                             case "320x180":
-                                box.Items.Add("1280x720 / 640x360 / 320x180");
-                                dp00.RestrictionDictionary.Add("1280x720 / 640x360 / 320x180", "1");
+                                if (!dp00.RestrictionDictionary.ContainsKey("1280x720 / 640x360 / 320x180"))
+                                {
+                                    box.Items.Add("1280x720 / 640x360 / 320x180");
+                                    dp00.RestrictionDictionary.Add("1280x720 / 640x360 / 320x180", "1");
+                                }
                                 return;
 
                             case "480 x 270":
-                                box.Items.Add("1920 x 1080 / 960 x 540 / 480 x 270");
-                                dp00.RestrictionDictionary.Add("1920 x 1080 / 960 x 540 / 480 x 270", "2");
+                                if (!dp00.RestrictionDictionary.ContainsKey("1920 x 1080 / 960 x 540 / 480 x 270"))
+                                {
+                                    box.Items.Add("1920 x 1080 / 960 x 540 / 480 x 270");
+                                    dp00.RestrictionDictionary.Add("1920 x 1080 / 960 x 540 / 480 x 270", "2");
+                                }
                                 return;
 
                             case "480x270":
