@@ -85,6 +85,7 @@ namespace Selnevel.CameraMgrProc.CameraList.View
         public string StoredPassword = null;
         public string StoredPortNo = null;
         public List<CertificateValidation> _cvList = null;
+        private object _cvListLock = new object();
         private string ADMIN_AUTH_PAGE = "/admin/-set-?el=hwid,ra02,ra00,aa05,ra01,ra13,ra12&em=2";
 
         // デリゲート
@@ -328,7 +329,7 @@ namespace Selnevel.CameraMgrProc.CameraList.View
                     if (i < AddressListSize)
                     {
                         int lack = (((CONNECTION_MAX - _threads) >= ((AddressListSize - i))) ? (AddressListSize - i) : (CONNECTION_MAX - _threads));
-                        _threads += lack;
+                        Interlocked.Add(ref _threads, lack);
                         for (int j = 0; j < lack; ++j)
                         {
                             SearchRequest(i);   // スレッド生成
@@ -432,10 +433,14 @@ namespace Selnevel.CameraMgrProc.CameraList.View
                                         }
                                         else
                                         {
-                                            UnsupportedHostList.Add(respErr.Server + ":" + dstAddress);
+                                            lock (UnsupportedHostList)
+                                            {
+                                                UnsupportedHostList.Add(respErr.Server + ":" + dstAddress);
+                                            }
                                         }
                                     }
                                 }
+                                respErr.Close();
                             }
                             if (responce != null)
                             {
@@ -578,13 +583,16 @@ namespace Selnevel.CameraMgrProc.CameraList.View
                 cv.CameraCertStatus = camera.CameraCertStatus;
                 cv.IPaddr = ipAddr;
                 cv.HostNameType = requestadd.Address.HostNameType;
-                if (_cvList == null)
+                lock (_cvListLock)
                 {
-                    _cvList = new List<CertificateValidation>();
-                }
-                if (_cvList != null)
-                {
-                    _cvList.Add(cv);
+                    if (_cvList == null)
+                    {
+                        _cvList = new List<CertificateValidation>();
+                    }
+                    if (_cvList != null)
+                    {
+                        _cvList.Add(cv);
+                    }
                 }
             }
 
@@ -599,7 +607,10 @@ namespace Selnevel.CameraMgrProc.CameraList.View
                 return true;
             }
 
-            CertFailedHostList.Add(ipAddr.ToString());
+            lock (CertFailedHostList)
+            {
+                CertFailedHostList.Add(ipAddr.ToString());
+            }
             return false;
         }
 
