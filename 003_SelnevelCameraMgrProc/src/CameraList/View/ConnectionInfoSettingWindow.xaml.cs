@@ -339,8 +339,8 @@ namespace Selnevel.CameraMgrProc.CameraList.View
             int portNumber = int.Parse(this.Control_TextBox_ConnectionInfoSettingPortNumber.Text);
 
             string username = this.Control_TextBox_ConnectionInfoSettingUserName.Text;
-            string password = this.Control_PasswordBox_Password.Password;
-            if (string.IsNullOrEmpty(username))
+            string password = this.ChangedPassword;
+            if (string.IsNullOrEmpty(username) || this.Control_CheckBox_UseCommonUsers.IsChecked == true)
             {
                 // 共通ユーザーから
                 var min = (int)Data.AppData.CommonUserPriority.First();
