@@ -311,6 +311,11 @@ namespace Selnevel.CameraMgrProc
         /// </summary>
         protected static List<CertificateValidation> cvList = null;
 
+        /// <summary>
+        /// cvList lock
+        /// </summary>
+        private static readonly object cvListLock = new object();
+
         private struct OSVERSIONINFOEX
         {
             public int dwOSVersionInfoSize;
@@ -551,6 +556,7 @@ namespace Selnevel.CameraMgrProc
                 {
                     // 注册設定画面をクローズした場合はループ中断
                     beDisplayFailMessageFlag = addCameraSettingWindow.IsExistSkipUpdatedCamera();
+                    CurrentChildWindowList.Remove(addCameraSettingWindow);
                     addCameraSettingWindow = null;
                     beUpdateFailed = true;
                     break;
@@ -558,6 +564,7 @@ namespace Selnevel.CameraMgrProc
 
                 if (beMaxCameraSelected)
                 {
+                    CurrentChildWindowList.Remove(addCameraSettingWindow);
                     MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_CameraCountLimit, false);
                     continue;
                 }
@@ -1247,6 +1254,8 @@ namespace Selnevel.CameraMgrProc
             {
                 lock (cameraListLock)
                 {
+                    foreach (CameraBase removeCamera in cameraList.Values.ToList())
+                        removeCamera.Cleanup();
                     cameraList.Clear();
                 }
 
@@ -1658,7 +1667,10 @@ namespace Selnevel.CameraMgrProc
 
                 if (cameraKeyList == null ||
                     cameraKeyList.Count == 0)
+                {
+                    System.Windows.Application.Current.MainWindow.Cursor = crs;
                     return;
+                }
 
                 //ビューの作成と表示
                 var basicSettingWindow = new BasicSettingWindow
@@ -1716,7 +1728,10 @@ namespace Selnevel.CameraMgrProc
                 DetailSettingSelectSrcWindow.SetCameraList(nHWID, strFirmVersion);
                 CurrentChildWindowList.Add(DetailSettingSelectSrcWindow);
                 if (DetailSettingSelectSrcWindow.ShowDialog() != true)
+                {
+                    CurrentChildWindowList.Remove(DetailSettingSelectSrcWindow);
                     return;
+                }
                 CurrentChildWindowList.Remove(DetailSettingSelectSrcWindow);
 
 
@@ -2179,6 +2194,8 @@ namespace Selnevel.CameraMgrProc
             {
                 lock (cameraListLock)
                 {
+                    foreach (CameraBase removeCamera in cameraList.Values.ToList())
+                        removeCamera.Cleanup();
                     cameraList.Clear();
                 }
 
@@ -2378,6 +2395,7 @@ namespace Selnevel.CameraMgrProc
             }
             catch
             {
+                return;
             }
             finally
             {
@@ -3423,6 +3441,8 @@ namespace Selnevel.CameraMgrProc
 
                         //対象のIPアドレスの取得
                         strAddTopIpParameter = camera.CamData.GetValidIPAddress(true);
+                        isIPv6atAddTrust = strAddTopIpParameter.Contains(":");
+                        arrayList = GetTrustSiteList(ref iMaxRange);
 
                         //対象IPが登録されてるか否か(信頼するサイト情報取得)
                         bool isAlreadyTrustedSite = false;
@@ -3458,7 +3478,8 @@ namespace Selnevel.CameraMgrProc
                         iMaxRange++;
 
                         //信頼済みサイトに登録する(永远窗上 ※自昔时点で変更する)
-                        RegWriteTrustSite(iMaxRange, camera);
+                        if (!RegWriteTrustSite(iMaxRange, camera))
+                            throw new InvalidOperationException();
 
 
                         nRet++;
@@ -4014,14 +4035,17 @@ namespace Selnevel.CameraMgrProc
         /// <param name="ipAddr"></param>
         public static void removeCvList(string ipAddr)
         {
-            if (cvList != null)
+            lock (cvListLock)
             {
-                for (int i = 0; i < cvList.Count; i++)
+                if (cvList != null)
                 {
-                    if (ipAddr == cvList[i].IPaddr)
+                    for (int i = 0; i < cvList.Count; i++)
                     {
-                        cvList.RemoveAt(i);
-                        i--;
+                        if (ipAddr == cvList[i].IPaddr)
+                        {
+                            cvList.RemoveAt(i);
+                            i--;
+                        }
                     }
                 }
             }
@@ -4048,9 +4072,12 @@ namespace Selnevel.CameraMgrProc
         }
         public static void clearCvList()
         {
-            if (cvList != null)
+            lock (cvListLock)
             {
-                cvList.Clear();
+                if (cvList != null)
+                {
+                    cvList.Clear();
+                }
             }
         }
 
@@ -4160,13 +4187,16 @@ namespace Selnevel.CameraMgrProc
                 cvLog.CameraCertStatus = cb.CameraCertStatus;
                 cvLog.IPaddr = ipAddr;
                 cvLog.HostNameType = request.Address.HostNameType;
-                if (cvList == null)
+                lock (cvListLock)
                 {
-                    cvList = new List<CertificateValidation>();
-                }
-                if (cvList != null)
-                {//リスト追加
-                    cvList.Add(cvLog);
+                    if (cvList == null)
+                    {
+                        cvList = new List<CertificateValidation>();
+                    }
+                    if (cvList != null)
+                    {//リスト追加
+                        cvList.Add(cvLog);
+                    }
                 }
             }
 
