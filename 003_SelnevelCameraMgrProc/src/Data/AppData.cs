@@ -99,10 +99,10 @@ namespace Selnevel.CameraMgrProc.Data
                 }
                 else
                 {
-                    int id = (int)userID;
-                    if ((id < CommonUserList.Count - 1) && (!string.IsNullOrEmpty(CommonUserList[id + 1][(int)EnumCommonUserList.COMMON_USER_USER])))
+                    int currentPriority = CommonUserPriority.IndexOf(userID);
+                    if ((currentPriority < CommonUserPriority.Count - 1) && (!string.IsNullOrEmpty(CommonUserList[(int)CommonUserPriority[currentPriority + 1]][(int)EnumCommonUserList.COMMON_USER_USER])))
                     {
-                        nextUser = new List<string>(CommonUserList[id + 1]);
+                        nextUser = new List<string>(CommonUserList[(int)CommonUserPriority[currentPriority + 1]]);
                     }
                 }
             }
