@@ -14,7 +14,7 @@ namespace Selnevel.CameraMgrProc.Extensions
         /// <returns>true = 一致、false = 不一致</returns>
         public static bool StartsWithByCi(this string s, string str)
         {
-            return s.StartsWith(str, false, Utils.CiForStartsWith);
+            return s.StartsWith(str, true, Utils.CiForStartsWith);
         }
     }
 }
