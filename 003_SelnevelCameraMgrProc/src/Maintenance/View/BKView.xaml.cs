@@ -69,6 +69,10 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
       {
          // キャンセルボタンからEnableの判断とする
          e.Cancel = !Control_Button_Cancel.IsEnabled;
+         if (e.Cancel)
+         {
+            return;
+         }
 
          for (int i = 0; i < SupportCameraList.Count; i++)
          {
@@ -216,9 +220,9 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
             {
                for (int j = i+1; j < Firmlist.Count; j++)
                {
-                  // Paths are compared as exact, case-sensitive strings, so "A.dat" and "a.dat"
-                  // count as different files here.
-                  if (Firmlist[i] == Firmlist[j])
+                  // Paths are compared ignoring case, so "A.dat" and "a.dat" count as the same
+                  // file here.
+                  if (string.Equals(Firmlist[i], Firmlist[j], StringComparison.OrdinalIgnoreCase))
                   {
                      CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_FilenameDuplicated, false);
                      return;
@@ -540,7 +544,7 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
                      //ファイルが見つからないエラー
                      Control_UserControl_BKListView.ModifyCamera(Camera, Utils.GetResourceString("Error_NotFoundMsg"), -1);
                      // ログ出力
-                     Log.PutLog(Log.LogLevel.INFO, 405, "BK", Camera.CamData.GetValidIPAddress(false, false), "NotFound some file at BackUp");
+                     Log.PutLog(Log.LogLevel.INFO, 304, "BK", Camera.CamData.GetValidIPAddress(false, false), "NotFound some file at BackUp");
                      break;
                   case 302:
                      Control_UserControl_BKListView.ModifyCamera(Camera, Utils.GetResourceString("Warning_CameraAuthentication"), -1);
