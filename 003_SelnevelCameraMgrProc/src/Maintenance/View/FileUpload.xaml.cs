@@ -74,9 +74,11 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
                 return;
             }
 
+            bool uploadStarted = false;
             try
             {
                 // Fileリストの取得
+                fromFiles.Clear();
                 GetFromFiles(workFolder);
 
                 // File存在チェック
@@ -94,6 +96,7 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
                     return;
                 }
 
+                uploadStarted = true;
                 // ボタンを選択不可にする
                 this.Control_Button_SelectFolder.IsEnabled = false;
                 this.Control_ButtonOK.IsEnabled = false;
@@ -189,7 +192,10 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
                 {
                     closeCtrl.CtrlWindow(this, true);     // 上の階層のビューの「×」ボタンを有効にする
                 }
-                Control_Button_Cancel_Click(null, null);
+                if (uploadStarted)
+                {
+                    Control_Button_Cancel_Click(null, null);
+                }
             }
         }
 
@@ -217,7 +223,7 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
                     GetFromFiles(dirs[i]);
                 }
             }
-            catch { }
+            catch { throw; }
         }
 
         /// <summary>
