@@ -391,9 +391,11 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
                 }
                 catch
                 {
-                    // Any exception from the camera call becomes ErrorCode 301, and the camera is
-                    // still returned as the result, so the completion handler runs for it.
+                    // Any exception from the camera call becomes ErrorCode and DetailErrorCode 301,
+                    // and the camera is still returned as the result, so the completion handler
+                    // runs for it.
                     cb.ErrorCode = 301;
+                    cb.DetailErrorCode = 301;
                 }
                 e.Result = cb;
             }
