@@ -151,7 +151,7 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
 
 
                 // 画像ファイルの描画
-                System.Drawing.Icon Icon = System.Drawing.SystemIcons.Information;
+                System.Drawing.Icon Icon = (System.Drawing.Icon)System.Drawing.SystemIcons.Information.Clone();
                 InfoImage.Source = Imaging.CreateBitmapSourceFromHIcon(Icon.Handle, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
                 Icon.Dispose();
             }
