@@ -357,7 +357,7 @@ namespace Selnevel.CameraMgrProc.Search
 
             if (count <= 0)
             {
-                m_JoinCount = 0; // interlokedで丸めた後、意図しない状態になる可能性が有るため、0で初期化
+                System.Threading.Interlocked.CompareExchange(ref m_JoinCount, 0, count); // interlokedで丸めた後、意図しない状態になる可能性が有るため、0で初期化
 
                 if (m_IsSearchCompleted)
                 {
@@ -408,7 +408,7 @@ namespace Selnevel.CameraMgrProc.Search
         /// <param name="resultCode">Error code.</param>
         void SearchFailedPool(Int32 resultCode)
         {
-            System.Threading.Interlocked.Increment(ref m_JoinCount); // Join count.
+            System.Threading.Interlocked.Add(ref m_JoinCount, 2); // Join count (SearchFailed joins twice: its own and SearchCompleted's).
             SearchFailed((object)resultCode);
         }
 
@@ -455,7 +455,7 @@ namespace Selnevel.CameraMgrProc.Search
                 var ScopeList = new List<String>(camInfo.ScopesList.Split(' '));
 
                 // hardware scope for responded camera.
-                var hardware_scope = ScopeList.First(x => x.StartsWith(SCOPE_HARDWARE_SUFFIX)).Replace(SCOPE_HARDWARE_SUFFIX, string.Empty);
+                var hardware_scope = (ScopeList.FirstOrDefault(x => x.StartsWith(SCOPE_HARDWARE_SUFFIX)) ?? string.Empty).Replace(SCOPE_HARDWARE_SUFFIX, string.Empty);
 
                 // Remove empty entries.
                 XAddrList.RemoveAll(x => string.IsNullOrEmpty(x));
