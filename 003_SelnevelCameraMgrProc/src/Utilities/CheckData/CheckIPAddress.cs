@@ -201,7 +201,7 @@ namespace Selnevel.CameraMgrProc.Utilities.CheckData
             System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(range, @"^(\d+)\.(\d+)\.(\d+)\-(\d+)$");
             if( match.Success )
             {
-                if( int.Parse( match.Groups[3].Value ) >= int.Parse( match.Groups[4].Value ) )
+                if( CheckIPAddress.IsCorrectOctetString( match.Groups[3].Value ) && CheckIPAddress.IsCorrectOctetString( match.Groups[4].Value ) && int.Parse( match.Groups[3].Value ) >= int.Parse( match.Groups[4].Value ) )
                 {
                     return false;
                 }
@@ -227,7 +227,7 @@ namespace Selnevel.CameraMgrProc.Utilities.CheckData
             System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(range, @"^(\d+)\.(\d+)\.(\d+)\.(\d+)\-(\d+)$");
             if( match.Success )
             {
-                if( int.Parse( match.Groups[4].Value ) >= int.Parse( match.Groups[5].Value ) )
+                if( CheckIPAddress.IsCorrectOctetString( match.Groups[4].Value ) && CheckIPAddress.IsCorrectOctetString( match.Groups[5].Value ) && int.Parse( match.Groups[4].Value ) >= int.Parse( match.Groups[5].Value ) )
                 {
                     return false;
                 }
