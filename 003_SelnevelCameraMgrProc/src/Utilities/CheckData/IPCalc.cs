@@ -212,9 +212,13 @@ namespace Selnevel.CameraMgrProc.Utilities.CheckData
             string endAddr = sIPRange.Substring(startAddr.Length + 1);
 
             // IPアドレス範囲の取得
-            if (IsLess(IPAddress.Parse(startAddr), IPAddress.Parse(endAddr)))
+            if (IsLessOrEqual(IPAddress.Parse(startAddr), IPAddress.Parse(endAddr)))
             {
                 ipCount = IPCalc.DistanceCount(IPAddress.Parse(endAddr), IPAddress.Parse(startAddr));
+            }
+            else
+            {
+                ipCount = IPCalc.DistanceCount(IPAddress.Parse(startAddr), IPAddress.Parse(endAddr));
             }
             return ipCount;
         }
