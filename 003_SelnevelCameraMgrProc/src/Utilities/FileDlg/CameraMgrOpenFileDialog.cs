@@ -179,8 +179,8 @@ namespace Selnevel.CameraMgrProc.Utilities.FileDlg
                         // The message appears only for an open dialog with a message code set;
                         // otherwise the long path is refused without a message.
                         CameraMgrProc.MessageBox.Show(this.MsgCode, false);
-                        // The child-window flag is cleared once the message box has been shown.
-                        AppData.IsChildWindowExists = false;
+                        // The child-window flag is raised again once the message box has been shown.
+                        AppData.IsChildWindowExists = true;
                     }
 
                     // Cancelling the FileOk event keeps the dialog open so a shorter path can be
