@@ -144,7 +144,7 @@ namespace Selnevel.CameraMgrProc.Utilities.FileDlg
                 }
 
                 // 初期ファイル名
-                if (!string.IsNullOrEmpty(this.Filter))
+                if (!string.IsNullOrEmpty(this.FileName))
                 {
                     this.fileDialog.FileName = this.FileName;
                 }
@@ -241,13 +241,13 @@ namespace Selnevel.CameraMgrProc.Utilities.FileDlg
                 // パス制限超過
                 if (fileDialog.FileName.Length >= FileDlg.MAX_PATH)
                 {
-                    // 読込ダイアログかつメッセージコード指定時
-                    if (sender is Microsoft.Win32.OpenFileDialog && MsgCode != CameraMgrMessageBox.MessageCode.None)
+                    // 保存ダイアログかつメッセージコード指定時
+                    if (sender is Microsoft.Win32.SaveFileDialog && MsgCode != CameraMgrMessageBox.MessageCode.None)
                     {
-                        // The message is shown only when the sender is an OpenFileDialog and a
+                        // The message is shown only when the sender is a SaveFileDialog and a
                         // message code is set.
                         CameraMgrProc.MessageBox.Show(MsgCode, false);
-                        AppData.IsChildWindowExists = false;
+                        AppData.IsChildWindowExists = true;
                     }
 
                     // Cancelling FileOk keeps the dialog open. The test is >=, so a path exactly
