@@ -83,7 +83,7 @@ namespace Selnevel.CameraMgrProc.Utilities.FileDlg
             }
             catch
             {
-
+                return false;
             }
 
             // 制限するフォルダの配列:Program Filesフォルダ、Windows、共通のアプリケーションデータフォルダ
@@ -105,7 +105,7 @@ namespace Selnevel.CameraMgrProc.Utilities.FileDlg
 
                 // 指定ファイルパス名と保護対象のフォルダ名と比較し"c:\hoge.xml" "c:"の一致を確認し
                 // 完全一致で一致しない場合を除外しました。
-                if (string.Compare(saveFileName, 0, sbProtectFolder.ToString() + @"\", 0, sbProtectFolder.Length + 1) == 0)
+                if (string.Compare(saveFileName, 0, sbProtectFolder.ToString() + @"\", 0, sbProtectFolder.Length + 1, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     // 一致していた場合
                     return false;
@@ -117,7 +117,7 @@ namespace Selnevel.CameraMgrProc.Utilities.FileDlg
                 {
                     string strPath = sbProtectFolder.ToString().Substring(0, sbProtectFolder.Length - X86_LEN);
 
-                    if (string.Compare(saveFileName, 0, strPath + @"\", 0, strPath.Length + 1) == 0)
+                    if (string.Compare(saveFileName, 0, strPath + @"\", 0, strPath.Length + 1, StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         return false;
                     }
@@ -133,7 +133,7 @@ namespace Selnevel.CameraMgrProc.Utilities.FileDlg
                     {
                         // ドライブレター(コロンとバックスラッシュを含めて3文字)を取得
                         path = path.Substring(0, DRIVE_LEN) + STR_APP_DATA;
-                        if (string.Compare(saveFileName, 0, path + @"\", 0, path.Length +1) == 0)
+                        if (string.Compare(saveFileName, 0, path + @"\", 0, path.Length +1, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             return false;
                         }
