@@ -209,7 +209,7 @@ namespace Selnevel.CameraMgrProc.Utilities.Log
                 }
 
                 // エラー情報を文字列に変換する
-                string strErrorInfo = string.Format("{0}\t{1}\t{2}\t{3}({4}).\r\n", dt.ToString("yyyy/MM/dd hh:mm:ss.fff"), func, hostName, msgStr, code);
+                string strErrorInfo = string.Format("{0}\t{1}\t{2}\t{3}({4}).\r\n", dt.ToString("yyyy/MM/dd HH:mm:ss.fff"), func, hostName, msgStr, code);
 
                 // ファイルに出力する
                 System.IO.File.AppendAllText(LogFilepath, strErrorInfo);
@@ -269,7 +269,7 @@ namespace Selnevel.CameraMgrProc.Utilities.Log
                     int endIndex1 = strlog_Decode.IndexOf("\n", strlog_Decode.IndexOf(sError1)) - startIndex1;
                     if (endIndex1 <= -1)
                     {
-                        return;
+                        endIndex1 = strlog_Decode.Length - startIndex1;
                     }
 
                     Log.PutLog(LogLevel.ERROR, 301, missingLog, camera.CamData.MacAddress, strlog_Decode.Substring(startIndex1, endIndex1));
@@ -282,7 +282,7 @@ namespace Selnevel.CameraMgrProc.Utilities.Log
                     int endIndex2 = strlog_Decode.IndexOf("\n", strlog_Decode.IndexOf(sError2)) - startIndex2;
                     if (endIndex2 <= -1)
                     {
-                        return;
+                        endIndex2 = strlog_Decode.Length - startIndex2;
                     }
 
                     Log.PutLog(LogLevel.ERROR, 0, missingLog, camera.CamData.MacAddress, strlog_Decode.Substring(startIndex2, endIndex2));
