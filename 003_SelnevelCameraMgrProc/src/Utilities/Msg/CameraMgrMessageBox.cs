@@ -280,11 +280,13 @@ namespace Selnevel.CameraMgrProc.Utilities.Msg
                     // replaceString fills {0}; a resource text "A{0}B" with "X" becomes "AXB".
                     msgString = string.Format(msgString, replaceString);
                 }
-
-                // The second format turns any remaining {0} into a line break, so "A{0}B" with no
-                // replaceString becomes "A", a newline and "B"; braces in the replaceString, or
-                // {1} in the text, throw FormatException here and no dialog appears.
-                msgString = string.Format(msgString, "\n");
+                else
+                {
+                    // Without a replaceString, {0} becomes a line break, so "A{0}B" becomes "A", a
+                    // newline and "B"; {1} in the text throws FormatException here and no dialog
+                    // appears.
+                    msgString = string.Format(msgString, "\n");
+                }
                 
                 // set flag.
                 AppData.IsChildWindowExists = true;
