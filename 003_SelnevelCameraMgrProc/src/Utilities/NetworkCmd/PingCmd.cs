@@ -61,6 +61,10 @@ namespace Selnevel.CameraMgrProc.Utilities.NetworkCmd
             {
                 // Do Nothing
             }
+            finally
+            {
+                ping.Dispose();
+            }
             // Reached after three time-outs, after a failure status, or after a caught exception.
             return false;
         }
