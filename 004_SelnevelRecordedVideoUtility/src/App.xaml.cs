@@ -238,9 +238,15 @@ namespace Selnevel.RecordedVideoUtility
             Process[] procs = Process.GetProcessesByName(curr.ProcessName);
             foreach(Process p in procs)
             {
-                if((p.Id != curr.Id) && (string.Compare(p.MainModule.FileName,curr.MainModule.FileName) == 0))
+                try
                 {
-                    return p;
+                    if((p.Id != curr.Id) && (string.Compare(p.MainModule.FileName,curr.MainModule.FileName) == 0))
+                    {
+                        return p;
+                    }
+                }
+                catch
+                {
                 }
             }
             return null;
@@ -347,6 +353,7 @@ namespace Selnevel.RecordedVideoUtility
                         //断線検知中に再接続しないため
                         //再接続中にconnectionStatusStripLabelClicked()が呼ばれると最大同時接続数を超えてしまう。
                         //起動時接続が正常にできていない場合も再接続処理を行わない
+                        this.MainWindow.IsEnabled = true;
                     }
                     else
                     {
@@ -362,7 +369,10 @@ namespace Selnevel.RecordedVideoUtility
                     ShowMessageAndShutdown(RecordedVideoUtilityMessageBox.MessageCode.Error_Other, e.Exception.ToString());
                 }
             }));
-            Shutdown();
+            if (!(e.Exception is WebException && MainWindow != null))
+            {
+                Shutdown();
+            }
             e.Handled = true;
         }
 
