@@ -496,7 +496,8 @@ namespace Selnevel.RecordedVideoUtility.Control
             IndexData indexData = argus[0] as IndexData;
             // The whole load runs inside Invoke, so LoadImageList executes on the UI thread while
             // this worker waits. The grid is disabled for that time and re-enabled afterwards even
-            // when loading throws, because the empty catch absorbs the exception.
+            // when loading throws, because the catch absorbs the exception and records the failure.
+            Boolean loadFailed = false;
             this.Dispatcher.Invoke(new Action(() =>
             {
                 this.Control_Grid_MovieControl.IsEnabled = false;
@@ -524,9 +525,15 @@ namespace Selnevel.RecordedVideoUtility.Control
                 }
                 catch
                 {
+                    loadFailed = true;
                 }
                 this.Control_Grid_MovieControl.IsEnabled = true;
             }));
+            if (loadFailed)
+            {
+                args.Result = RecordedVideoUtilityMessageBox.MessageCode.Warning_NotFoundDownloadData;
+                return;
+            }
             // The index itself becomes the result, for the completed handler to compare against
             // the current selection.
             args.Result = indexData;
@@ -570,7 +577,7 @@ namespace Selnevel.RecordedVideoUtility.Control
                 }
                 else if (args.Result is RecordedVideoUtilityMessageBox.MessageCode)
                 {
-                    // A message-code result, which comes from a missing argument, is shown through
+                    // A message-code result, which comes from a missing argument or a failed load, is shown through
                     // the application's message box.
                     RecordedVideoUtilityMessageBox.ShowMessage(((App)System.Windows.Application.Current).MsgBoxEx, (RecordedVideoUtilityMessageBox.MessageCode)args.Result);
                 }
