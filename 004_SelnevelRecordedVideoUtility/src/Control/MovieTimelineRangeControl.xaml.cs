@@ -128,7 +128,7 @@ namespace Selnevel.RecordedVideoUtility.Control
             }
 
             // Half of the interval width adjacent to the slider position.
-            if (positionList.Count > 2)
+            if (positionList.Count > 1)
             {
                 halfWidth = (positionList[1] - positionList[0]) / 2;
             }
