@@ -208,7 +208,7 @@ namespace Selnevel.RecordedVideoUtility.Control {
         public void SetProcessCount(List<int> countList) {
             if (countList != null && countList.Count > 0) {
                 // 処理回数をコピーする
-                this.processCountList = countList;
+                this.processCountList = new List<int>(countList);
 
                 int processMaximum = 0;
                 for (int i = 0; i < countList.Count; ++i) {
