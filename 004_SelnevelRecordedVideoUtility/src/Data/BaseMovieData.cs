@@ -118,7 +118,7 @@ namespace Selnevel.RecordedVideoUtility.Data
             {
                 ImageList = new List<ImageId>(data.ImageList);
             }
-            if(EffectiveRangeImageIdList != null)
+            if(data.EffectiveRangeImageIdList != null)
             {
                 EffectiveRangeImageIdList = new List<ImageId>(data.EffectiveRangeImageIdList);
             }
