@@ -321,7 +321,7 @@ namespace Selnevel.RecordedVideoUtility.Data
                 {
                     this.RecLastDate = DateTime.MaxValue;
                 }
-                this.DateOffset = Convert.ToDouble(splitData[2]);
+                this.DateOffset = Convert.ToDouble(splitData[2], CultureInfo.InvariantCulture);
 
                 this.Codec = (BaseMovieData.CodecType)(Convert.ToInt32(splitData[3]));
 
@@ -411,7 +411,7 @@ namespace Selnevel.RecordedVideoUtility.Data
             String dateTimeStr = string.Format("{0},{1},{2}",
                 UtilFunction.DateTimeToString(RecStartDate, "yyyyMMddHHmmss"),
                 UtilFunction.DateTimeToString(RecLastDate, "yyyyMMddHHmmss"),
-                DateOffset.ToString());
+                DateOffset.ToString(CultureInfo.InvariantCulture));
 
             String settingStr = String.Format("{0},{1},{2}", dateTimeStr, Convert.ToString((int)this.Codec), Convert.ToString((int)this.RecordType));
             settingStr = String.Format("{0},{1},{2}", settingStr, this.SDCardExist.ToString(), Convert.ToString((int)this.LocalExist));
