@@ -103,6 +103,7 @@ namespace Selnevel.RecordedVideoUtility.Data
             fileList = chkFileList.ToArray();
             if (fileList == null || fileList.Length == 0)
             {
+                this.ImageList.Clear();
                 return false;
             }
             if (ImageList.Count != fileList.Length)
