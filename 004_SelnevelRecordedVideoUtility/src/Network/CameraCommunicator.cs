@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Net;
 using System.Windows;
 
@@ -449,7 +450,7 @@ namespace Selnevel.RecordedVideoUtility.Network
         {
             lock (lockObjects[(int)ProtocolList.AdminSet])
             {
-                return double.Parse(adminSetManager.GetGMTOffset());
+                return double.Parse(adminSetManager.GetGMTOffset(), CultureInfo.InvariantCulture);
             }
         }
 
