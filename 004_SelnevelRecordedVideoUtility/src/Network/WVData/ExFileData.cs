@@ -43,7 +43,7 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
             ExFileParameter parameter = new ExFileParameter() { idList = idList };
             int recordedFileDataCount = 0;
 
-            return GetFile(codecType, parameter, ref recordFileDataList, null, ref recordedFileDataCount, requestSetting, worker);
+            return GetFile(codecType, parameter, ref recordFileDataList, getRecordedFileData, ref recordedFileDataCount, requestSetting, worker);
         }
 
         /// <summary>
@@ -169,6 +169,10 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
                             string responseLine;
                             if (string.IsNullOrEmpty(responseLine = ReadLine()))
                             {
+                                if (isEndOfStream)
+                                {
+                                    return true;
+                                }
                                 continue;
                             }
 
