@@ -450,6 +450,10 @@ namespace Selnevel.RecordedVideoUtility.Network.WVHttp
                             bool readIgnoreResult = false;
 
                             var responseString = this.ReadLine();
+                            if (string.IsNullOrEmpty(responseString) && this.isEndOfStream)
+                            {
+                                break;
+                            }
                             if (!string.IsNullOrEmpty(responseString))
                             {
                                 if (responseString.CompareTo("--" + bondery) != 0)
@@ -566,8 +570,11 @@ namespace Selnevel.RecordedVideoUtility.Network.WVHttp
                     return ErrorCode.CODE_ERROR_301;
                 case ExmemResponce.ResponceCode.CODE_LOCKED:
                     return ErrorCode.CODE_ERROR_204;
+                case ExmemResponce.ResponceCode.CODE_NORMAL:
+                case ExmemResponce.ResponceCode.CODE_NONE:
+                    return ErrorCode.CODE_NORMAL;
             }
-            return ErrorCode.CODE_NORMAL;
+            return ErrorCode.CODE_ERROR_400;
         }
         
         /// <summary>
