@@ -204,6 +204,7 @@ namespace Selnevel.RecordedVideoUtility.Tool.Mov
                     return true;
                 }
 
+                ImageId = null;
                 h264Ext = new H264DataExtractor();
                 if (h264Ext.AnalyzeMoov(dataBuffer))
                 {
@@ -762,7 +763,7 @@ namespace Selnevel.RecordedVideoUtility.Tool.Mov
             {
                 return false;
             }
-            int prevEndFrameCount = Math.Max(DisplayedFrameCount, 0);
+            int prevEndFrameCount = Math.Min(Math.Max(DisplayedFrameCount, 0), ret.Length - 1);
 
             DisplayedFrameCount++;
 
