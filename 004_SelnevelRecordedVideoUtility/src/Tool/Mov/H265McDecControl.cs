@@ -215,6 +215,7 @@ namespace Selnevel.RecordedVideoUtility.Tool.Mov
                     return true;
                 }
 
+                this.ImageId = null;
                 h265Ext = new H264DataExtractor();
                 if (h265Ext.AnalyzeMoov(dataBuffer))
                 {
@@ -378,7 +379,7 @@ namespace Selnevel.RecordedVideoUtility.Tool.Mov
 
             h265Ext.GetVPSSPSPPS(ref vpsBuffer, ref spsBuffer, ref ppsBuffer);
 
-            if (spsBuffer == null || ppsBuffer == null)
+            if (vpsBuffer == null || spsBuffer == null || ppsBuffer == null)
             {
                 return false;
             }
@@ -652,7 +653,7 @@ namespace Selnevel.RecordedVideoUtility.Tool.Mov
                 return false;
             }
 
-            int num = Math.Max(this.DisplayedFrameCount, 0);
+            int num = Math.Min(Math.Max(this.DisplayedFrameCount, 0), frames.Length - 1);
             this.DisplayedFrameCount++;
 
             double offsetTime = 0;
