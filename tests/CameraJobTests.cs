@@ -144,6 +144,30 @@ namespace Selnevel.Tests
             }
         }
 
+        // J1: a camera whose ProbeMatch has no hardware scope (no model) is still found; the search does not end the program
+        [Fact]
+        public void SearchFindsACameraThatAnswersWithoutAHardwareScope()
+        {
+            using (var cam = StartCamera("ra00="))
+            {
+                SearchingManager manager = StartManager(true, cam);
+                var found = new BlockingCollection<CameraBase>();
+                manager.Searcher.CameraFound += (camera, isOverWrite) => found.Add(camera);
+                CameraBase foundCamera = null;
+                try
+                {
+                    manager.SearchCameraByWsDiscovery(false);
+                    Assert.True(found.TryTake(out foundCamera, 30000));
+                    Assert.Equal(cam.Camera.Settings["ra02"], foundCamera.CamData.MacAddress);
+                }
+                finally
+                {
+                    manager.SearchCameraByWsDiscoveryStopped();
+                    foundCamera?.Cleanup();
+                }
+            }
+        }
+
         // J1: a cancelled search tells the main window that it has ended (SearchCameraComplated, where 001 MainWindow clears
         // IsCameraSearching and IsCanceledCameraSearching). That handler is a WPF window's and cannot run under Mono, nor
         // can the end of a search that is not cancelled (WsDiscoverySearcher.SearchCompleted names Dispatcher.Invoke(Action))

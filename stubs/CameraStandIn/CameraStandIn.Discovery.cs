@@ -4,8 +4,8 @@
 //   Uuid    from its MAC ra02: 00000000-0000-1000-8000-<MAC in upper-case hex>
 //   XAddrs  http://127.0.0.1:<its HTTP port>/onvif/device_service
 //   Types   dn:NetworkVideoTransmitter
-//   Scopes  onvif://www.onvif.org/name/Selnevel_<ra00>, …/hardware/<ra00> (ra00, the model, URL-encoded) and
-//           …/Profile/Q/FactoryDefault when aa05 is 0, else …/Profile/Q/Operational
+//   Scopes  onvif://www.onvif.org/name/Selnevel_<ra00>, …/hardware/<ra00> (ra00, the model, URL-encoded; none when
+//           ra00 is empty) and …/Profile/Q/FactoryDefault when aa05 is 0, else …/Profile/Q/Operational
 using System;
 using System.Linq;
 using System.Net;
@@ -93,8 +93,8 @@ namespace Selnevel.Stubs
             model = Uri.EscapeDataString(model ?? string.Empty);
             string factoryDefault;
             Settings.TryGetValue("aa05", out factoryDefault);
-            string[] scopes = { ScopePrefix + "name/Selnevel_" + model, ScopePrefix + "hardware/" + model,
-                                ScopePrefix + "Profile/Q/" + (factoryDefault == "0" ? "FactoryDefault" : "Operational") };
+            string[] scopes = new[] { ScopePrefix + "name/Selnevel_" + model, model.Length > 0 ? ScopePrefix + "hardware/" + model : null,
+                                ScopePrefix + "Profile/Q/" + (factoryDefault == "0" ? "FactoryDefault" : "Operational") }.Where(scope => scope != null).ToArray();
             XName type = NetworkWsdl + "NetworkVideoTransmitter";
 
             // a type matches by its qualified name, a scope as a prefix of whole path segments (the Probe's default rule)
