@@ -504,12 +504,14 @@ namespace Selnevel.CameraMgr.CameraListCtrl.View
             int newIndex = this.Control_ListView_AdminUser.SelectedIndex - 1;
             //移動フォーカスのあるユーザを退避
             UserListValues selectItem = (UserListValues)this.Control_ListView_AdminUser.SelectedItem;
+            UserListValues otherItem = (UserListValues)this.Control_ListView_AdminUser.Items[newIndex];
             //優先順の変更
             List<object> key = this.tempPriorityValues.FirstOrDefault(x => (CommonUserID)x[0] == selectItem.UserID);
-            if (key != null)
+            List<object> other = this.tempPriorityValues.FirstOrDefault(x => (CommonUserID)x[0] == otherItem.UserID);
+            if (key != null && other != null)
             {
                 this.tempPriorityValues.Remove(key);
-                this.tempPriorityValues.Insert(newIndex, new List<object> { selectItem.UserID, true});
+                this.tempPriorityValues.Insert(this.tempPriorityValues.IndexOf(other), new List<object> { selectItem.UserID, true});
             }
             //移動前のユーザを削除
             this.Control_ListView_AdminUser.Items.Remove(selectItem);
@@ -529,12 +531,14 @@ namespace Selnevel.CameraMgr.CameraListCtrl.View
             int newIndex = this.Control_ListView_AdminUser.SelectedIndex + 1;
             //移動フォーカスのあるユーザを退避
             UserListValues selectItem = (UserListValues)this.Control_ListView_AdminUser.SelectedItem;
+            UserListValues otherItem = (UserListValues)this.Control_ListView_AdminUser.Items[newIndex];
             //優先順の変更
             List<object> key = this.tempPriorityValues.FirstOrDefault(x => (CommonUserID)x[0] == selectItem.UserID);
-            if (key != null)
+            List<object> other = this.tempPriorityValues.FirstOrDefault(x => (CommonUserID)x[0] == otherItem.UserID);
+            if (key != null && other != null)
             {
                 this.tempPriorityValues.Remove(key);
-                this.tempPriorityValues.Insert(newIndex, new List<object> { selectItem.UserID, true});
+                this.tempPriorityValues.Insert(this.tempPriorityValues.IndexOf(other) + 1, new List<object> { selectItem.UserID, true});
             }
             //移動前のユーザを削除
             this.Control_ListView_AdminUser.Items.Remove(selectItem);
