@@ -810,6 +810,10 @@ namespace Selnevel.Common.NetWork.WVHttp
                 {
                     byte[] line = ReadAll();
                 }
+                else
+                {
+                    return false;
+                }
             }
             catch
             {
