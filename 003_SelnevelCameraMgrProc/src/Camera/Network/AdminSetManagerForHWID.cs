@@ -77,7 +77,7 @@ namespace Selnevel.CameraMgrProc.Camera.Network
 				}
 				else
 				{
-					OpenExcept.Invoke(code);
+					(OpenExcept ?? Except).Invoke(code);
 				}
 			}
 		}
