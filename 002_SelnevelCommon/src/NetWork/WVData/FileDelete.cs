@@ -81,7 +81,7 @@ namespace Selnevel.Common.NetWork.WVData
       BackgroundWorker worker = (BackgroundWorker)sender;
       try
       {
-        if (Connect("-wvdata-/FileDelete?path=" + (filePath == null ? string.Empty : filePath), (requestSetting == null ? new RequestSettings() : requestSetting)))
+        if (Connect("-wvdata-/FileDelete?path=" + (filePath == null ? string.Empty : Uri.EscapeDataString(filePath).Replace("%2F", "/")), (requestSetting == null ? new RequestSettings() : requestSetting)))
         {
           ReadAll();
         }

@@ -83,7 +83,7 @@ namespace Selnevel.Common.NetWork.WVData
       BackgroundWorker worker = (BackgroundWorker)sender;
       try
       {
-        if (Connect("-wvdata-/FileList?path=" + (directoryPath == null ? string.Empty : directoryPath), (requestSetting == null ? new RequestSettings() : requestSetting)))
+        if (Connect("-wvdata-/FileList?path=" + (directoryPath == null ? string.Empty : Uri.EscapeDataString(directoryPath).Replace("%2F", "/")), (requestSetting == null ? new RequestSettings() : requestSetting)))
         {
 
           //FileList response
