@@ -87,6 +87,10 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
                                     worker.ReportProgress(-1, lines.Length);
                                 }
                             }
+                            else if (this.isEndOfStream)
+                            {
+                                break;
+                            }
                         }
                     }
                     else
