@@ -252,6 +252,10 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.View
                 // admin values written into it come later, after the camera's data has been
                 // fetched.
                 XmlFileCtrl.XmlDocumentLoad(ref this.XmlDoc, null, selectedCamera);
+                if (this.XmlDoc == null)
+                {
+                    return;
+                }
 
                 // カメラから取得する前にカメラへ接続する (選択したカメラの接続情報)
                 if (selectedCamera.CamConfig == null)
@@ -417,6 +421,10 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.View
 
                     // 取得したXmlFIleに対して、いったん現在のデバイスの設定にする
                     XmlFileCtrl.XmlDocumentLoad(ref this.XmlDoc, null, targetCamera);
+                    if (this.XmlDoc == null)
+                    {
+                        return;
+                    }
 
                     // キーがないものは補完する
                     foreach (string keys in targetCamera.CamAdminData.DataDictionary.Keys)
