@@ -1777,6 +1777,7 @@ namespace Selnevel.CameraMgrProc
                 DetailSettingTreeViewWindow.Control_TreeView_EditCameraWindowSettingTreeView.ItemsSource = DetailSettingTreeViewWindow.GetTreeViewItems();
                 DetailSettingSelectSrcWindow = null;
                 CurrentChildWindowList.Add(DetailSettingTreeViewWindow);
+                System.Windows.Input.Mouse.OverrideCursor = null;
                 DetailSettingTreeViewWindow.ShowDialog();
                 CurrentChildWindowList.Remove(DetailSettingTreeViewWindow);
             }
