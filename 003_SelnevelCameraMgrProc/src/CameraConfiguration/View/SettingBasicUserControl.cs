@@ -135,7 +135,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.View
                             Match match = regex.Match(data.TimeZone[strShow]);
                             double offset = (double.Parse(match.Groups["offset"].Value) / 100);
                             offset = match.Groups["sign"].Value == "1" ? offset * -1 : offset;
-                            strAdd = offset.ToString() + "_" + match.Groups["country"].Value;
+                            strAdd = offset.ToString(System.Globalization.CultureInfo.InvariantCulture) + "_" + match.Groups["country"].Value;
                         }
                         box.Items.Add(new ComboBoxItem() { 
                                                             Name = string.Format("{0}_{1}", box.Name, i), 
