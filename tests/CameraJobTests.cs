@@ -486,6 +486,10 @@ namespace Selnevel.Tests
                 CameraBase result;
                 Assert.True(listed.TryTake(out result, 20000));
                 string[] entries = camera.AbnormalDetectList.Cast<string>().ToArray();
+                // a log stream that the camera drops brings no second notice of the entries already listed
+                cam.Camera.Dispose();
+                CameraBase again;
+                Assert.False(listed.TryTake(out again, 3000));
                 camera.Cleanup();
                 Assert.Same(camera, result);
                 Assert.Equal(CameraBase.CameraStatusType.OnlineError, camera.CameraStatus);

@@ -86,6 +86,23 @@ namespace Selnevel.Tests
                 }
             }
         }
+
+        // J20: the files a backup takes (HWID_0D series): a missing password file fails the check, a missing folder of
+        // optional files does not
+        [Fact]
+        public void BackupCheckNeedsThePasswordFileButNoOptionalFolder()
+        {
+            using (var cam = CameraJobTests.StartCamera("hwid=0D"))
+            {
+                CameraJobTests.PutFile(cam, "/mnt_flash/etc/net.conf", "");
+                CameraJobTests.PutFile(cam, "/mnt_flash/set/onvif.conf", "onv_app_inst_id=5\n");
+                CameraBase camera = cam.CreateCamera();
+                Assert.Equal(202, camera.CheckCameraServer());
+
+                CameraJobTests.PutFile(cam, "/mnt_flash/etc/passwd", "root:x:0:0\n");
+                Assert.Equal(0, camera.CheckCameraServer());
+            }
+        }
     }
 
     // J23: the mobile viewer's build read as SupportFunc(MOB) reads it; MobileUp as MOBView runs it refuses a package for

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using Selnevel.Common.Tools;
 using Selnevel.RecordedVideoUtility;
 using Selnevel.RecordedVideoUtility.Data;
@@ -46,6 +48,17 @@ namespace Selnevel.Tests
                 Assert.Equal(cam.Camera.Sessions.Single(), cam.Camera.LockedSession);
                 Assert.Equal("2D", communicator.GetHWID());
                 Assert.Equal(9.0, communicator.GetGMTOffset());
+                cam.Camera.Settings["bc00"] = "5.5";
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    Assert.Equal(5.5, communicator.GetGMTOffset());
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
                 Assert.Equal(MessageCode.None, communicator.CheckSDCardStatus());
 
                 // a wrong password ends in 401, which MainWindow shows as Warning_CameraAuthentication

@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Selnevel.RecordedVideoUtility;
 using Selnevel.RecordedVideoUtility.Data;
 using Selnevel.RecordedVideoUtility.Tool;
@@ -124,6 +126,23 @@ namespace Selnevel.Tests
             Assert.True(loaded.LoadIndex(root));
             Assert.Equal(manager.DataList.Select(x => x.ToString()), loaded.DataList.Select(x => x.ToString()));
             Assert.Equal(new DateTime(2024, 5, 1, 0, 0, 0), loaded.DataList[0].RecStartDate);
+
+            // an offset of half an hour is written with a decimal point in a culture with a decimal comma, and read back
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                downloaded.DateOffset = 5.5;
+                Assert.Equal(RecordedVideoUtilityMessageBox.MessageCode.None, manager.SaveIndex(root));
+                loaded = new IndexManager();
+                Assert.True(loaded.LoadIndex(root));
+                Assert.Equal(5.5, loaded.DataList[1].DateOffset);
+                Assert.Equal(BaseMovieData.CodecType.JPEG, loaded.DataList[1].Codec);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
 
             // ホストフォルダを作れない場所（ファイルの下）
             File.WriteAllText(Path.Combine(root, "file"), "");
