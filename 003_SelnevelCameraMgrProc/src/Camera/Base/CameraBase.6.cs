@@ -711,6 +711,8 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             {
                 Connect();
                 RequestSettings reqSettingsData;
+                cameraStopWatch.Reset();
+                cameraStopWatch.Start();
 
                 do
                 {
@@ -721,6 +723,11 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                     string postUrl = UploadingFirmURL;
                     if (SendURL(postUrl, reqSettingsData) == 0)
                         break;
+                    if (cameraStopWatch.ElapsedMilliseconds > FirmUpTimeOutMinute * 60000L)
+                    {
+                        throw new TimeoutException();
+                    }
+                    System.Threading.Thread.Sleep(1000);
                 }
                 while (true);
 
@@ -728,6 +735,10 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             }
             catch
             {
+                Disconnect();
+                FirmUpErrorReboot();
+                ErrorCode = 301;
+                TempIPaddr = "";
                 return false;
             }
 
