@@ -441,6 +441,12 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 return ErrorDefine.FIMRWA_INVALID_FILE_NG;
             }
 
+            int number;
+            if (!Array.TrueForAll(splist, part => int.TryParse(part, out number)) || !int.TryParse(buildno, out number))
+            {
+                return ErrorDefine.FIMRWA_INVALID_FILE_NG;
+            }
+
             int j;
             for (j = 0; j < splist.Length; j++)
             {
@@ -613,6 +619,12 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                     // do nothing
                 }
                 return ErrorDefine.NO_ERROR;
+            }
+
+            int number;
+            if (!Array.TrueForAll(splist, part => int.TryParse(part, out number)) || !int.TryParse(buildno, out number))
+            {
+                return ErrorDefine.FIMRWA_INVALID_FILE_NG;
             }
 
             int j = 0;
