@@ -789,6 +789,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             }
             catch
             {
+                nStatus = Message.StaCode.CM_CAMCHK_FIRMFILE_ERROR_MB;
             }
 
             return nStatus;
