@@ -265,6 +265,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 		public bool DownLogNE(String strSaveDir)
 		{
 			bool IsSucceed = false;
+			FileStream fileStream = null;
 
 			try
 			{
@@ -314,7 +315,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 
 				// 保存先ファイルの作成
 				String filenameOfMAC = CamData.MacAddress.Replace(':', '-');
-				FileStream fileStream = new FileStream(strSaveDir + "\\" + filenameOfMAC + "_B_1" + ".txt", FileMode.Create, FileSystemRights.Write, FileShare.None, 8, FileOptions.None, fileSec);
+				fileStream = new FileStream(strSaveDir + "\\" + filenameOfMAC + "_B_1" + ".txt", FileMode.Create, FileSystemRights.Write, FileShare.None, 8, FileOptions.None, fileSec);
 				if (fileStream == null)
 				{
 					Log.PutLog(Log.LogLevel.ERROR, code, "LOG", CamData.GetValidIPAddress(), "SysLog Save error at DownLogNE.");
@@ -437,6 +438,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 			catch
 			{
 				Log.PutLog(Log.LogLevel.ERROR, 0, "LOG", CamData.GetValidIPAddress(), "Exception occured at DownLogNE.");
+				if (fileStream != null) fileStream.Close();
 				this.Disconnect();	// ここでもコネクションクローズしとく。
 			}
 
