@@ -242,6 +242,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         }
                         catch
                         {
+                            Disconnect();
                             if (!switchfor_castpoint3)
                             {
                                 break;
@@ -524,13 +525,19 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                     FileOptions.None,
                                     security);
                                 if (bf2 == null) { ret = WVHttpManagerForCameraMgr.WVHTTP_ERRNO_FILEOPEN; if (switchfor_castpoint3) continue; break; }
-                                if (xp > 0)
+                                try
                                 {
-                                    var hp = new BinaryWriter(bf2);
-                                    hp.Write(buf, 0, xp);
-                                    hp.Flush();
+                                    if (xp > 0)
+                                    {
+                                        var hp = new BinaryWriter(bf2);
+                                        hp.Write(buf, 0, xp);
+                                        hp.Flush();
+                                    }
                                 }
-                                bf2.Close();
+                                finally
+                                {
+                                    bf2.Close();
+                                }
                             }
                             else
                             {
@@ -539,10 +546,10 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         }
                         catch
                         {
+                            Disconnect();
                             if (!switchfor_castpoint3)
                             {
                                 ret = (int)ErrorType.NETWORK_ERROR;
-                                Disconnect();
                                 break;
                             }
                         }
@@ -594,10 +601,10 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         }
                         catch
                         {
+                            Disconnect();
                             if (!switchfor_castpoint3)
                             {
                                 ret = (int)ErrorType.NETWORK_ERROR;
-                                Disconnect();
                                 break;
                             }
                         }
@@ -681,6 +688,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         }
                         catch
                         {
+                            Disconnect();
                             if (!switchfor_castpoint3)
                             {
                                 ret = (int)ErrorType.NETWORK_ERROR;
