@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -217,6 +218,39 @@ namespace Selnevel.Tests
                 Assert.Equal(cam.Camera.Port, result.CamData.PortNum);
                 Assert.Equal(cam.Camera.Settings["ra02"], result.CamData.MacAddress);
                 Assert.Equal("Gate", result.CamData.CameraName);
+            }
+        }
+
+        // J27/J28: a camera's row exported and imported again as UpdateCameraListFromFile imports it keeps its multibyte
+        // name, also in a culture with a decimal comma
+        [Fact]
+        public void ExportedCameraRowImportsBackInADecimalCommaCulture()
+        {
+            using (var cam = StartCamera())
+            {
+                CameraBase camera = cam.CreateCamera();
+                camera.CamData.CameraNameMulti = "Gate";
+                string path = Path.Combine(cam.Camera.DataFolder, "list.csv");
+                CameraListFile.Write(path, new List<string[]> { camera.GetCameraInfoForList(0).ToArray() }, 0, new List<List<string>>());
+                List<string[]> rows;
+                int containsPassword;
+                List<List<string>> users;
+                string version;
+                Assert.Equal(CameraMgrMessageBox.MessageCode.None, CameraListFile.Read(path, out rows, out containsPassword, out users, out version));
+
+                CameraBase imported = cam.CreateCamera();
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+                try
+                {
+                    imported.SetCameraInfoFromString(rows[0], containsPassword, version);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                    imported.Cleanup();
+                }
+                Assert.Equal("Gate", imported.CamData.CameraNameMulti);
             }
         }
 
@@ -537,6 +571,12 @@ namespace Selnevel.Tests
                 Assert.Equal(304, camera.Execute(commands));
                 Assert.Equal(6, camera.CmdExecResultList.Count);
                 Assert.Equal(CmdRetType.SentErr, camera.CmdExecResultList[5].ResultType);
+
+                // a command file without commands runs with no result
+                File.WriteAllText(commands, "List Num : 0\r\n");
+                camera.CmdExecResultList.Clear();
+                Assert.Equal(0, camera.Execute(commands));
+                Assert.Empty(camera.CmdExecResultList);
             }
         }
 
