@@ -1,6 +1,6 @@
 /* Stand-in for FtpCommon.dll, the outside FTP client that 003 Camera/Base/CameraBase.cs declares (cdecl) for the
  * old camera series. No FTP client is rebuilt here: this plain stand-in cannot connect, so every call but
- * FtpClose returns -1, the failure that CameraBase.2.cs and CameraBaseModel.cs handle (a negative value is
+ * FtpClose returns -1, the failure that CameraBase.CommandFileAndUpload.cs and CameraBaseModel.cs handle (a negative value is
  * no file size for GetFileByFTP). Strings arrive as BSTR. Built by stubs/native/native.targets. */
 #include <stdint.h>
 
