@@ -55,7 +55,7 @@ namespace Selnevel.Tests
             File.WriteAllText(file, text);
         }
 
-        // J8-J11: the setting template that gives a camera its settable items ships for every model CameraFactory makes a
+        // the setting template that gives a camera its settable items ships for every model CameraFactory makes a
         // camera for, and for no other (xml\setting_<HWID as X2>.xml, as XmlFileCtrl looks for it)
         [Fact]
         public void EveryModelTheFactoryMakesHasItsSettingTemplate()
@@ -102,7 +102,7 @@ namespace Selnevel.Tests
             return manager;
         }
 
-        // J1: a search as the Search menu starts it (CameraMgrProc.SearchCameraByWsDiscovery → CameraSearcher →
+        // a search as the Search menu starts it (CameraMgrProc.SearchCameraByWsDiscovery → CameraSearcher →
         // WsDiscoverySearcher → CameraDiscovery) reaches both cameras that answer its Probe; each is made as its model's
         // series, with the model and firmware its HWID probe read
         [Fact]
@@ -145,7 +145,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J1: a camera whose ProbeMatch has no hardware scope (no model) is still found; the search does not end the program
+        // a camera whose ProbeMatch has no hardware scope (no model) is still found; the search does not end the program
         [Fact]
         public void SearchFindsACameraThatAnswersWithoutAHardwareScope()
         {
@@ -169,7 +169,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J1: a cancelled search tells the main window that it has ended (SearchCameraComplated, where 001 MainWindow clears
+        // a cancelled search tells the main window that it has ended (SearchCameraComplated, where 001 MainWindow clears
         // IsCameraSearching and IsCanceledCameraSearching). That handler is a WPF window's and cannot run under Mono, nor
         // can the end of a search that is not cancelled (WsDiscoverySearcher.SearchCompleted names Dispatcher.Invoke(Action))
         [Fact]
@@ -193,7 +193,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J28: an address-only camera list (address and HTTP port) read as 001 reads it and imported: the camera is asked on
+        // an address-only camera list (address and HTTP port) read as 001 reads it and imported: the camera is asked on
         // the file's port with the common user, and is found with the information read from it
         [Fact]
         public void AddressOnlyListAsksTheCameraOnTheFilesPort()
@@ -221,7 +221,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J27/J28: a camera's row exported and imported again as UpdateCameraListFromFile imports it keeps its multibyte
+        // a camera's row exported and imported again as UpdateCameraListFromFile imports it keeps its multibyte
         // name, also in a culture with a decimal comma
         [Fact]
         public void ExportedCameraRowImportsBackInADecimalCommaCulture()
@@ -254,7 +254,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J4: a camera in the list updated as UpdateCameraData updates it (CameraSearcher: HWID probe, then the camera's
+        // a camera in the list updated as UpdateCameraData updates it (CameraSearcher: HWID probe, then the camera's
         // information read into the entry)
         [Fact]
         public void UpdateCameraDataReadsTheCameraAgain()
@@ -283,7 +283,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J8: a new IPv4 address, mask and gateway sent as BasicSetting sends them to one camera once it has its
+        // a new IPv4 address, mask and gateway sent as BasicSetting sends them to one camera once it has its
         // address: admin transaction opened (pt=1) and saved (pt=4); the camera reboots, so it is not closed (pt=5)
         [Fact]
         public void BasicSettingSendsTheNewAddressAndTheCameraReboots()
@@ -310,7 +310,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J8 video tab on two cameras in one go, as the basic-setting window sends its values: each model's template holds
+        // the video tab on two cameras in one go, as the basic-setting window sends its values: each model's template holds
         // only its own video form, so the H.264 form's bit rate reaches only the camera of the HWID_79 series and the
         // stream size of the form after NE only the camera of the HWID_201 series; both take the new name and read their
         // value back as the window reads the camera
@@ -347,7 +347,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J9: detailed settings from a setting file (read and its passwords decoded as DetailSettingSelectSrcWindow does;
+        // detailed settings from a setting file (read and its passwords decoded as DetailSettingSelectSrcWindow does;
         // the file's items are the ones the tree checks) sent as DetailSettingTreeViewWindow sends them; the new
         // administrator password becomes the camera's login
         [Fact]
@@ -378,7 +378,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J11: the administrator of a camera in factory default (aa05=0), found without a login as CameraSearcher finds
+        // the administrator of a camera in factory default (aa05=0), found without a login as CameraSearcher finds
         // it, set as SetAdminUserWindow sets it: it becomes the camera's login and ends the factory default
         [Fact]
         public void SetAdminUserSetsTheAdministratorOfAFactoryDefaultCamera()
@@ -404,7 +404,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J14: the system log and the SD card's log files, saved under the camera's MAC address
+        // the system log and the SD card's log files, saved under the camera's MAC address
         [Fact]
         public void DownLogSavesTheSystemAndCardLogs()
         {
@@ -421,7 +421,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J15: default settings restored (params_init level 3 on this series) as RestoreCameraToDefaultSetting does; the
+        // default settings restored (params_init level 3 on this series) as RestoreCameraToDefaultSetting does; the
         // login stays
         [Fact]
         public void RestoreDefaultSettingResetsTheCameraAndItsEntry()
@@ -442,7 +442,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J16: factory default (params_init level 2): the camera has no login until its administrator is set again
+        // factory default (params_init level 2): the camera has no login until its administrator is set again
         // (aa05=0); a wrong password is refused
         [Fact]
         public void RestoreFactoryDefaultResetsTheCameraAndNeedsTheRightPassword()
@@ -463,7 +463,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J17: reboot as RebootCamera's worker asks it: the reboot helper's request (mode 0) reaches the camera, which
+        // reboot as RebootCamera's worker asks it: the reboot helper's request (mode 0) reaches the camera, which
         // answers nothing while it reboots and again after it; a wrong password is refused first
         [Fact]
         public void RebootRebootsTheCamera()
@@ -485,7 +485,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J22: SD card information, then unmount (mode 0) and mount (mode 1)
+        // SD card information, then unmount (mode 0) and mount (mode 1)
         [Fact]
         public void MemoryCardInformationAndUnmount()
         {
@@ -505,7 +505,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J26: abnormal detection as a camera in the list starts it (AbnDetectStart): the entries of the camera's event
+        // abnormal detection as a camera in the list starts it (AbnDetectStart): the entries of the camera's event
         // log are listed for the result window, and the camera is marked and shown again in the list
         [Fact]
         public void AbnormalDetectionListsTheCamerasLogEntries()
@@ -531,7 +531,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J24: a command file (List Num header, command lines, then each PUT line's payload as a 4-byte length and the
+        // a command file (List Num header, command lines, then each PUT line's payload as a 4-byte length and the
         // bytes) with an EXEC of a CGI, a GET saved into a local folder, PUT and PUTH into new folders, a PUTF whose FTP
         // fails but is marked _IGNORE, a DEL and an RMDIR, one result a command; a second run stops at the DEL of the
         // file now gone
@@ -580,7 +580,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J25: the files of a folder uploaded into the camera's file system under the chosen path
+        // the files of a folder uploaded into the camera's file system under the chosen path
         [Fact]
         public void FileUploadPutsTheFolderOnTheCamera()
         {

@@ -17,7 +17,7 @@ namespace Selnevel.Tests
 {
     public class CameraMgrJobTests
     {
-        // J2/J4: the HWID probe that HttpConnect starts before CameraFactory picks the series class
+        // the HWID probe that HttpConnect starts before CameraFactory picks the series class
         [Fact]
         public void HwidProbeReadsTheCameraIdsAndTellsAWrongPassword()
         {
@@ -47,7 +47,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J9: a detailed-setting file read as DetailSettingSelectSrcWindow reads it (load, header check, admin data,
+        // a detailed-setting file read as DetailSettingSelectSrcWindow reads it (load, header check, admin data,
         // passwords decoded) and the values written back into the document
         [Fact]
         public void DetailSettingFileGivesTheValuesToSend()
@@ -78,7 +78,7 @@ namespace Selnevel.Tests
             Assert.False(XmlFileCtrl.CheckXmlDoc(doc));
         }
 
-        // J8: values that the admin-set save (pt=4) sends only after BasicSetting has transformed them
+        // values that the admin-set save (pt=4) sends only after BasicSetting has transformed them
         [Fact]
         public void BasicSettingTransformsClockAndUserPasswordsBeforeSending()
         {
@@ -94,7 +94,7 @@ namespace Selnevel.Tests
             Assert.Equal("alice=" + Utils.CharEncode("p&w 1"), BasicSetting.TransformAdminData("gb00", new AdminDataSet { Value = "alice=p&w 1" }));
         }
 
-        // J32: the About window shows ELTEVEX.exe's product version and copyright as FileVersionInfo reads them
+        // the About window shows ELTEVEX.exe's product version and copyright as FileVersionInfo reads them
         [Fact]
         public void AboutShowsTheProgramsVersionAndCopyright()
         {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Selnevel.Tests
 {
-    // J19: FirmUp as FWView runs it: a file for another model and an older firmware are refused; a newer one is put on
+    // FirmUp as FWView runs it: a file for another model and an older firmware are refused; a newer one is put on
     // the camera after its image service is stopped, and the camera reboots with it
     public class FirmUpJobTests
     {
@@ -55,7 +55,7 @@ namespace Selnevel.Tests
         }
     }
 
-    // J20, J21: the settings backed up into a file (params_backup) and restored from it as RSView runs Restore: image
+    // the settings backed up into a file (params_backup) and restored from it as RSView runs Restore: image
     // service stopped, the file uploaded (params_restore), the camera rebooted and back with the backup's settings; a
     // camera on another firmware refuses the file
     public class BackupAndRestoreJobTests
@@ -87,7 +87,7 @@ namespace Selnevel.Tests
             }
         }
 
-        // J20: the files a backup takes (HWID_0D series): a missing password file fails the check, a missing folder of
+        // the files a backup takes (HWID_0D series): a missing password file fails the check, a missing folder of
         // optional files does not
         [Fact]
         public void BackupCheckNeedsThePasswordFileButNoOptionalFolder()
@@ -105,7 +105,7 @@ namespace Selnevel.Tests
         }
     }
 
-    // J23: the mobile viewer's build read as SupportFunc(MOB) reads it; MobileUp as MOBView runs it refuses a package for
+    // the mobile viewer's build read as SupportFunc(MOB) reads it; MobileUp as MOBView runs it refuses a package for
     // another model; one for this series (HWID_201), newer than the camera's build, is put on the camera, which reboots
     // with it and reports its build, which MobileUp hands to the view
     public class MobileUpJobTests
