@@ -46,8 +46,8 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             const string idHeaderGETF = "GETF";
             const string idHeaderDEL = "DEL";
             const string idHeaderRMDIR = "RMDIR";
-            // コマンド直後のスリープ
-            const string idDataCMDSLEEP = "_IGNORE";
+            // コマンドが失敗しても次のコマンドへ進む
+            const string idDataIGNORE = "_IGNORE";
             // 各コマンド直後のスリープ
             const string idHeaderSLEEP = "SLEEP";
 
@@ -102,10 +102,10 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 
                     lineBuf = strList[cmdIndex];
 
-                    int switchfor_castpoint = lineBuf.IndexOf(',');
-                    int switchfor_castpoint2 = lineBuf.IndexOf(idDataCMDSLEEP);
-                    bool switchfor_castpoint3 = false;
-                    if (switchfor_castpoint2 > 0 && switchfor_castpoint2 < switchfor_castpoint) switchfor_castpoint3 = true;
+                    int commaPos = lineBuf.IndexOf(',');
+                    int ignorePos = lineBuf.IndexOf(idDataIGNORE);
+                    bool isIgnoreError = false;
+                    if (ignorePos > 0 && ignorePos < commaPos) isIgnoreError = true;
 
                     if (lineBuf.IndexOf(idHeaderEXEC) == 0)
                     {
@@ -123,7 +123,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                 if (ret == Camera.Network.WVHttpManagerForCameraMgr.WVHTTP_ERRNO_AUTHENTICATION)
                                 {
                                     CameraStatus = CameraStatusType.AuthError;
-                                    if (!switchfor_castpoint3)
+                                    if (!isIgnoreError)
                                         break;
                                 }
 
@@ -149,7 +149,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                     this.CmdExecResultList.Add(resultInfo);
                                     Application.DoEvents();    // Send Reboot Cmdを実行した際に全画面が応答なしにならないようにする
 
-                                    if (ret != (int)ErrorType.SUCCESS && !switchfor_castpoint3)
+                                    if (ret != (int)ErrorType.SUCCESS && !isIgnoreError)
                                         break;
 
                                 }
@@ -172,7 +172,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                     this.CmdExecResultList.Add(resultInfo);
                                     Application.DoEvents();    // Send Reboot Cmdを実行した際に全画面が応答なしにならないようにする
 
-                                    if (ret != (int)ErrorType.SUCCESS && !switchfor_castpoint3)
+                                    if (ret != (int)ErrorType.SUCCESS && !isIgnoreError)
                                         break;
 
                                     isCameraReboot = true;
@@ -198,14 +198,14 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                     this.CmdExecResultList.Add(resultInfo);
                                     Application.DoEvents();    // Send Reboot Cmdを実行した際に全画面が応答なしにならないようにする
 
-                                    if (ret != (int)ErrorType.SUCCESS && !switchfor_castpoint3)
+                                    if (ret != (int)ErrorType.SUCCESS && !isIgnoreError)
                                         break;
                                 }
                                 else
                                 {
                                     Connect();
                                     var rqset = new RequestSettings();
-                                    if (rqset == null) { ret = WVHttpManagerForCameraMgr.WVHTTP_ERRNO_HEAPSPACE; Disconnect(); if (switchfor_castpoint3) continue; break; }
+                                    if (rqset == null) { ret = WVHttpManagerForCameraMgr.WVHTTP_ERRNO_HEAPSPACE; Disconnect(); if (isIgnoreError) continue; break; }
 
                                     ret = SendURL(jp,
                                         rqset);
@@ -230,7 +230,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                     this.CmdExecResultList.Add(resultInfo);
 
                                     Disconnect();
-                                    if (ret != (int)ErrorType.SUCCESS && !switchfor_castpoint3)
+                                    if (ret != (int)ErrorType.SUCCESS && !isIgnoreError)
                                         break;
                                 }
                             }
@@ -243,7 +243,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         catch
                         {
                             Disconnect();
-                            if (!switchfor_castpoint3)
+                            if (!isIgnoreError)
                             {
                                 break;
                             }
@@ -269,11 +269,11 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                 var dstFile = lineBuf.Substring(mp + 2, op);
 
                                 var rqset = new RequestSettings();
-                                if (rqset == null) { ret = WVHttpManagerForCameraMgr.WVHTTP_ERRNO_HEAPSPACE; Disconnect(); if (switchfor_castpoint3) continue; break; }
+                                if (rqset == null) { ret = WVHttpManagerForCameraMgr.WVHTTP_ERRNO_HEAPSPACE; Disconnect(); if (isIgnoreError) continue; break; }
 
                                 rqset.Method = RequestSettings.MethodType.POST;
                                 var datasize = BitConverter.ToInt32(gp.ReadBytes(4), 0);
-                                if (datasize <= 0) { ret = WVHttpManagerForCameraMgr.WVHTTP_ERRNO_FILEOPEN; Disconnect(); if (switchfor_castpoint3) continue; break; }
+                                if (datasize <= 0) { ret = WVHttpManagerForCameraMgr.WVHTTP_ERRNO_FILEOPEN; Disconnect(); if (isIgnoreError) continue; break; }
                                 rqset.ContentData = gp.ReadBytes(datasize);
 
                                 var qp = srcFile.LastIndexOf("\\");
@@ -420,7 +420,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                     }
                                 }
                                 Disconnect();
-                                if (ret != (int)ErrorType.SUCCESS && !switchfor_castpoint3)
+                                if (ret != (int)ErrorType.SUCCESS && !isIgnoreError)
                                     break;
                             }
                             else
@@ -431,7 +431,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         catch
                         {
                             Disconnect();
-                            if (!switchfor_castpoint3)
+                            if (!isIgnoreError)
                             {
                                 ret = (int)ErrorType.NETWORK_ERROR;
                                 break;
@@ -461,7 +461,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                 dstFile = dstFile + "\\" + fileName;
 
                                 var rqset = new RequestSettings();
-                                if (rqset == null) { ret = WVHttpManagerForCameraMgr.WVHTTP_ERRNO_HEAPSPACE; Disconnect(); if (switchfor_castpoint3) continue; break; }
+                                if (rqset == null) { ret = WVHttpManagerForCameraMgr.WVHTTP_ERRNO_HEAPSPACE; Disconnect(); if (isIgnoreError) continue; break; }
 
                                 var URL = "/-wvdata-/FileData?path=" + srcFile;
 
@@ -508,7 +508,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                 }
                                 this.CmdExecResultList.Add(resultInfo);
                                 Disconnect();
-                                if (ret != (int)ErrorType.SUCCESS && !switchfor_castpoint3)
+                                if (ret != (int)ErrorType.SUCCESS && !isIgnoreError)
                                     break;
 
                                 var systemAccessRule = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null),
@@ -524,7 +524,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                     8,
                                     FileOptions.None,
                                     security);
-                                if (bf2 == null) { ret = WVHttpManagerForCameraMgr.WVHTTP_ERRNO_FILEOPEN; if (switchfor_castpoint3) continue; break; }
+                                if (bf2 == null) { ret = WVHttpManagerForCameraMgr.WVHTTP_ERRNO_FILEOPEN; if (isIgnoreError) continue; break; }
                                 try
                                 {
                                     if (xp > 0)
@@ -547,7 +547,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         catch
                         {
                             Disconnect();
-                            if (!switchfor_castpoint3)
+                            if (!isIgnoreError)
                             {
                                 ret = (int)ErrorType.NETWORK_ERROR;
                                 break;
@@ -567,7 +567,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 
                                 Connect();
                                 var rqset = new RequestSettings();
-                                if (rqset == null) { ret = WVHttpManagerForCameraMgr.WVHTTP_ERRNO_HEAPSPACE; Disconnect(); if (switchfor_castpoint3) continue; break; }
+                                if (rqset == null) { ret = WVHttpManagerForCameraMgr.WVHTTP_ERRNO_HEAPSPACE; Disconnect(); if (isIgnoreError) continue; break; }
                                 ret = SendURL(URL, rqset);
 
                                 CmdExecResultInfo resultInfo = new CmdExecResultInfo();
@@ -589,7 +589,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                 resultInfo.ResponseData = respDatas.Trim();
                                 this.CmdExecResultList.Add(resultInfo);
                                 Disconnect();
-                                if (ret != (int)ErrorType.SUCCESS && !switchfor_castpoint3)
+                                if (ret != (int)ErrorType.SUCCESS && !isIgnoreError)
                                     break;
                                 ret = (int)ErrorType.SUCCESS;
                             }
@@ -602,7 +602,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         catch
                         {
                             Disconnect();
-                            if (!switchfor_castpoint3)
+                            if (!isIgnoreError)
                             {
                                 ret = (int)ErrorType.NETWORK_ERROR;
                                 break;
@@ -625,7 +625,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                     Connect();
 
                                     var rqset = new RequestSettings();
-                                    if (rqset == null) { ret = WVHttpManagerForCameraMgr.WVHTTP_ERRNO_HEAPSPACE; Disconnect(); if (switchfor_castpoint3) continue; break; }
+                                    if (rqset == null) { ret = WVHttpManagerForCameraMgr.WVHTTP_ERRNO_HEAPSPACE; Disconnect(); if (isIgnoreError) continue; break; }
                                     ret = SendURL(URL, rqset);
 
                                     CmdExecResultInfo resultInfo = new CmdExecResultInfo();
@@ -653,7 +653,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                     ret = FtpConnect(CamData.GetValidIPAddress(false, false), CamData.User, CamData.Password);
                                     if (ret != (int)ErrorType.SUCCESS)
                                     {
-                                        if (!switchfor_castpoint3)
+                                        if (!isIgnoreError)
                                         {
                                             break;
                                         }
@@ -676,7 +676,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                     this.CmdExecResultList.Add(resultInfo);
                                     FtpClose();
                                 }
-                                if (ret != (int)ErrorType.SUCCESS && !switchfor_castpoint3)
+                                if (ret != (int)ErrorType.SUCCESS && !isIgnoreError)
                                     break;
                                 ret = (int)ErrorType.SUCCESS;
                             }
@@ -689,7 +689,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         catch
                         {
                             Disconnect();
-                            if (!switchfor_castpoint3)
+                            if (!isIgnoreError)
                             {
                                 ret = (int)ErrorType.NETWORK_ERROR;
                                 break;
