@@ -724,18 +724,18 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 byte[] HWIDBuf = new byte[this.HwidListSize];
 
                 Array.Copy(this.CamData.FirmData, 64, HWIDBuf, 0, this.HwidListSize);
-                string sHWnam = System.Text.Encoding.UTF8.GetString(HWIDBuf);
+                string sHWIDList = System.Text.Encoding.UTF8.GetString(HWIDBuf);
 
-                int nTerminator = sHWnam.IndexOf("\0\0");
+                int nTerminator = sHWIDList.IndexOf("\0\0");
                 if (nTerminator < 0)
                 {
                     return Message.StaCode.CM_CAMCHK_FIRMFILE_ERROR_MB;
                 }
-                sHWnam = sHWnam.Substring(0, nTerminator);
+                sHWIDList = sHWIDList.Substring(0, nTerminator);
 
                 // "xx:xx:..." 形式であることを確認
                 bool bFormatError = false;
-                for (int n = 0; n < sHWnam.Length; n++)
+                for (int n = 0; n < sHWIDList.Length; n++)
                 {
                     if (n % 3 == 2)
                     {
@@ -752,7 +752,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                     }
                 }
 
-                string[] hwidArray = sHWnam.Split(':');
+                string[] hwidArray = sHWIDList.Split(':');
                 bool bMatch = false;
                 if (!bFormatError)
                 {
@@ -780,8 +780,8 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 // モデル名が一致する場合は許可
                 if (nStatus == Message.StaCode.CM_BKRS_VERSIONERROR &&
                     !string.IsNullOrEmpty(this.CamData.ModelName) &&
-                    sHWnam.Length > 0 &&
-                    this.CamData.ModelName.IndexOf(sHWnam) == 0)
+                    sHWIDList.Length > 0 &&
+                    this.CamData.ModelName.IndexOf(sHWIDList) == 0)
                 {
                     nStatus = Message.StaCode.OK;
                 }

@@ -80,23 +80,23 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 int setContainer1_5 = 0;
                 int setContainer1_6 = 0;
                 int setContainer1_7 = 0;
-                int setContainer1_8 = 0;
+                int setLength = 0;
                 if (firstLengthByte == 4)
                 {
-                    setContainer1_8 = setContainer1_4 + setContainer1_3 * (int)(Math.Pow(16, 2)) + setContainer1_2 * (int)(Math.Pow(16, 4)) + setContainer1_1 * (int)(Math.Pow(16, 6));
+                    setLength = setContainer1_4 + setContainer1_3 * (int)(Math.Pow(16, 2)) + setContainer1_2 * (int)(Math.Pow(16, 4)) + setContainer1_1 * (int)(Math.Pow(16, 6));
                 }
                 else
                 {
                     setContainer1_5 = Convert.ToInt16(firstLengthByteData[4]);
                     setContainer1_6 = Convert.ToInt16(firstLengthByteData[5]);
                     setContainer1_7 = Convert.ToInt16(firstLengthByteData[6]);
-                    setContainer1_8 = Convert.ToInt16(firstLengthByteData[7]) + setContainer1_7 * (int)(Math.Pow(16, 2)) + setContainer1_6 * (int)(Math.Pow(16, 4)) + setContainer1_5 * (int)(Math.Pow(16, 6)) + setContainer1_4 * (int)(Math.Pow(16, 8)) + setContainer1_3 * (int)(Math.Pow(16, 10)) + setContainer1_2 * (int)(Math.Pow(16, 12)) + setContainer1_1 * (int)(Math.Pow(16, 14));
+                    setLength = Convert.ToInt16(firstLengthByteData[7]) + setContainer1_7 * (int)(Math.Pow(16, 2)) + setContainer1_6 * (int)(Math.Pow(16, 4)) + setContainer1_5 * (int)(Math.Pow(16, 6)) + setContainer1_4 * (int)(Math.Pow(16, 8)) + setContainer1_3 * (int)(Math.Pow(16, 10)) + setContainer1_2 * (int)(Math.Pow(16, 12)) + setContainer1_1 * (int)(Math.Pow(16, 14));
                 }
 
-                byte[] setContainer1 = new byte[setContainer1_8];
-                Array.Copy(firmdata, lengthSize + firstLengthByte, setContainer1, 0, setContainer1_8);
+                byte[] setContainer1 = new byte[setLength];
+                Array.Copy(firmdata, lengthSize + firstLengthByte, setContainer1, 0, setLength);
 
-                int offset2 = lengthSize + firstLengthByte +  setContainer1_8;
+                int offset2 = lengthSize + firstLengthByte +  setLength;
 
                 // Set2 structure check
                 string datatype21 = "00010200";
@@ -134,20 +134,20 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 
                 if (secondLengthByte == 4)
                 {
-                    setContainer1_8 = setContainer1_4 + setContainer1_3 * (int)(Math.Pow(16, 2)) + setContainer1_2 * (int)(Math.Pow(16, 4)) + setContainer1_1 * (int)(Math.Pow(16, 6));
+                    setLength = setContainer1_4 + setContainer1_3 * (int)(Math.Pow(16, 2)) + setContainer1_2 * (int)(Math.Pow(16, 4)) + setContainer1_1 * (int)(Math.Pow(16, 6));
                 }
                 else
                 {
                     setContainer1_5 = Convert.ToInt16(secondLengthByteData[4]);
                     setContainer1_6 = Convert.ToInt16(secondLengthByteData[5]);
                     setContainer1_7 = Convert.ToInt16(secondLengthByteData[6]);
-                    setContainer1_8 = Convert.ToInt16(secondLengthByteData[7]) + setContainer1_7 * (int)(Math.Pow(16, 2)) + setContainer1_6 * (int)(Math.Pow(16, 4)) + setContainer1_5 * (int)(Math.Pow(16, 6)) + setContainer1_4 * (int)(Math.Pow(16, 8)) + setContainer1_3 * (int)(Math.Pow(16, 10)) + setContainer1_2 * (int)(Math.Pow(16, 12)) + setContainer1_1 * (int)(Math.Pow(16, 14));
+                    setLength = Convert.ToInt16(secondLengthByteData[7]) + setContainer1_7 * (int)(Math.Pow(16, 2)) + setContainer1_6 * (int)(Math.Pow(16, 4)) + setContainer1_5 * (int)(Math.Pow(16, 6)) + setContainer1_4 * (int)(Math.Pow(16, 8)) + setContainer1_3 * (int)(Math.Pow(16, 10)) + setContainer1_2 * (int)(Math.Pow(16, 12)) + setContainer1_1 * (int)(Math.Pow(16, 14));
                 }
 
-                byte[] setContainer2 = new byte[setContainer1_8];
-                Array.Copy(firmdata, offset2 + lengthSize2 + secondLengthByte, setContainer2, 0, setContainer1_8);
+                byte[] setContainer2 = new byte[setLength];
+                Array.Copy(firmdata, offset2 + lengthSize2 + secondLengthByte, setContainer2, 0, setLength);
 
-                int lengthSize23 = lengthSize2 + secondLengthByte + setContainer1_8;
+                int lengthSize23 = lengthSize2 + secondLengthByte + setLength;
 
                 int offset3 = offset2 + lengthSize23;
 
@@ -244,20 +244,20 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 
                 if (thirdLengthByte == 4)
                 {
-                    setContainer1_8 = setContainer1_4 + setContainer1_3 * (int)(Math.Pow(16, 2)) + setContainer1_2 * (int)(Math.Pow(16, 4)) + setContainer1_1 * (int)(Math.Pow(16, 6));
+                    setLength = setContainer1_4 + setContainer1_3 * (int)(Math.Pow(16, 2)) + setContainer1_2 * (int)(Math.Pow(16, 4)) + setContainer1_1 * (int)(Math.Pow(16, 6));
                 }
                 else
                 {
                     setContainer1_5 = Convert.ToInt16(thirdLengthByteData[4]);
                     setContainer1_6 = Convert.ToInt16(thirdLengthByteData[5]);
                     setContainer1_7 = Convert.ToInt16(thirdLengthByteData[6]);
-                    setContainer1_8 = Convert.ToInt16(thirdLengthByteData[7]) + setContainer1_7 * (int)(Math.Pow(16, 2)) + setContainer1_6 * (int)(Math.Pow(16, 4)) + setContainer1_5 * (int)(Math.Pow(16, 6)) + setContainer1_4 * (int)(Math.Pow(16, 8)) + setContainer1_3 * (int)(Math.Pow(16, 10)) + setContainer1_2 * (int)(Math.Pow(16, 12)) + setContainer1_1 * (int)(Math.Pow(16, 14));
+                    setLength = Convert.ToInt16(thirdLengthByteData[7]) + setContainer1_7 * (int)(Math.Pow(16, 2)) + setContainer1_6 * (int)(Math.Pow(16, 4)) + setContainer1_5 * (int)(Math.Pow(16, 6)) + setContainer1_4 * (int)(Math.Pow(16, 8)) + setContainer1_3 * (int)(Math.Pow(16, 10)) + setContainer1_2 * (int)(Math.Pow(16, 12)) + setContainer1_1 * (int)(Math.Pow(16, 14));
                 }
 
-                byte[] setContainer3 = new byte[setContainer1_8];
-                Array.Copy(firmdata, offset3 + lengthSize3 + thirdLengthByte, setContainer3, 0, setContainer1_8);
+                byte[] setContainer3 = new byte[setLength];
+                Array.Copy(firmdata, offset3 + lengthSize3 + thirdLengthByte, setContainer3, 0, setLength);
 
-                int lengthSize34 = lengthSize3 + thirdLengthByte + setContainer1_8;
+                int lengthSize34 = lengthSize3 + thirdLengthByte + setLength;
 
                 int offset4 = offset2 + lengthSize23 + lengthSize34;
 
@@ -352,20 +352,20 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 
                 if (fourthLengthByte == 4)
                 {
-                    setContainer1_8 = setContainer1_4 + setContainer1_3 * (int)(Math.Pow(16, 2)) + setContainer1_2 * (int)(Math.Pow(16, 4)) + setContainer1_1 * (int)(Math.Pow(16, 6));
+                    setLength = setContainer1_4 + setContainer1_3 * (int)(Math.Pow(16, 2)) + setContainer1_2 * (int)(Math.Pow(16, 4)) + setContainer1_1 * (int)(Math.Pow(16, 6));
                 }
                 else
                 {
                     setContainer1_5 = Convert.ToInt16(fourthLengthByteData[4]);
                     setContainer1_6 = Convert.ToInt16(fourthLengthByteData[5]);
                     setContainer1_7 = Convert.ToInt16(fourthLengthByteData[6]);
-                    setContainer1_8 = Convert.ToInt16(fourthLengthByteData[7]) + setContainer1_7 * (int)(Math.Pow(16, 2)) + setContainer1_6 * (int)(Math.Pow(16, 4)) + setContainer1_5 * (int)(Math.Pow(16, 6)) + setContainer1_4 * (int)(Math.Pow(16, 8)) + setContainer1_3 * (int)(Math.Pow(16, 10)) + setContainer1_2 * (int)(Math.Pow(16, 12)) + setContainer1_1 * (int)(Math.Pow(16, 14));
+                    setLength = Convert.ToInt16(fourthLengthByteData[7]) + setContainer1_7 * (int)(Math.Pow(16, 2)) + setContainer1_6 * (int)(Math.Pow(16, 4)) + setContainer1_5 * (int)(Math.Pow(16, 6)) + setContainer1_4 * (int)(Math.Pow(16, 8)) + setContainer1_3 * (int)(Math.Pow(16, 10)) + setContainer1_2 * (int)(Math.Pow(16, 12)) + setContainer1_1 * (int)(Math.Pow(16, 14));
                 }
 
-                byte[] setContainer4 = new byte[setContainer1_8];
+                byte[] setContainer4 = new byte[setLength];
                 try
                 {
-                    Array.Copy(firmdata, offset4 + lengthSize4 + fourthLengthByte, setContainer4, 0, setContainer1_8);
+                    Array.Copy(firmdata, offset4 + lengthSize4 + fourthLengthByte, setContainer4, 0, setLength);
                 }
                 catch
                 {
@@ -531,8 +531,8 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             }
             string system_Version = blvf[0];
             string buildno = blvf[1];
+            string font_version = string.Empty;
             string font_buildno = string.Empty;
-            string ifudl_version = string.Empty;
             if (blvf.Length == 3)
             {
                 if (blvf[2].Contains("F"))
@@ -543,13 +543,13 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 {
                     fwupType = FirmUpType.Font;
                     // sequence number create
-                    byte[] seedayte = new byte[4];
-                    new RNGCryptoServiceProvider().GetBytes(seedayte);
-                    int tmployte = BitConverter.ToInt32(seedayte, 0);
+                    byte[] aryRand = new byte[4];
+                    new RNGCryptoServiceProvider().GetBytes(aryRand);
+                    int seqNumber = BitConverter.ToInt32(aryRand, 0);
                     Connect();
 
                     // get version of the camera
-                    string url = "cgi-bin/fautils?getversion&seq=" + tmployte.ToString();
+                    string url = "cgi-bin/fautils?getversion&seq=" + seqNumber.ToString();
                     ret = SendURL(url, null);
 
                     if (ret != ErrorDefine.NO_ERROR)
@@ -566,11 +566,11 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         if (indexOfver >= 0)
                         {
                             indexOfver += "FONTS_VERSION=".Length;
-                            font_buildno = readAllStr.Substring(indexOfver);
-                            string[] strbuf2 = font_buildno.Split('\n');
+                            font_version = readAllStr.Substring(indexOfver);
+                            string[] strbuf2 = font_version.Split('\n');
                             if (strbuf2.Length > 1)
                             {
-                                font_buildno = strbuf2[0];
+                                font_version = strbuf2[0];
                             }
                         }
 
@@ -578,11 +578,11 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         if (indexOfbld >= 0)
                         {
                             indexOfbld += "FONTS_BUILD=".Length;
-                            ifudl_version = readAllStr.Substring(indexOfbld);
-                            string[] strbuf2 = ifudl_version.Split('\n');
+                            font_buildno = readAllStr.Substring(indexOfbld);
+                            string[] strbuf2 = font_buildno.Split('\n');
                             if (strbuf2.Length > 1)
                             {
-                                ifudl_version = strbuf2[0];
+                                font_buildno = strbuf2[0];
                             }
                         }
                         if (indexOfver < 0 || indexOfbld < 0)
@@ -654,7 +654,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             }
             else if (fwupType == FirmUpType.Font)
             {
-                string[] fotlist = font_buildno.Split('.');
+                string[] fotlist = font_version.Split('.');
                 if (fotlist.Length != cursplit.Length)
                 {
                     return ErrorDefine.FIMRWA_INVALID_FILE_NG;
@@ -676,7 +676,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                         break;
                     }
                 }
-                if (j >= splist.Length && Convert.ToInt32(buildno) <= Convert.ToInt32(ifudl_version))
+                if (j >= splist.Length && Convert.ToInt32(buildno) <= Convert.ToInt32(font_buildno))
                 {
                     ret = ErrorDefine.FIMRWA_SAME_VERSION;
                 }
