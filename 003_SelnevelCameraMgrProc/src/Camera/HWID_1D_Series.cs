@@ -32,81 +32,81 @@ namespace Selnevel.CameraMgrProc.Camera
 
         public override int CheckBackupFile(FileStream fs, long nFileSize)
         {
-            int num = 0;
-            int num3 = 0;
+            int ret = 0;
+            int listLength = 0;
             try
             {
                 BinaryReader reader = new BinaryReader(fs);
-                StreamReader reader2 = new StreamReader(fs);
+                StreamReader textReader = new StreamReader(fs);
                 fs.Seek(0L, SeekOrigin.Begin);
-                string str = reader2.ReadToEnd();
+                string str = textReader.ReadToEnd();
                 int index = 0;
-                int num5 = str.IndexOf("List Length : ") + 14;
-                int num6 = str.IndexOf("\r\n", num5);
-                num3 = int.Parse(str.Substring(num5, num6 - num5));
-                if ((num3 < 0) || (num3 > (nFileSize - 0x600)))
+                int valueStart = str.IndexOf("List Length : ") + 14;
+                int valueEnd = str.IndexOf("\r\n", valueStart);
+                listLength = int.Parse(str.Substring(valueStart, valueEnd - valueStart));
+                if ((listLength < 0) || (listLength > (nFileSize - FILEDATASTARTPOS)))
                 {
-                    return 0xcd;
+                    return RTN.BK_DATAERR;
                 }
-                int offset = 0x200;
-                int num8 = 0x600 + num3;
+                int offset = FILELISTSTARTPOS;
+                int nPos = FILEDATASTARTPOS + listLength;
                 fs.Seek((long)offset, SeekOrigin.Begin);
-                str = reader2.ReadToEnd();
+                str = textReader.ReadToEnd();
                 index = 0;
-                int num10 = str.IndexOf("/mnt_flash");
-                int num11 = int.Parse(str.Substring(index, num10));
-                if ((num11 < 0) || (num11 > ((nFileSize - num8) / 8)))
+                int firstPathPos = str.IndexOf("/mnt_flash");
+                int fileCount = int.Parse(str.Substring(index, firstPathPos));
+                if ((fileCount < 0) || (fileCount > ((nFileSize - nPos) / 8)))
                 {
-                    return 0xcd;
+                    return RTN.BK_DATAERR;
                 }
-                index = num10;
+                index = firstPathPos;
                 ArrayList list = new ArrayList();
-                for (int i = 0; i < num11; i++)
+                for (int i = 0; i < fileCount; i++)
                 {
-                    int num13 = str.IndexOf("\r\n", (int)(index + "/mnt_flash".Length));
-                    list.Add(str.Substring(index, num13 - index));
-                    index = num13 + 2;
+                    int lineEnd = str.IndexOf("\r\n", (int)(index + "/mnt_flash".Length));
+                    list.Add(str.Substring(index, lineEnd - index));
+                    index = lineEnd + 2;
                 }
-                if ((num == 0) && (list.Count > 0))
+                if ((ret == 0) && (list.Count > 0))
                 {
                     BKRSfileList = (string[])list.ToArray(typeof(string));
                 }
-                base.BkConf = new BackupDataInfo[num11];
-                for (int j = 0; j < num11; j++)
+                base.BkConf = new BackupDataInfo[fileCount];
+                for (int j = 0; j < fileCount; j++)
                 {
                     base.BkConf[j] = new BackupDataInfo();
                 }
-                fs.Seek((long)num8, SeekOrigin.Begin);
-                for (int k = 0; k < num11; k++)
+                fs.Seek((long)nPos, SeekOrigin.Begin);
+                for (int k = 0; k < fileCount; k++)
                 {
-                    if (nFileSize < ((long)num8 + 8))
+                    if (nFileSize < ((long)nPos + 8))
                     {
-                        return 0xcd;
+                        return RTN.BK_DATAERR;
                     }
-                    int num15 = BitConverter.ToInt32(reader.ReadBytes(4), 0);
+                    int nData = BitConverter.ToInt32(reader.ReadBytes(4), 0);
                     if (BitConverter.ToInt32(reader.ReadBytes(4), 0) != (k + 1))
                     {
-                        return 0xcd;
+                        return RTN.BK_DATAERR;
                     }
-                    if ((num15 < 0) || (num15 > (nFileSize - ((long)num8 + 8))))
+                    if ((nData < 0) || (nData > (nFileSize - ((long)nPos + 8))))
                     {
-                        return 0xcd;
+                        return RTN.BK_DATAERR;
                     }
-                    base.BkConf[k].nSize = num15;
-                    num8 += 8;
-                    base.BkConf[k].nPos = num8;
-                    if (num15 > 0)
+                    base.BkConf[k].nSize = nData;
+                    nPos += 8;
+                    base.BkConf[k].nPos = nPos;
+                    if (nData > 0)
                     {
-                        num8 += num15;
-                        fs.Seek((long)num8, SeekOrigin.Begin);
+                        nPos += nData;
+                        fs.Seek((long)nPos, SeekOrigin.Begin);
                     }
                 }
             }
             catch
             {
-                num = 0xcd;
+                ret = RTN.BK_DATAERR;
             }
-            return num;
+            return ret;
         }
 
         public override int CheckCameraServer()
@@ -119,38 +119,38 @@ namespace Selnevel.CameraMgrProc.Camera
             {
                 return 410;
             }
-            int num = 0;
-            for (int i = 0; i < 5; i++)
+            int ret = 0;
+            for (int i = 0; i < TGT_DIR_COUNT; i++)
             {
                 if (!this.IsExcludeFile(this.tgtDirList[i].BKRSpath))
                 {
-                    num = this.SetBackupFileListSub(this.tgtDirList[i].BKRSpath);
-                    if (num != 0)
+                    ret = this.SetBackupFileListSub(this.tgtDirList[i].BKRSpath);
+                    if (ret != 0)
                     {
                         if (this.tgtDirList[i].BKRStype != BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION)
                         {
                             break;
                         }
-                        num = 0;
+                        ret = 0;
                     }
                 }
             }
-            if ((num == 0) && (this.strArray.Count > 0))
+            if ((ret == 0) && (this.strArray.Count > 0))
             {
                 BKRSfileList = (string[])this.strArray.ToArray(typeof(string));
             }
-            return num;
+            return ret;
         }
 
         public override int CheckFileVersion(FileStream fs)
         {
-            int num = 0xd4;
+            int ret = RTN.BK_VERSIONERR;
             string fileVersion = this.GetFileVersion(fs);
             if ((fileVersion != null) && (string.Compare(fileVersion, BASE_BACKUPFILEVERSION) == 0))
             {
-                num = 0;
+                ret = 0;
             }
-            return num;
+            return ret;
         }
 
         protected override int CheckCameraServerRS()
@@ -228,8 +228,8 @@ namespace Selnevel.CameraMgrProc.Camera
             {
                 base.excludeList[i] = new BackupFileInfo();
             }
-            this.tgtDirList = new BackupFileInfo[5];
-            for (int j = 0; j < 5; j++)
+            this.tgtDirList = new BackupFileInfo[TGT_DIR_COUNT];
+            for (int j = 0; j < TGT_DIR_COUNT; j++)
             {
                 this.tgtDirList[j] = new BackupFileInfo();
             }
@@ -359,29 +359,29 @@ namespace Selnevel.CameraMgrProc.Camera
 
         protected virtual int SetBackupFileListSub(string path)
         {
-            int num = 0;
+            int ret = 0;
             string[] dirArray = null;
             ArrayList list = new ArrayList();
             RequestSettings settings = new RequestSettings();
             string str = "/-wvdata-/FileList?path=";
             str += path;
             this.Connect();
-            num = this.SendURL(str, settings);
-            if (num != 0)
+            ret = this.SendURL(str, settings);
+            if (ret != 0)
             {
                 this.Disconnect();
-                return num;
+                return ret;
             }
-            string str2 = string.Empty;
-            str2 = this.HttpProt.ReadAllString();
-            if (str2 == string.Empty)
+            string fileListText = string.Empty;
+            fileListText = this.HttpProt.ReadAllString();
+            if (fileListText == string.Empty)
             {
-                num = 0x12d;
+                ret = 0x12d;
                 this.Disconnect();
-                return num;
+                return ret;
             }
             string[] files = null;
-            int fileCount = this.GetFileList(str2, out files, true);
+            int fileCount = this.GetFileList(fileListText, out files, true);
             if (fileCount > 0)
             {
                 for (int i = 0; i < fileCount; i++)
@@ -394,7 +394,7 @@ namespace Selnevel.CameraMgrProc.Camera
                 }
             }
             string[] dirs = null;
-            int dirCount = this.GetFileList(str2, out dirs, false);
+            int dirCount = this.GetFileList(fileListText, out dirs, false);
             if (dirCount > 0)
             {
                 for (int j = 0; j < dirCount; j++)
@@ -412,14 +412,14 @@ namespace Selnevel.CameraMgrProc.Camera
             }
             for (int k = 0; k < list.Count; k++)
             {
-                num = this.SetBackupFileListSub(dirArray[k]);
-                if (num != 0)
+                ret = this.SetBackupFileListSub(dirArray[k]);
+                if (ret != 0)
                 {
                     break;
                 }
             }
             this.Disconnect();
-            return num;
+            return ret;
         }
 
         public override bool SupportsInitializeByWVDATA =>
@@ -436,61 +436,61 @@ namespace Selnevel.CameraMgrProc.Camera
 
         public override int WriteBackupHeader(FileStream fs)
         {
-            int num = 0;
+            int ret = 0;
             try
             {
-                int num2 = 0x600;
-                int num3 = 0;
-                byte num4 = 0;
+                int nFileOffSet = FILEDATASTARTPOS;
+                int written = 0;
+                byte ZeroCode = 0;
                 StreamWriter writer = new StreamWriter(fs, Encoding.Default);
                 writer.Write(this.GetBkFileVersion() + Environment.NewLine + Environment.NewLine);
-                num3 += this.GetBkFileVersion().Length + (Environment.NewLine.Length * 2);
+                written += this.GetBkFileVersion().Length + (Environment.NewLine.Length * 2);
                 writer.Write(this.GetModelVersion() + Environment.NewLine);
-                num3 += this.GetModelVersion().Length + Environment.NewLine.Length;
+                written += this.GetModelVersion().Length + Environment.NewLine.Length;
                 DateTime now = DateTime.Now;
                 writer.Write("Created : ");
                 writer.Write(now.ToString("yyyy/MM/dd HH:mm:ss") + Environment.NewLine);
-                num3 += "Created : yyyy/MM/dd HH:mm:ss".Length + Environment.NewLine.Length;
+                written += "Created : yyyy/MM/dd HH:mm:ss".Length + Environment.NewLine.Length;
                 string str = string.Format("Host Name : {0}", CamData.GetValidIPAddress(false, false));
                 writer.Write(str + Environment.NewLine);
                 writer.Flush();
-                num3 += str.Length + Environment.NewLine.Length;
-                int num5 = 0;
+                written += str.Length + Environment.NewLine.Length;
+                int listLength = 0;
                 for (int i = 0; i < BKRSfileList.Count(); i++)
                 {
-                    num5 += BKRSfileList[i].Length + Environment.NewLine.Length;
+                    listLength += BKRSfileList[i].Length + Environment.NewLine.Length;
                 }
-                str = string.Format("List Length : {0}", num5.ToString());
+                str = string.Format("List Length : {0}", listLength.ToString());
                 writer.Write(str + Environment.NewLine);
                 writer.Flush();
-                num3 += str.Length + Environment.NewLine.Length;
-                num2 += num5;
-                for (int j = 0; j < (FILELISTSTARTPOS - num3); j++)
+                written += str.Length + Environment.NewLine.Length;
+                nFileOffSet += listLength;
+                for (int j = 0; j < (FILELISTSTARTPOS - written); j++)
                 {
-                    fs.WriteByte(num4);
+                    fs.WriteByte(ZeroCode);
                 }
                 int offset = FILELISTSTARTPOS;
-                num3 = 0;
+                written = 0;
                 fs.Seek((long)offset, SeekOrigin.Begin);
                 writer.Write(BKRSfileList.Count().ToString() + Environment.NewLine);
-                num3 += BKRSfileList.Count().ToString().Length + Environment.NewLine.Length;
+                written += BKRSfileList.Count().ToString().Length + Environment.NewLine.Length;
                 for (int k = 0; k < BKRSfileList.Count(); k++)
                 {
                     writer.Write(BKRSfileList[k] + Environment.NewLine);
                 }
                 writer.Flush();
-                num3 += num5;
-                for (int m = 0; m < ((num2 - num3) - offset); m++)
+                written += listLength;
+                for (int m = 0; m < ((nFileOffSet - written) - offset); m++)
                 {
-                    fs.WriteByte(num4);
+                    fs.WriteByte(ZeroCode);
                 }
-                fs.Seek((long)num2, SeekOrigin.Begin);
+                fs.Seek((long)nFileOffSet, SeekOrigin.Begin);
             }
             catch
             {
-                num = 410;
+                ret = 410;
             }
-            return num;
+            return ret;
         }
 
         [Flags]
