@@ -81,10 +81,10 @@ namespace Selnevel.CameraMgrProc.Camera
             //  HWID_1.5＝バックアップとリストアのみ対応のためpresetfixの場合は追加
             if ((toolName == "preset") && (CamType == (int)HWID_15_Series.CameraType.FixOrBox))
                 toolName = "presetfix";          // 35x
-            string admintool_asmxbrowerNm, language;
-            admintool_asmxbrowerNm = toolName + ((CLRInfo.GetRuntimeMajorVersion() >= 4) ? XBAP40_SUFFIX : XBAP_SUFFIX);
+            string xbapName, language;
+            xbapName = toolName + ((CLRInfo.GetRuntimeMajorVersion() >= 4) ? XBAP40_SUFFIX : XBAP_SUFFIX);
             language = LANGUAGE_PARAM + System.Threading.Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName;
-            url += admintool_asmxbrowerNm + language;
+            url += xbapName + language;
             return url;
         }
 

@@ -92,12 +92,12 @@ namespace Selnevel.CameraMgrProc.Camera.Network
             // カメラ取得中でカメラデータのIPとMACアドレスから得たIPが異なる
             if ((cameraData != null) && (values.Length >= 2) && (values[1] != null))
             {
-                string sutr1 = "";
-                Utils.GetUuidStr(values[1], ref sutr1, true);
-                string sutr2 = "";
-                Utils.GetUuidStr(values[1], ref sutr2, false);
+                string uuidUpper = "";
+                Utils.GetUuidStr(values[1], ref uuidUpper, true);
+                string uuidLower = "";
+                Utils.GetUuidStr(values[1], ref uuidLower, false);
 
-                if (cameraData.Uuid != sutr1 && cameraData.Uuid != sutr2 && string.IsNullOrEmpty(cameraData.Uuid) == false)
+                if (cameraData.Uuid != uuidUpper && cameraData.Uuid != uuidLower && string.IsNullOrEmpty(cameraData.Uuid) == false)
                 {
                     if (CameraMgrProc.IsCameraSearching)
                     {
@@ -242,7 +242,7 @@ namespace Selnevel.CameraMgrProc.Camera.Network
         }
 
         /// <summary>HWID＋IP取得コールバックデリゲート</summary>
-        public delegate void GetHWIDCompletedDelegate(CameraBase targetCamera, CameraData targetCameraData, string hwid, string macsddr, bool isFactoryDefault, AdminSetManager.Code code);
+        public delegate void GetHWIDCompletedDelegate(CameraBase targetCamera, CameraData targetCameraData, string hwid, string MACaddr, bool isFactoryDefault, AdminSetManager.Code code);
 
         #endregion メソッド
     }

@@ -376,10 +376,10 @@ namespace Selnevel.CameraMgrProc.CameraList.View
         /// <param name="targetCamera"></param>
         /// <param name="targetCameraData"></param>
         /// <param name="hwid"></param>
-        /// <param name="MACsddr"></param>
+        /// <param name="MACaddr"></param>
         /// <param name="isFactoryDefault"></param>
         /// <param name="code"></param>
-        private void IsValidSSLCertificateCompleted(CameraBase targetCamera, CameraData targetCameraData, string hwid, string MACsddr, bool isFactoryDefault, AdminSetManager.Code code = AdminSetManager.Code.RetNrml)
+        private void IsValidSSLCertificateCompleted(CameraBase targetCamera, CameraData targetCameraData, string hwid, string MACaddr, bool isFactoryDefault, AdminSetManager.Code code = AdminSetManager.Code.RetNrml)
         {
             targetCamera.IsChkCertificate = false;
 
