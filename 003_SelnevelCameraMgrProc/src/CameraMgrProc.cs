@@ -3208,7 +3208,7 @@ namespace Selnevel.CameraMgrProc
         /// <returns>登録済の:true,未登录时:false</returns>
         protected bool IsAlreadyTrusted(CameraBase camera)
         {
-            bool strRet = false;
+            bool bRet = false;
 
             //MaxRange値はいらないけど、一応信頼するサイトの情報を取得する
             int iMaxRange = 0;
@@ -3220,22 +3220,22 @@ namespace Selnevel.CameraMgrProc
 
             for (int i = 0; i < arrayList.Count; i++)
             {
-                string tmpnam = "";
+                string strSiteUrl = "";
 
                 if (camera.CamData.IsUseSSL)
-                    tmpnam = "https://" + ipadr;
+                    strSiteUrl = "https://" + ipadr;
                 else
-                    tmpnam = "http://" + ipadr;
+                    strSiteUrl = "http://" + ipadr;
 
                 //対象と同一IPアドレスの摄像装置が信頼するサイトに登録されているのか
-                if (tmpnam.Equals(arrayList[i]))
+                if (strSiteUrl.Equals(arrayList[i]))
                 {
                     //Found same ipaddress camera from trust site
-                    strRet = true;
+                    bRet = true;
                 }
             }
 
-            return strRet;
+            return bRet;
         }
 
         /// <summary>
@@ -3246,7 +3246,7 @@ namespace Selnevel.CameraMgrProc
         /// <returns>轭寸法登録摄像装置数量</returns>
         public bool RegWriteTrustSite(int iMaxRange, CameraBase camera)
         {
-            bool strRet = false;
+            bool bRet = false;
 
             try
             {
@@ -3278,11 +3278,11 @@ namespace Selnevel.CameraMgrProc
                     regSubKey.SetValue("http", 2);
 
                 regSubKey.Close();
-                strRet = true;
+                bRet = true;
             }
             catch { }
 
-            return strRet;
+            return bRet;
         }
 
 
@@ -3381,12 +3381,12 @@ namespace Selnevel.CameraMgrProc
                     //①信頼済みサイトに登録する(永远窗にある)
                 {
                     //信頼するサイト情報取得登録作業を行う。なかったら新規登録で永远窗上ファイル追加。「すでにRange轭寸法取得」
-                    int idefaultRangeName = 0;
-                    GetTrustSiteList(ref idefaultRangeName);
-                    idefaultRangeName++;
+                    int iMaxRange = 0;
+                    GetTrustSiteList(ref iMaxRange);
+                    iMaxRange++;
 
                     //信頼済みサイトに登録する(永远窗上にファイル追加)
-                    addRes = RegWriteTrustSite(idefaultRangeName, camera);
+                    addRes = RegWriteTrustSite(iMaxRange, camera);
                 }
             }
             catch
@@ -3449,14 +3449,14 @@ namespace Selnevel.CameraMgrProc
                         bool isAlreadyTrustedSite = false;
                         for (int i = 0; i < arrayList.Count; i++)
                         {
-                            string tmpnam = "";
+                            string strSiteUrl = "";
                             if (camera.CamData.IsUseSSL)
-                                tmpnam = "https://" + strAddTopIpParameter;
+                                strSiteUrl = "https://" + strAddTopIpParameter;
                             else
-                                tmpnam = "http://" + strAddTopIpParameter;
+                                strSiteUrl = "http://" + strAddTopIpParameter;
 
                             //Keyに登録されてたか否か
-                            if (tmpnam.Equals(arrayList[i]))
+                            if (strSiteUrl.Equals(arrayList[i]))
                             {
                                 //すでに登録されていたので断念
                                 pathString.Add(strAddTopIpParameter);
