@@ -532,7 +532,7 @@ namespace Selnevel.CameraMgrProc.Utilities.Msg
                         isConnected = isConnected || (c[i].CameraStatus == CameraBase.CameraStatusType.Online || c[i].CameraStatus == CameraBase.CameraStatusType.OnlineError);
 
                         // In the quick setting dialog, must display the message of setting target does not ex.
-                        if ((507 == c[i].CurrentTask.ProcResultCode) && isFailed && isConnected && !isMixErrMsg && string.IsNullOrEmpty(errMsgStr))
+                        if ((Code.Code.CODE_SETTING_IP_NOT_EXIST_BASIC == c[i].CurrentTask.ProcResultCode) && isFailed && isConnected && !isMixErrMsg && string.IsNullOrEmpty(errMsgStr))
                         {
                             // For example, a failed online camera with result code 507 and no
                             // error text from a BasicSettingWindow task shows the 507 message;
@@ -540,17 +540,17 @@ namespace Selnevel.CameraMgrProc.Utilities.Msg
                             if (c[i].CurrentTask.TaskName == EnumTaskName.BasicSettingWindow)
                             {
                                 // Basic setting
-                                ShowCamMsgFromCode(507, string.Empty);
+                                ShowCamMsgFromCode(Code.Code.CODE_SETTING_IP_NOT_EXIST_BASIC, string.Empty);
                             }
                             else if (c[i].CurrentTask.TaskName == EnumTaskName.DetailSettingTreeViewWindow)
                             {
                                 // Detail Setting window 
-                                ShowCamMsgFromCode(509, string.Empty);
+                                ShowCamMsgFromCode(Code.Code.CODE_SETTING_IP_NOT_EXIST_DETAIL, string.Empty);
                             }
                             else if (c[i].CurrentTask.TaskName == EnumTaskName.SettingFromFileWindow)
                             {
                                 // Common Setting from file Window
-                                ShowCamMsgFromCode(508, string.Empty);
+                                ShowCamMsgFromCode(Code.Code.CODE_SETTING_IP_NOT_EXIST_AUTOSET, string.Empty);
                             }
                             // Returns after the first 507 match, even when no dialog was shown, so
                             // the summary below is skipped.
@@ -569,12 +569,12 @@ namespace Selnevel.CameraMgrProc.Utilities.Msg
                         if (isRebooted)
                         {
                             // Success,Fail,Reboot
-                            ShowCamMsgFromCode(502, string.Empty);
+                            ShowCamMsgFromCode(Code.Code.CODE_SETTING_COMPLETE_REBOOT_FAIL, string.Empty);
                         }
                         else
                         {
                             // Success,Fail
-                            ShowCamMsgFromCode(503, string.Empty);
+                            ShowCamMsgFromCode(Code.Code.CODE_SETTING_COMPLETE_FAIL, string.Empty);
                         }
                     }
                     else
@@ -582,12 +582,12 @@ namespace Selnevel.CameraMgrProc.Utilities.Msg
                         if (isRebooted)
                         {
                             // Success,Reboot
-                            ShowCamMsgFromCode(501, string.Empty);
+                            ShowCamMsgFromCode(Code.Code.CODE_SETTING_COMPLETE_REBOOT, string.Empty);
                         }
                         else
                         {
                             // 全て成功
-                            ShowCamMsgFromCode(500, string.Empty);
+                            ShowCamMsgFromCode(Code.Code.CODE_SETTING_COMPLETE, string.Empty);
                         }
                     }
                 }
@@ -601,7 +601,7 @@ namespace Selnevel.CameraMgrProc.Utilities.Msg
                         {
                             // No counted camera was online, so the failure is reported as a
                             // connection failure, whatever error text there is.
-                            ShowCamMsgFromCode(301, string.Empty);
+                            ShowCamMsgFromCode(Code.Code.CODE_NETWORKERROR, string.Empty);
                         }
                         else
                         {
@@ -610,12 +610,12 @@ namespace Selnevel.CameraMgrProc.Utilities.Msg
                             if (string.IsNullOrEmpty(errMsgStr))
                             {
                                 // Fail
-                                ShowCamMsgFromCode(504, string.Empty);
+                                ShowCamMsgFromCode(Code.Code.CODE_SETTING_FAIL, string.Empty);
                             }
                             else
                             {
                                 // Fail + Message
-                                ShowCamMsgFromCode(505, errMsgStr);
+                                ShowCamMsgFromCode(Code.Code.CODE_SETTING_FAIL_MSG, errMsgStr);
                             }
                         }
                     }
