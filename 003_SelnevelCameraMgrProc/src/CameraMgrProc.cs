@@ -2034,7 +2034,7 @@ namespace Selnevel.CameraMgrProc
             {
                 if (settingAtSearchData != null)
                 {
-                    settingAtSearchData.StopSettingAtSearchDatating();
+                    settingAtSearchData.CancelSetting();
                 }
             }
             catch (Exception e)

@@ -224,7 +224,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                         isValidGateway = true;
                     }
                     // PingSendSocketの個数決定を行う
-                    int aSocketLenString = aCameraDictionary.Count / 3 + 1;
+                    int aThreadCount = aCameraDictionary.Count / 3 + 1;
                     // サブネットマスクとゲートウェイが有効かつ、AdressTypeが有効ならゲートウェイの保持している場所を求め、そこまで行く
                     if (isValidSubNetMask && isValidGateway && addressType == 2)
                     {
@@ -242,12 +242,12 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                     // Clientの外部だけでなく、SubNetMask等でフィルタをかけて、扱うIPを決定する
                     SearchFreeNetworkAddressBgw.InitializeStaticIPRangeIterator(aScanEndIPAddress, aScanLastIPAddress, SearchFreeNetworkAddressBgw.SubNetMask);
                     // ネットワークアドレスを返却する
-                    GetFreeAdress(aScanEndIPAddress, aScanLastIPAddress, aCameraDictionary.Count * 2, aSocketLenString);
+                    GetFreeAdress(aScanEndIPAddress, aScanLastIPAddress, aCameraDictionary.Count * 2, aThreadCount);
                     // カメラのStaticIPをサーチし、そのStaticIPを空いているネットワークアドレスから与えるようにする
-                    DiscoverAndSettingIP(aCameraDictionary, dictionaryKeys, aSocketLenString, aSendData,isValidGateway);
-                    lock ((object)SearchFreeNetworkAddressBgw.BackgroundWorkerBool)
+                    DiscoverAndSettingIP(aCameraDictionary, dictionaryKeys, aThreadCount, aSendData,isValidGateway);
+                    lock ((object)SearchFreeNetworkAddressBgw.IsSearchContinuing)
                     {
-                        SearchFreeNetworkAddressBgw.BackgroundWorkerBool = false;
+                        SearchFreeNetworkAddressBgw.IsSearchContinuing = false;
                     }
                     return;
                 }

@@ -23,7 +23,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
         public static int FinishAddressCount;
         public static int FinishBackGroundWorker;
         public static bool IsStopBackGroundWorker;
-        public static bool BackgroundWorkerBool;
+        public static bool IsSearchContinuing;
         public static string SubNetMask;                  //取得したサブネットマスク
 
         public BackgroundWorker BackgroundWorkerSendArp;
@@ -89,7 +89,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                 discoverMacList.Clear();
 
                 FinishAddressCount = 1;
-                BackgroundWorkerBool = true;
+                IsSearchContinuing = true;
                 FinishBackGroundWorker = 0;
                 IsStopBackGroundWorker = false;
                 SubNetMask = string.Empty;
@@ -175,10 +175,10 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
 
                     lock (ipRangeIterator)
                     {
-                        // 念のためBackgroundWorkerBoolも併用して制御する
-                        if (!ipRangeIterator.HasCurrent() || !BackgroundWorkerBool)
+                        // 念のためIsSearchContinuingも併用して制御する
+                        if (!ipRangeIterator.HasCurrent() || !IsSearchContinuing)
                         {
-                            BackgroundWorkerBool = false;
+                            IsSearchContinuing = false;
                             break;
                         }
 
@@ -275,13 +275,13 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                 {
                     if ((FinishAddressCount - AddressList.Count) <= 0)
                     {
-                        BackgroundWorkerBool = false;
+                        IsSearchContinuing = false;
                         return;
                     }
                     else if ((FinishAddressCount - AddressList.Count) == 1)
                     {
                         AddressList.Add(ipAddress.ToString());
-                        BackgroundWorkerBool = false;
+                        IsSearchContinuing = false;
                         return;
                     }
                     AddressList.Add(ipAddress.ToString());

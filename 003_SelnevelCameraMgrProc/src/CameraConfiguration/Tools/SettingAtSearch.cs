@@ -58,7 +58,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
             basicSetting.IsEditCancel = false;
         }
 
-        public void StopSettingAtSearchDatating()
+        public void CancelSetting()
         {
             basicSetting.IsEditCancel = true;
         }

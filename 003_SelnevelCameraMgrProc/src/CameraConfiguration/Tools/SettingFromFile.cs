@@ -70,7 +70,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
         /// <summary>
         /// Handling like close button in Cancel Close.
         /// </summary>
-        public void StopSettingAtSearchDatating()
+        public void CancelSetting()
         {
             SettingFromFile.IsEditCancel = true;
             basicSetting.IsEditCancel = true;

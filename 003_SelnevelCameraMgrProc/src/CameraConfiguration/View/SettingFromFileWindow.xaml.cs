@@ -110,8 +110,8 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.View
 			}
 
             Dictionary<string, Dictionary<string, AdminDataSet>> macIPDictionary = new Dictionary<string, Dictionary<string, AdminDataSet>>();	// KEY=MACアドレス, IPアドレス  
-			Dictionary<string, Dictionary<string, AdminDataSet>> isomekeNoMacIPDictionary = new Dictionary<string, Dictionary<string, AdminDataSet>>();
-			if (!SettingFromFile.ReadAutoSettingIPList(strFilePath, ref macIPDictionary, ref isomekeNoMacIPDictionary, selectCameraList))
+			Dictionary<string, Dictionary<string, AdminDataSet>> ipList = new Dictionary<string, Dictionary<string, AdminDataSet>>();
+			if (!SettingFromFile.ReadAutoSettingIPList(strFilePath, ref macIPDictionary, ref ipList, selectCameraList))
 			{
 				CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_EditCamera_Setting_File_Fail, false);
 				return;
@@ -152,7 +152,7 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.View
 		/// <param name="e">RoutedEventArgs</param>
 		private void Control_Button_Prossessor_SettingFromFile_Cancel_Click(object sender, RoutedEventArgs e)
 		{
-			this.settingFromFile.StopSettingAtSearchDatating();
+			this.settingFromFile.CancelSetting();
 
 			// マウスカーソル（待機状態）
 			Cursor = Cursors.Wait;

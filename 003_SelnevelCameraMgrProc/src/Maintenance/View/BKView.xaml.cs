@@ -168,9 +168,9 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
          // workers running and the buttons in their running state.
          try
          {
-            List<String> Firmlist = Control_UserControl_BKListView.GetSelectedCameraFirmPath();
+            List<String> backupPathList = Control_UserControl_BKListView.GetSelectedCameraFilePath();
             // A null list is treated as "no file entered" and only shows a warning.
-            if (Firmlist == null)
+            if (backupPathList == null)
             {
                CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_File_notInput, false);
                return;
@@ -178,25 +178,25 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
 
             // Every camera in the dialog must have a file path. For example, with 4 cameras and
             // only 3 paths returned, a warning is shown and nothing starts.
-            if (Firmlist.Count < SupportCameraList.Count)
+            if (backupPathList.Count < SupportCameraList.Count)
             {
                CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_File_notInput, false);
                return;
             }
             // An empty selection returns silently. This can only be reached when SupportCameraList
             // is also empty.
-            if (Firmlist.Count < 1)
+            if (backupPathList.Count < 1)
             {
                return;
             }
             //パスチェック
             if (!Control_UserControl_BKListView.ChkPath()) return;
             //ファイルネームチェック
-            for (int i = 0; i < Firmlist.Count; i++)
+            for (int i = 0; i < backupPathList.Count; i++)
             {
                // Only the first existing file triggers a question. Answering Yes breaks out of the
                // loop, so that one answer covers every file that would be overwritten.
-               if (System.IO.File.Exists(Firmlist[i]))
+               if (System.IO.File.Exists(backupPathList[i]))
                {
                   // 既に存在する場合は確認メッセージを表示する
                   const MessageBoxButton mbuttons = MessageBoxButton.YesNo;
@@ -216,13 +216,13 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
                }
             }
             // ファイル名重複チェック
-            for (int i = 0; i < Firmlist.Count; i++)
+            for (int i = 0; i < backupPathList.Count; i++)
             {
-               for (int j = i+1; j < Firmlist.Count; j++)
+               for (int j = i+1; j < backupPathList.Count; j++)
                {
                   // Paths are compared ignoring case, so "A.dat" and "a.dat" count as the same
                   // file here.
-                  if (string.Equals(Firmlist[i], Firmlist[j], StringComparison.OrdinalIgnoreCase))
+                  if (string.Equals(backupPathList[i], backupPathList[j], StringComparison.OrdinalIgnoreCase))
                   {
                      CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_FilenameDuplicated, false);
                      return;
@@ -311,8 +311,8 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
             this.timerIdMainAction.Start();
             // Walks the selected cameras in list order and matches each uuid to its camera in
             // SupportCameraList. The list position ListCnt becomes the camera's index in uuidList,
-            // Firmlist and encPwList.
-            for (int ListCnt = 0; ListCnt < Firmlist.Count; ListCnt++)
+            // backupPathList and encPwList.
+            for (int ListCnt = 0; ListCnt < backupPathList.Count; ListCnt++)
             {
                for (int SupportCount = 0; SupportCount < SupportCameraList.Count; SupportCount++ )
                {
@@ -332,7 +332,7 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
                     
                      // The list view is refreshed with an empty message and progress -1 after the
                      // path change, before the start message is shown.
-                     SupportCameraList[SupportCount].CamData.BackupPath = Firmlist[ListCnt];
+                     SupportCameraList[SupportCount].CamData.BackupPath = backupPathList[ListCnt];
                      // リスト情報更新
                      Control_UserControl_BKListView.ModifyCamera(SupportCameraList[SupportCount], "", -1);
                      // 暗号化パスワード

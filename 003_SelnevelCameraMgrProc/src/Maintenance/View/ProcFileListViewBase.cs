@@ -55,7 +55,7 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
         /// <summary>
         /// 入力されたファイルパス。未入力の行は含まないため、件数がカメラ数より少なければ未入力がある。
         /// </summary>
-        public List<string> GetSelectedCameraFirmPath()
+        public List<string> GetSelectedCameraFilePath()
         {
             return this.Items.Where(x => !string.IsNullOrEmpty(x.FilePath)).Select(x => x.FilePath).ToList();
         }

@@ -150,7 +150,7 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
             {
                 // One path per selected camera; every camera in SupportCameraList must have a
                 // file, so fewer paths than cameras is rejected with a warning.
-                List<string> path = this.Control_UserControl_RSListView.GetSelectedCameraFirmPath();
+                List<string> path = this.Control_UserControl_RSListView.GetSelectedCameraFilePath();
                 if (path == null)
                 {
                     CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_File_notInput, false);
