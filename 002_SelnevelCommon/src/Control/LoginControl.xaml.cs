@@ -126,7 +126,7 @@ namespace Selnevel.Common.Control
         /// <summary>
         /// プロキシユーザー名の変数
         /// </summary>
-        private string proxyUserNamer = string.Empty;
+        private string proxyUserName = string.Empty;
 
         /// <summary>
         /// プロキシユーザー名を取得する
@@ -137,7 +137,7 @@ namespace Selnevel.Common.Control
             {
                 if (IsProxyAuthVersion == true)
                 {
-                    return this.proxyUserNamer;
+                    return this.proxyUserName;
                 }
 
                 return string.Empty;
@@ -145,7 +145,7 @@ namespace Selnevel.Common.Control
 
             private set
             {
-                this.proxyUserNamer = value;
+                this.proxyUserName = value;
             }
         }
 

@@ -27,12 +27,12 @@ namespace Selnevel.Common.NetWork
                     return null;
                 // QueryService(SID_SWebBrowserApp, ...)
                 IntPtr ppvClientSite = Marshal.GetIUnknownForObject(BrowserInteropHelper.ClientSite);
-                Guid iidUnknown = typeof(IServiceProvider).GUID;
-                IntPtr ppvUnk;
-                Marshal.QueryInterface(ppvClientSite, ref iidUnknown, out ppvUnk);
+                Guid iidServiceProvider = typeof(IServiceProvider).GUID;
+                IntPtr ppvServiceProvider;
+                Marshal.QueryInterface(ppvClientSite, ref iidServiceProvider, out ppvServiceProvider);
                 Marshal.Release(ppvClientSite);
-                IServiceProvider serviceProvider = (IServiceProvider)Marshal.GetObjectForIUnknown(ppvUnk);
-                Marshal.Release(ppvUnk);
+                IServiceProvider serviceProvider = (IServiceProvider)Marshal.GetObjectForIUnknown(ppvServiceProvider);
+                Marshal.Release(ppvServiceProvider);
                 Guid SID_SWebBrowserApp = new Guid("0002DF05-0000-0000-C000-000000000046");
                 Guid IID_IWebBrowser2 = typeof(SHDocVw.IWebBrowser2).GUID;
                 IntPtr ppvWebBrowser = serviceProvider.QueryService(ref SID_SWebBrowserApp, ref IID_IWebBrowser2);

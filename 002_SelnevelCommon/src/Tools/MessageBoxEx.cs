@@ -29,7 +29,7 @@ namespace Selnevel.Common.Tools
         }
 
         private readonly object syncObject = new object();
-        private IntPtr hookPlocHandle = IntPtr.Zero;
+        private IntPtr hookHandle = IntPtr.Zero;
 
         private const int WH_CBT = 5;
         private const int HCBT_ACTIVATE = 5;
@@ -62,7 +62,7 @@ namespace Selnevel.Common.Tools
             messageBoxDetails[length].displayedMessageBoxButtonType = messageBoxButton;
 
             //Setups up a hook callback procedure necessary to capture the message box window.
-            if ((this.hookPlocHandle = NativeMethods.SetWindowsHookEx(WH_CBT, this.CBTHookProcedure, IntPtr.Zero, NativeMethods.GetCurrentThreadId())) ==
+            if ((this.hookHandle = NativeMethods.SetWindowsHookEx(WH_CBT, this.CBTHookProcedure, IntPtr.Zero, NativeMethods.GetCurrentThreadId())) ==
                  IntPtr.Zero)
             {
                 Monitor.Exit(this.syncObject);
@@ -128,7 +128,7 @@ namespace Selnevel.Common.Tools
             messageBoxDetails[length].displayedMessageBoxButtonType = messageBoxButton;
 
             //Setups up a hook callback procedure necessary to capture the message box window.
-            if ((this.hookPlocHandle = NativeMethods.SetWindowsHookEx(WH_CBT, this.CBTHookProcedure, IntPtr.Zero, NativeMethods.GetCurrentThreadId())) ==
+            if ((this.hookHandle = NativeMethods.SetWindowsHookEx(WH_CBT, this.CBTHookProcedure, IntPtr.Zero, NativeMethods.GetCurrentThreadId())) ==
                  IntPtr.Zero)
             {
                 Monitor.Exit(this.syncObject);
@@ -237,13 +237,13 @@ namespace Selnevel.Common.Tools
                     this.messageBoxDetails[this.messageBoxDetails.Length - 1].WindowHandle = wParam;
                 }
 
-                NativeMethods.UnhookWindowsHookEx(this.hookPlocHandle);
-                this.hookPlocHandle = IntPtr.Zero; //only to make sure that we unhooked it
+                NativeMethods.UnhookWindowsHookEx(this.hookHandle);
+                this.hookHandle = IntPtr.Zero; //only to make sure that we unhooked it
                 Monitor.Exit(this.syncObject);
             }
             else
             {
-                NativeMethods.CallNextHookEx(this.hookPlocHandle, nCode, wParam, lParam);
+                NativeMethods.CallNextHookEx(this.hookHandle, nCode, wParam, lParam);
             }
 
             return IntPtr.Zero;

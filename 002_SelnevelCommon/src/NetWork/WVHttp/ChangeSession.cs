@@ -61,7 +61,7 @@ namespace Selnevel.Common.NetWork.WVHttp
         {
             object[] paramArray = args.Argument as object[];
             ControlSessionParameter sessionParam = paramArray[0] as ControlSessionParameter;
-            RequestSettings sittingParam = paramArray[1] as RequestSettings;
+            RequestSettings requestSetting = paramArray[1] as RequestSettings;
 
             // 処理させたSenderを取得
             BackgroundWorker backgroundWorker = (BackgroundWorker)sender;
@@ -69,9 +69,9 @@ namespace Selnevel.Common.NetWork.WVHttp
             try
             {
                 // 切り替え
-                if (Connect(GetOpenCommandString(sessionParam), sittingParam == null ? new RequestSettings() : sittingParam))
+                if (Connect(GetOpenCommandString(sessionParam), requestSetting == null ? new RequestSettings() : requestSetting))
                 {
-                    string roadLine = string.Empty;
+                    string responseValue = string.Empty;
                     SessionInformation sessionInfo = new SessionInformation();
 
                     // 解析文字
@@ -87,13 +87,13 @@ namespace Selnevel.Common.NetWork.WVHttp
                             break;
                         }
 
-                        roadLine = ReadLine();
+                        responseValue = ReadLine();
 
                         // nullでない場合
-                        if (!string.IsNullOrEmpty(roadLine))
+                        if (!string.IsNullOrEmpty(responseValue))
                         {
                             // 文字列分割
-                            string[] splitString = roadLine.Split(split, StringSplitOptions.RemoveEmptyEntries);
+                            string[] splitString = responseValue.Split(split, StringSplitOptions.RemoveEmptyEntries);
 
                             // 分割数を確認
                             if (splitString.Length == 2)
@@ -167,7 +167,7 @@ namespace Selnevel.Common.NetWork.WVHttp
                                 }
                             }
                         }
-                    } while (!string.IsNullOrEmpty(roadLine));
+                    } while (!string.IsNullOrEmpty(responseValue));
 
                     // セッション情報
                     args.Result = sessionInfo;
