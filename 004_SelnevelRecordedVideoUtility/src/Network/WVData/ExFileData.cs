@@ -211,7 +211,7 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
                                          "application/octet_stream",
                                          StringComparison.OrdinalIgnoreCase) &&
                                      (codecType == Data.BaseMovieData.CodecType.H264 || codecType == Data.BaseMovieData.CodecType.H265))) &&
-                                    (newContentLengthValue = GetContentLengthByMulchPart(newContentLength)) > 0)
+                                    (newContentLengthValue = GetContentLengthByMultiPart(newContentLength)) > 0)
                                 {
                                     byte[] fileData = ReadByte(newContentLengthValue);
 
@@ -302,7 +302,7 @@ namespace Selnevel.RecordedVideoUtility.Network.WVData
         /// </summary>
         /// <param name="contentLength">マルチパートのContent-Length</param>
         /// <returns>マルチパートのContent-Length。取得できない場合は -1</returns>
-        private int GetContentLengthByMulchPart(string contentLength)
+        private int GetContentLengthByMultiPart(string contentLength)
         {
             string strContentLength = "Content-Length: ";
             if (contentLength.Length > strContentLength.Length &&
