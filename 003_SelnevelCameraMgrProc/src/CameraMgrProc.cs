@@ -3577,7 +3577,7 @@ namespace Selnevel.CameraMgrProc
                 {
                     case Utils.SupportFunction.FWUP:
                         FWView win = null;
-                        if (Utils.FarmUpdateExecutionWindow())
+                        if (Utils.ConfirmFirmUpdateExecution())
                         {
                             win = new FWView()
                             { Owner = System.Windows.Application.Current.MainWindow, WindowStartupLocation = WindowStartupLocation.CenterOwner };

@@ -454,171 +454,171 @@ namespace Selnevel.CameraMgrProc.Camera
 
             strArray = new ArrayList();
 
-            int flag = 0;
+            int index = 0;
 
 
-            flag = 0;
+            index = 0;
 
             // rwp id file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/rw_id";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/rw_id";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/http_auth.inc";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/http_auth.inc";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // timezone file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/localtime";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/localtime";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // hostname file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/hostname";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/hostname";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
             
             // host password file 
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/htdigest.user";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/htdigest.user";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // user password file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/htpasswd.user";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/htpasswd.user";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // inittab file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/inittab";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/inittab";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // IPsec file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/ipsec.conf";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/ipsec.conf";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // network file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/net.conf";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/net.conf";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // openssl file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/openssl.cnf";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/openssl.cnf";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
             
             // racoon.conf file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/racoon.conf";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/racoon.conf";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // racoon.psk file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/racoon.psk";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/racoon.psk";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // server_ssl_wo_ca.inc file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/server_ssl_wo_ca.inc";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/server_ssl_wo_ca.inc";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // server_ssl_w_ica.inc file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/server_ssl_w_ica.inc";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/server_ssl_w_ica.inc";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // server_ssl_w_sca.inc file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/server_ssl_w_sca.inc";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/server_ssl_w_sca.inc";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // sysctl file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/sysctl.conf";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/sysctl.conf";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // syslog file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/syslog.conf.SD";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/syslog.conf.tmpfs";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/syslog.conf.SD";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/syslog.conf.tmpfs";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
             
             // wpa supplicant file
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/wpa_supplicant.conf";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/wpa_supplicant.conf";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // 証明書のキーペア関連ファイル
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/ca/cacert.pem";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/ca/cakey.pem";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/ieee8021x";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION;
-            flag++;
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/onvif/cacert/0";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION;
-            flag++;
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/onvif/cacert/1";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION;
-            flag++;
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/onvif/cert/0";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION;
-            flag++;
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/onvif/cert/1";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION;
-            flag++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/ca/cacert.pem";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/ca/cakey.pem";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/ieee8021x";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION;
+            index++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/onvif/cacert/0";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION;
+            index++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/onvif/cacert/1";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION;
+            index++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/onvif/cert/0";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION;
+            index++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/onvif/cert/1";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION;
+            index++;
 
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/ssl";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION;
-            flag++;
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/ssl/cert.pem";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/ssl/httpd.pem";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
-            excludeList[flag].BKRSpath = "/mnt_flash/etc/ssl/key.pem";
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
-            excludeList[flag].BKRSpath = "/mnt_flash/set/vba_ssl.conf"; 
-            excludeList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/ssl";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION;
+            index++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/ssl/cert.pem";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/ssl/httpd.pem";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
+            excludeList[index].BKRSpath = "/mnt_flash/etc/ssl/key.pem";
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
+            excludeList[index].BKRSpath = "/mnt_flash/set/vba_ssl.conf"; 
+            excludeList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
 
             #endregion
 
             #region 対象ファイル
 
-            flag = 0;
+            index = 0;
 
             // write protect file
-            tgtDirList[flag].BKRSpath = "/mnt_flash/etc";
-            tgtDirList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            tgtDirList[index].BKRSpath = "/mnt_flash/etc";
+            tgtDirList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
 
-            flag++;
+            index++;
             // setting file
-            tgtDirList[flag].BKRSpath = "/mnt_flash/set";
-            tgtDirList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            tgtDirList[index].BKRSpath = "/mnt_flash/set";
+            tgtDirList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
 
 
-            flag++;
+            index++;
             // cron file
-            tgtDirList[flag].BKRSpath = "/mnt_flash/var/cron";
-            tgtDirList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            tgtDirList[index].BKRSpath = "/mnt_flash/var/cron";
+            tgtDirList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // JavaScript File
-            tgtDirList[flag].BKRSpath = "/addon";
-            tgtDirList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
-            flag++;
+            tgtDirList[index].BKRSpath = "/addon";
+            tgtDirList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_REQUIRED;
+            index++;
 
             // Font File
-            tgtDirList[flag].BKRSpath = "/mnt_flash/fonts";
-            tgtDirList[flag].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION;
+            tgtDirList[index].BKRSpath = "/mnt_flash/fonts";
+            tgtDirList[index].BKRStype = BackupFileInfo.BKRSfileType.CONFIG_TYPE_OPTION;
 
 
 

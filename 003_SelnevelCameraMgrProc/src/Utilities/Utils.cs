@@ -131,7 +131,7 @@ namespace Selnevel.CameraMgrProc.Utilities
         /// ファームウェアアップデート実行を確認する
         /// </summary>
         /// <returns>true:実行する</returns>
-        public static bool FarmUpdateExecutionWindow()
+        public static bool ConfirmFirmUpdateExecution()
         {
             return CameraMgrProc.MessageBox.Show(CameraMgrMessageBox.MessageCode.Warning_FarmUpdateExecution) == MessageBoxResult.Yes;
         }
