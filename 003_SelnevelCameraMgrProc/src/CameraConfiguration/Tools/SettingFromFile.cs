@@ -312,8 +312,8 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                 int numIPv4 = -1;
                 int numDGW = -1;
                 int numSub = -1;
-                int numEngineName = -1;
-                int numMulEngName = -1;
+                int numName = -1;
+                int numMultiName = -1;
                 int numPort = -1;
                 int numSSL = -1;
                 int numUser = -1;
@@ -347,8 +347,8 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                     numIPv4 = lineItem.IndexOf(ipv4);
                     numDGW = lineItem.IndexOf(dgw);
                     numSub = lineItem.IndexOf(sub);
-                    numEngineName = lineItem.IndexOf(name);
-                    numMulEngName = lineItem.IndexOf(multiName);
+                    numName = lineItem.IndexOf(name);
+                    numMultiName = lineItem.IndexOf(multiName);
                     numPort = lineItem.IndexOf(port);
                     numSSL = lineItem.IndexOf(ssl);
                     numUser = lineItem.IndexOf(user);
@@ -380,8 +380,8 @@ namespace Selnevel.CameraMgrProc.CameraConfiguration.Tools
                     GetDefaultGatewayValueFromFile(lineItem, numDGW, numSub, numIPv4, camera, ref setData);
                     GetSubNetMaskWordValueFromFile(lineItem, numSub, camera, ref setData);
                     GetPortValueFromFile(lineItem, numPort, numSSL, camera, ref setData);
-                    GetValueFromFile(lineItem, numEngineName, camera, "db01-0", ref setData);
-                    GetValueFromFile(lineItem, numMulEngName, camera, "db02-0", ref setData);
+                    GetValueFromFile(lineItem, numName, camera, "db01-0", ref setData);
+                    GetValueFromFile(lineItem, numMultiName, camera, "db02-0", ref setData);
                     GetValueFromFile(lineItem, numUser, camera, "aa00", ref setData);
                     GetPassWordValueFromFile(lineItem, numWord, intContainsPass, camera, ref setData);
                     GetValueFromFile(lineItem, numDHCP, camera, "ca01", ref setData);

@@ -549,9 +549,9 @@ namespace Selnevel.CameraMgrProc.CameraList.View
 				return code;
 			}
 
-			string capturedPortNumberText_Caption = this.Control_TextBox_AddCameraPortNumber.Text;
+			string portNumberText = this.Control_TextBox_AddCameraPortNumber.Text;
 
-			if (string.IsNullOrEmpty(capturedPortNumberText_Caption) == true)
+			if (string.IsNullOrEmpty(portNumberText) == true)
 			{
 				code = CameraMgrMessageBox.MessageCode.Warning_InvalidPort;
 				return code;
@@ -559,22 +559,22 @@ namespace Selnevel.CameraMgrProc.CameraList.View
 
 			// A leading zero is rejected even when the number is valid, so "0080" and "0" both
 			// fail, though int.TryParse would accept them.
-			if (capturedPortNumberText_Caption.StartsWith("0"))
+			if (portNumberText.StartsWith("0"))
 			{
 				code = CameraMgrMessageBox.MessageCode.Warning_InvalidPort;
 				return code;
 			}
 
-			int capturedPortNumber_Unity = 0;
+			int portNumber = 0;
 			bool isHTTPS;
-			if (int.TryParse(capturedPortNumberText_Caption, out capturedPortNumber_Unity))
+			if (int.TryParse(portNumberText, out portNumber))
 			{
 				isHTTPS = (this.Control_CheckBox_AddCameraUseSSL.IsChecked == true)
 					? true : false; 
 
 				// Port番号がHTTPS:443,HTTP:80でない かつ、1024未満/65535超過の場合
-				if ((!isHTTPS && capturedPortNumber_Unity != 80 && (capturedPortNumber_Unity < 1024 || capturedPortNumber_Unity > 65535))
-					|| (isHTTPS && capturedPortNumber_Unity != 443 && (capturedPortNumber_Unity < 1024 || capturedPortNumber_Unity > 65535)))
+				if ((!isHTTPS && portNumber != 80 && (portNumber < 1024 || portNumber > 65535))
+					|| (isHTTPS && portNumber != 443 && (portNumber < 1024 || portNumber > 65535)))
 				{
 					code = CameraMgrMessageBox.MessageCode.Warning_InvalidPort;
 					return code;

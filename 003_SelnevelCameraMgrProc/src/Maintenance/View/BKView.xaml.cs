@@ -796,14 +796,14 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
          }
 
          // サポートする台数が超えてる場合はスクロールバーtが表示されるので、
-         int windowHeedBase = (int)scrollWidth
+         int fixedHeight = (int)scrollWidth
                               + 36
                               + 2
                               + 4
                               + 40;
 
          // Listviewの高さを計算する
-         double wListHeight = e.NewSize.Height - windowHeedBase;
+         double wListHeight = e.NewSize.Height - fixedHeight;
 
          // ListViewの高さがマイナスの場合、windowのHeightの最小値が100の為、ListViewの高さがマイナスになると
          // ウィンドウのHeightの最大値が100になってしまう

@@ -331,10 +331,10 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
 
                 // CtrlWindow(this, false) here is paired with CtrlWindow(this, true) in the
                 // completion handler when the run ends.
-                Utilities.WindowBase.CloseCtrl ctrlmdi = new Utilities.WindowBase.CloseCtrl();
-                if (ctrlmdi != null)
+                Utilities.WindowBase.CloseCtrl closeCtrl = new Utilities.WindowBase.CloseCtrl();
+                if (closeCtrl != null)
                 {
-                    ctrlmdi.CtrlWindow(this, false);
+                    closeCtrl.CtrlWindow(this, false);
                 }
                 // The camera is found by UUID. The worker receives the CameraBase itself as its
                 // argument, and the same object comes back as its result.
@@ -549,10 +549,10 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
                             ShowMsgAtErr();
                         }));
 
-                        Utilities.WindowBase.CloseCtrl ctrlmdi = new Utilities.WindowBase.CloseCtrl();
-                        if (ctrlmdi != null)
+                        Utilities.WindowBase.CloseCtrl closeCtrl = new Utilities.WindowBase.CloseCtrl();
+                        if (closeCtrl != null)
                         {
-                            ctrlmdi.CtrlWindow(this, true);
+                            closeCtrl.CtrlWindow(this, true);
                         }
                     }
                 }

@@ -751,10 +751,10 @@ namespace Selnevel.CameraMgrProc.Maintenance.View
             {
                 scroll_width = RIGHT_SCROLL_WIDTH + 10;
             }
-            int howrardpanel_height = 36;                       // HowToUpdateのパネルサイズ
+            int howToUpdatePanel_height = 36;                       // HowToUpdateのパネルサイズ
             // fixed_height is 24 + 36 + 2 + 4 + 40 = 106, or 116 with the larger scroll reserve; a
             // 737-pixel window gives the list 737 − 106 = 631.
-            int fixed_height = (int)scroll_width + howrardpanel_height + 2 + 4 + 40;       // xmlで固定に取ってる長さ
+            int fixed_height = (int)scroll_width + howToUpdatePanel_height + 2 + 4 + 40;       // xmlで固定に取ってる長さ
             double result = e.NewSize.Height - fixed_height;
             // The list never goes below 60: a 150-pixel window would give 44, which is raised to
             // 60.
