@@ -320,7 +320,7 @@ namespace Selnevel.CameraMgrProc.Camera
                     //The file size
                     int nSize = BitConverter.ToInt32(reader.ReadBytes(4), 0);
                     //The index number of the backup files
-                    int Num = (int)BitConverter.ToInt32(reader.ReadBytes(4), 0);
+                    int Num = BitConverter.ToInt32(reader.ReadBytes(4), 0);
                     if (Num != (i + 1))
                         return (int)BackupRestore.ERR_Invalid;
                     BkConf[i].nSize = nSize;

@@ -418,7 +418,7 @@ namespace Selnevel.RecordedVideoUtility.Data
             settingStr = String.Format("{0},{1}", settingStr, this.SDCardImageNumber.ToString());
 
             // 互換性
-            if ((int)this.MovieType != 0)
+            if (this.MovieType != BaseMovieData.MovieType.UNKNOWN)
             {
                 settingStr = String.Format("{0},{1}", settingStr, Convert.ToString((int)this.MovieType));
             }

@@ -654,11 +654,10 @@ namespace Selnevel.CameraMgr.CameraListCtrl.View
         {
             PasswordBox pb = e.OriginalSource as PasswordBox;
             UserListValues listItem = (UserListValues)pb.Tag;
-            string passwok = pb.Password;
 
             if (listItem.IsPassChanged)
             {
-                listItem.PasswordNew = passwok;
+                listItem.PasswordNew = pb.Password;
             }
             //フォーカスが外れたらコンテキストメニューは解除
             listItem.IsContextMenuOpen = false;

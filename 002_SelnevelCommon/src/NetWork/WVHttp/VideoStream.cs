@@ -55,7 +55,7 @@ namespace Selnevel.Common.NetWork.WVHttp
             backgroundWorker.WorkerSupportsCancellation = true;
             backgroundWorker.DoWork += new DoWorkEventHandler(VideoStreamWorker);
             backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(VideoStreamWorkerCompleted);
-            backgroundWorker.RunWorkerAsync(new object[] { (object)videoParam, (object)requestSetting });
+            backgroundWorker.RunWorkerAsync(new object[] { videoParam, requestSetting });
 
             return true;
         }

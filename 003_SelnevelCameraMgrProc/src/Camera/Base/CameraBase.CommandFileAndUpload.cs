@@ -402,7 +402,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                         {
                                             resultInfo.ResultType = CmdRetType.SentErr;
                                         }
-                                        else if (ret == (int)WVHttpManagerForCameraMgr.WVHTTP_ERRNO_AUTHENTICATION)
+                                        else if (ret == WVHttpManagerForCameraMgr.WVHTTP_ERRNO_AUTHENTICATION)
                                         {
                                             resultInfo.ResultType = CmdRetType.SentErr;
                                         }
@@ -480,7 +480,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                                 {
                                     buf = new byte[1024 * 1024 * 1];
                                     ret = GetFileByFTP(srcFile, buf);
-                                    if (ret >= 0) { xp = (int)ret; ret = (int)ErrorType.SUCCESS; }
+                                    if (ret >= 0) { xp = ret; ret = (int)ErrorType.SUCCESS; }
                                 }
 
                                 CmdExecResultInfo resultInfo = new CmdExecResultInfo();

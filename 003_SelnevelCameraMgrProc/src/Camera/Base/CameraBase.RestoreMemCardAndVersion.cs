@@ -1262,7 +1262,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
             }
             else if (verData.fileType == FirmUpType.Font)
             {
-                if ((int)CompareVersion("1.0.0", verData.cameraFontVersion) == (int)CompareResult.ResultEqual)
+                if (CompareVersion("1.0.0", verData.cameraFontVersion) == CompareResult.ResultEqual)
                 {
                     ret = 0;
                 }

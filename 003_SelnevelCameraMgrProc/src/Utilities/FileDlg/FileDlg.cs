@@ -90,7 +90,7 @@ namespace Selnevel.CameraMgrProc.Utilities.FileDlg
             int[] arrProtectFolder = new int[] { CSIDL_PROGRAM_FILES, CSIDL_WINDOWS, CSIDL_COMMON_APPDATA, 0 };
 
             // Windowsのシステムフォルダにアクセス
-            StringBuilder sbProtectFolder = new StringBuilder((int)MAX_PATH);
+            StringBuilder sbProtectFolder = new StringBuilder(MAX_PATH);
 
             for (int iArry = 0; arrProtectFolder[iArry] != 0; iArry++)
             {

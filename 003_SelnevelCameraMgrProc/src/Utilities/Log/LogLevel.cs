@@ -164,7 +164,7 @@ namespace Selnevel.CameraMgrProc.Utilities.Log
 
                 // ログファイルのパスをテキストファイル名とアプリケーションのパスの結合を行い作成する
                 StringBuilder AppDataFilePath = new StringBuilder();
-                Utils.SHGetFolderPath((IntPtr)0, Utils.CSIDL_COMMON_APPDATA, (IntPtr)0, (uint)Utils.SHGFP_TYPE_CURRENT, AppDataFilePath);
+                Utils.SHGetFolderPath((IntPtr)0, Utils.CSIDL_COMMON_APPDATA, (IntPtr)0, Utils.SHGFP_TYPE_CURRENT, AppDataFilePath);
 
                 String LogDirpath = AppDataFilePath.ToString() + @"\" + "Selnevel" + @"\WebView\CameraManagementTool\";
                 String LogFilepath = GetLogFilePath();  //CM-464
@@ -228,7 +228,7 @@ namespace Selnevel.CameraMgrProc.Utilities.Log
         {
             // ログファイルのパスをテキストファイル名とアプリケーションのパスの結合を行い作成する
             StringBuilder AppDataFilePath = new StringBuilder();
-            Utils.SHGetFolderPath((IntPtr)0, Utils.CSIDL_COMMON_APPDATA, (IntPtr)0, (uint)Utils.SHGFP_TYPE_CURRENT, AppDataFilePath);
+            Utils.SHGetFolderPath((IntPtr)0, Utils.CSIDL_COMMON_APPDATA, (IntPtr)0, Utils.SHGFP_TYPE_CURRENT, AppDataFilePath);
             String LogFilepath = AppDataFilePath.ToString() + @"\" + "Selnevel" + @"\WebView\CameraManagementTool\" + LOG_FILE_NAME;
 
             return LogFilepath;
