@@ -441,8 +441,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 return ErrorDefine.FIMRWA_INVALID_FILE_NG;
             }
 
-            int number;
-            if (!Array.TrueForAll(splist, part => int.TryParse(part, out number)) || !int.TryParse(buildno, out number))
+            if (!IsNumericVersion(splist, buildno))
             {
                 return ErrorDefine.FIMRWA_INVALID_FILE_NG;
             }
@@ -495,6 +494,15 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 ret = ErrorDefine.FIMRWA_INVALID_FILE_NG;
             }
             return ret;
+        }
+
+        /// <summary>
+        /// Whether every part of the firmware file's version and its build number are numbers.
+        /// </summary>
+        private static bool IsNumericVersion(string[] versionParts, string buildno)
+        {
+            int number;
+            return Array.TrueForAll(versionParts, part => int.TryParse(part, out number)) && int.TryParse(buildno, out number);
         }
 
         /// <summary>
@@ -621,8 +629,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 return ErrorDefine.NO_ERROR;
             }
 
-            int number;
-            if (!Array.TrueForAll(splist, part => int.TryParse(part, out number)) || !int.TryParse(buildno, out number))
+            if (!IsNumericVersion(splist, buildno))
             {
                 return ErrorDefine.FIMRWA_INVALID_FILE_NG;
             }
