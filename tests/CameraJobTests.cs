@@ -283,6 +283,19 @@ namespace Selnevel.Tests
             }
         }
 
+        // the address in use is looked up again ten seconds after the last lookup, however often it is asked for
+        [Fact]
+        public void ValidAddressIsLookedUpAgainTenSecondsAfterTheLastLookup()
+        {
+            var data = new CameraData { IPv4Address = "127.0.0.2" };
+            Assert.Equal("127.0.0.2", data.GetValidIPAddress());
+            data.IPv4Address = "127.0.0.3";
+            Thread.Sleep(6000);
+            Assert.Equal("127.0.0.2", data.GetValidIPAddress());
+            Thread.Sleep(5000);
+            Assert.Equal("127.0.0.3", data.GetValidIPAddress());
+        }
+
         // a new IPv4 address, mask and gateway sent as BasicSetting sends them to one camera once it has its
         // address: admin transaction opened (pt=1) and saved (pt=4); the camera reboots, so it is not closed (pt=5)
         [Fact]

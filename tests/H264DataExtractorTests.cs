@@ -28,10 +28,16 @@ namespace Selnevel.Tests
         // カメラの書き方の小さな MOV/MP4: ftyp, free(開始のミリ秒), mdat(1 チャンク 1 サンプル), moov
         public static byte[] Movie(string sampleEntry, byte[] codecBox, int milliseconds, uint timeScale, uint delta, byte[][] samples, params int[] keyFrames)
         {
+            return Movie(sampleEntry, codecBox, milliseconds, timeScale, delta, samples, 1, new byte[0], keyFrames);
+        }
+
+        // samplesPerChunk サンプルずつのチャンク、ビデオトラックの前に trakBefore
+        static byte[] Movie(string sampleEntry, byte[] codecBox, int milliseconds, uint timeScale, uint delta, byte[][] samples, int samplesPerChunk, byte[] trakBefore, int[] keyFrames)
+        {
             byte[] head = Cat(Box("ftyp", Encoding.ASCII.GetBytes("mp42"), U32(0)), Box("free", U32(milliseconds), new byte[8]));
             var offsets = new List<long>();
             long offset = head.Length + 8;
-            foreach (byte[] s in samples) { offsets.Add(offset); offset += s.Length; }
+            for (int i = 0; i < samples.Length; offset += samples[i++].Length) { if (i % samplesPerChunk == 0) offsets.Add(offset); }
             long seconds = (long)(Created - new DateTime(1904, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
             byte[] tkhd = new byte[84];
             Array.Copy(Cat(U16(640), U16(0), U16(360)), 0, tkhd, 76, 6);
@@ -40,14 +46,14 @@ namespace Selnevel.Tests
                 Box("stsd", U32(0), U32(1), entry),
                 Box("stts", U32(0), U32(1), U32(samples.Length), U32(delta)),
                 Box("stss", U32(0), U32(keyFrames.Length), Cat(keyFrames.Select(k => U32(k)).ToArray())),
-                Box("stsc", U32(0), U32(1), U32(1), U32(1), U32(1)),
+                Box("stsc", U32(0), U32(1), U32(1), U32(samplesPerChunk), U32(1)),
                 Box("stsz", U32(0), U32(0), U32(samples.Length), Cat(samples.Select(s => U32(s.Length)).ToArray())),
-                Box("stco", U32(0), U32(samples.Length), Cat(offsets.Select(o => U32(o)).ToArray())));
+                Box("stco", U32(0), U32(offsets.Count), Cat(offsets.Select(o => U32(o)).ToArray())));
             byte[] trak = Box("trak", Box("tkhd", tkhd), Box("mdia",
                 Box("mdhd", U32(0), U32(seconds), U32(seconds), U32(timeScale), U32(delta * samples.Length), U32(0)),
                 Box("hdlr", U32(0), U32(0), Encoding.ASCII.GetBytes("vide"), new byte[13]),
                 Box("minf", stbl)));
-            return Cat(head, Box("mdat", samples), Box("moov", Box("mvhd", new byte[100]), trak));
+            return Cat(head, Box("mdat", samples), Box("moov", Box("mvhd", new byte[100]), trakBefore, trak));
         }
 
         static byte[][] H264Samples()
@@ -88,6 +94,22 @@ namespace Selnevel.Tests
                 extractor.GetSPSPPS(ref sps, ref pps);
                 Assert.Equal(Sps, sps);
                 Assert.Equal(Pps, pps);
+            }
+        }
+
+        [Fact]
+        public void VideoTrackAfterASoundTrackAndSamplesSharingAChunkAreRead()
+        {
+            byte[][] samples = H264Samples();
+            byte[] soundTrak = Box("trak", Box("mdia", Box("hdlr", U32(0), U32(0), Encoding.ASCII.GetBytes("soun"), new byte[13])));
+            foreach (byte[] movie in new[] { Movie("avc1", new byte[0], 0, 90000, 3000, samples, 1, soundTrak, new[] { 1 }),
+                                             Movie("avc1", new byte[0], 0, 90000, 3000, samples, 2, new byte[0], new[] { 1 }) })
+            {
+                var extractor = new H264DataExtractor();
+                H264DataExtractorBase.Frame[] frames = null;
+                Assert.True(extractor.AnalyzeMoov(movie));
+                Assert.True(extractor.GetVideoFrame(ref frames));
+                Assert.Equal(samples, frames.Select(f => f.Data));
             }
         }
 

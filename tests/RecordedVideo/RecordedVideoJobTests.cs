@@ -212,6 +212,24 @@ namespace Selnevel.Tests
             }
         }
 
+        // the player's H.264 decoder manager (MoviePlayerControl) decodes the first frame and reports decoding until stopped
+        [Fact]
+        public void PlayerDecodesTheFirstFrameAndReportsDecodingUntilStopped()
+        {
+            byte[] avcC = H264DataExtractorTests.Box("avcC", new byte[] { 1, 0x42, 0, 0x1E, 0xFF, 0xE1, 0, 5, 0x67, 0x42, 0x00, 0x1E, 0xAB, 1, 0, 4, 0x68, 0xCE, 0x3C, 0x80 });
+            byte[] key = { 0, 0, 0, 4, 0x65, 0x88, 0x84, 0x00 }, inter = { 0, 0, 0, 3, 0x41, 0x9A, 0x02 };
+            var decoded = new System.Collections.Concurrent.BlockingCollection<DecodedImageInfo>();
+            var manager = new H264DecoderManager(decoded.Add, decoded.Add);
+            Assert.True(manager.AnalyzeData(H264DataExtractorTests.Movie("avc1", avcC, 0, 90000, 3000, new[] { key, inter }, 1), "E0000000001"));
+            Assert.True(manager.WriteFirstFrame());
+            Assert.True(manager.IsDecodeProcess);
+            DecodedImageInfo image;
+            Assert.True(decoded.TryTake(out image, 10000));
+            Assert.Equal(0, image.isDecodeError);
+            manager.StopDecode();
+            Assert.False(manager.IsDecodeProcess);
+        }
+
         [Fact]
         public void KeepAliveIsAckedUntilTheCameraDropsTheSession()
         {

@@ -72,7 +72,7 @@ namespace Selnevel.Common.Tools
                 startTime = startTime.AddMilliseconds(data.CreationMilliSecondSection);
             }
 
-            //1チャンク1サンプルで記録されている（STCOのオフセットがサンプル毎）
+            //サンプル毎のオフセットはSTSC・STCO・STSZから求めてある
             Frame[] frames = new Frame[video.SampleCount];
             for (int i = 0; i < frames.Length; i++)
             {

@@ -114,6 +114,7 @@ namespace Selnevel.Common.Tools
             public uint SampleSize { get; set; }
             public uint ChunkOffset { get; set; }
             public int SampleDescriptionIndex { get; set; }
+            public uint ChunkIndex { get; set; }
             public Sample()
             {
                 this.Delta = 0;
@@ -181,7 +182,7 @@ namespace Selnevel.Common.Tools
             {
                 FileData.TrackType trackType = FileData.TrackType.None;
                 long trakOffset = retOffset;
-                addOffset += retOffset + atomSize;
+                addOffset = retOffset + atomSize;
                 if ((retOffset = this.Seek(dataBuffer, trakOffset, "mdia")) < 0)
                 {
                     break;
@@ -189,7 +190,7 @@ namespace Selnevel.Common.Tools
                 long mdiaOffset = retOffset;
                 if (((retOffset = this.Seek(dataBuffer, mdiaOffset, "hdlr")) < 0) || (trackType = this.GetTrackTypeFromMDIA_HDLRAtom(dataBuffer, retOffset)) == FileData.TrackType.None)
                 {
-                    break;
+                    continue;
                 }
                 if ((retOffset = this.Seek(dataBuffer, mdiaOffset, "mdhd")) < 0 || this.GetTrackDataFromMDHDAtom(dataBuffer, retOffset, ref fileData.Tracks[(int)trackType]) == false)
                 {
@@ -584,6 +585,22 @@ namespace Selnevel.Common.Tools
                         i--;
                     }
                 }
+                //サンプル毎の所属チャンク（1チャンクに複数のサンプルが入る場合がある）
+                uint sampleIndex = 0;
+                for (i = 0; i < entryCount && samplesPerChunk[i] > 0; i++)
+                {
+                    uint nextFirstChunk = (i + 1 < entryCount) ? firstChunk[i + 1] : uint.MaxValue;
+                    for (uint chunk = firstChunk[i] - 1; chunk < nextFirstChunk - 1 && sampleIndex < track.SampleCount; chunk++)
+                    {
+                        for (uint k = 0; k < samplesPerChunk[i] && sampleIndex < track.SampleCount; k++, sampleIndex++)
+                        {
+                            if (track.Samples[sampleIndex] != null)
+                            {
+                                track.Samples[sampleIndex].ChunkIndex = chunk;
+                            }
+                        }
+                    }
+                }
                 isFindSampleToChunkAtom = true;
             }
             return isFindSampleToChunkAtom;
@@ -694,16 +711,28 @@ namespace Selnevel.Common.Tools
             }
             if (dataBuffer.Length >= (offset + (entryCount * byteData.Length)))
             {
+                uint[] chunkOffsets = new uint[entryCount];
                 for (uint i = 0; i < entryCount; i++)
                 {
                     Array.Copy(dataBuffer, offset, byteData, 0, byteData.Length);
                     offset += byteData.Length;
+                    Array.Reverse(byteData);
+                    chunkOffsets[i] = BitConverter.ToUInt32(byteData, 0);
+                }
+                //チャンク内の2つ目以降のサンプルは、直前のサンプルの後ろに続く
+                for (uint i = 0; i < track.SampleCount; i++)
+                {
                     if (track.Samples[i] == null)
                     {
                         track.Samples[i] = new Sample();
                     }
-                    Array.Reverse(byteData);
-                    track.Samples[i].ChunkOffset = BitConverter.ToUInt32(byteData, 0);
+                    Sample previous = (i > 0) ? track.Samples[i - 1] : null;
+                    if (track.Samples[i].ChunkIndex >= entryCount)
+                    {
+                        return false;
+                    }
+                    track.Samples[i].ChunkOffset = (previous != null && previous.ChunkIndex == track.Samples[i].ChunkIndex) ?
+                        previous.ChunkOffset + previous.SampleSize : chunkOffsets[track.Samples[i].ChunkIndex];
                 }
                 isFindChunkOffsetAtom = true;
             }

@@ -685,6 +685,7 @@ namespace Selnevel.CameraMgrProc.Search
                         HttpConnect http = new HttpConnect(connectinData);
                         http.GetHWIDCompleted += GetHWIDCompleted;
                         http.StartGetHWID(targetCamera, targetCameraData);
+                        return;
                     }
                 }
             }
@@ -874,7 +875,6 @@ namespace Selnevel.CameraMgrProc.Search
                     Log.PutLog(Log.LogLevel.INFO, 0, "wsd", ipAddress, "*****targetCamera : Duplicate IP Address");
                     CameraFound(camera, true);
                     isSuccess = false;
-                    return;
                 }
             }
             else if (code != AdminSetManager.Code.RetNrml)
@@ -882,7 +882,7 @@ namespace Selnevel.CameraMgrProc.Search
                 isSuccess = false;
             }
 
-            if (CameraFound != null)
+            if (CameraFound != null && code != AdminSetManager.Code.ErrDuplicateIP)
             {
                 if ((camera.CameraStatus != CameraBase.CameraStatusType.Online)
                  && (camera.CameraStatus != CameraBase.CameraStatusType.AuthError))

@@ -226,17 +226,11 @@ namespace Selnevel.CameraMgrProc.Camera.Base
                 return false;
             }
 
-            var Rule = new FileSystemAccessRule(new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null),
-                                                 FileSystemRights.FullControl, AccessControlType.Allow);
-
-            var fSecurity = new FileSecurity();
-            fSecurity.AddAccessRule(Rule);
-
             try
             {
                 configFile =
-                    new FileStream(CamData.BackupPath, FileMode.Append, FileSystemRights.Write, FileShare.None, 8,
-                        FileOptions.None, fSecurity);
+                    new FileStream(CamData.BackupPath, FileMode.Append, FileAccess.Write, FileShare.None, 8,
+                        FileOptions.None);
 
                 configFile.Write(sum, 0, sum.Length);
                 configFile.Close();

@@ -1086,25 +1086,16 @@ namespace Selnevel.CameraMgrProc.Camera.Base
 
 			IsAllowedAllRestore = true;
 
-			// ★★★書き込むファイルは、Everyoneに対してFullControlで書き込む
-			// 参考：http://msdn.microsoft.com/en-us/library/system.security.principal.wellknownsidtype.aspx
-			FileSystemAccessRule rule = new FileSystemAccessRule(
-					new SecurityIdentifier(WellKnownSidType.WorldSid, null),	// SID of Everyone.
-					FileSystemRights.FullControl, 	// フルアクセスを許可
-					AccessControlType.Allow
-			);
-			FileSecurity fileSec = new FileSecurity();
-			fileSec.AddAccessRule(rule);
+			// バックアップファイルは保存先フォルダのアクセス権を引き継ぐ（設定値を含むため、Everyoneには開放しない）
 			FileStream fileStream;
 			try
 			{
 				fileStream = new FileStream(
 							CamData.BackupPath,
 							FileMode.Create,
-							FileSystemRights.Write,
+							FileAccess.Write,
 							FileShare.None, 8,
-							FileOptions.None,
-							fileSec);
+							FileOptions.None);
 			}
 			catch
 			{

@@ -1271,7 +1271,7 @@ namespace Selnevel.CameraMgrProc.Camera.Base
         /// <param name="idx">BKRS file</param>
         /// <param name="fileData">file data</param>
         /// <returns></returns>
-        protected virtual int OverwritePasswdInVbadminFile(FileStream fs, int idx, byte[] fileData)
+        protected virtual int OverwritePasswdInVbadminFile(FileStream fs, int idx, ref byte[] fileData)
         {
             //Password rewrite : start
             int ret = ErrorDefine.NO_ERROR;

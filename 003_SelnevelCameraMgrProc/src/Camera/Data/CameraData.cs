@@ -405,7 +405,6 @@ namespace Selnevel.CameraMgrProc.Camera.Data
         public string GetValidIPAddress(bool isOnlyIPv4 = false, bool isNeedValidCheck = false)
         {
             TimeSpan timeSpan = DateTime.Now - this.getValidIPAddressTime;
-            this.getValidIPAddressTime = DateTime.Now;
             // 前回のIP取得から10秒経過しておらず、強制チェックがfalse
             if ((enableIPAddress != string.Empty)
                 && ((timeSpan.TotalSeconds < 10.0) && (!isNeedValidCheck)))
@@ -423,6 +422,7 @@ namespace Selnevel.CameraMgrProc.Camera.Data
                 }                
             }
 
+            this.getValidIPAddressTime = DateTime.Now;
             this.enableIPAddress = string.Empty;
             // cfgからカメラのIPv4アドレスを取得できているなら、
             if (!string.IsNullOrEmpty(this.IPv4AddressFirst) 

@@ -447,6 +447,7 @@ namespace Selnevel.RecordedVideoUtility.Tool.Mov
             {
                 H264McDecControl.NativeMethods.StartDecode(startIndex, frameLength);
             }
+            this.IsDecodeH264 = true;
             this.DecodeId = long.Parse(DateTime.Now.ToString("yyMMddHHmmssfff"));
             return true;
         }
@@ -467,6 +468,7 @@ namespace Selnevel.RecordedVideoUtility.Tool.Mov
             }
             //デコードを止める
             H264McDecControl.NativeMethods.StopDecode();
+            this.IsDecodeH264 = false;
             this.DecodeId = 0;
 
         }

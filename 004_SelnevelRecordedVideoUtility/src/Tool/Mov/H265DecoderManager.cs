@@ -401,6 +401,7 @@ namespace Selnevel.RecordedVideoUtility.Tool.Mov
             {
                 H265McDecControl.NativeMethods.StartDecode(startIndex, frameLength);
             }
+            this.IsDecodeH265 = true;
             this.DecodeId = long.Parse(DateTime.Now.ToString("yyMMddHHmmssfff"));
             return true;
         }
@@ -418,6 +419,7 @@ namespace Selnevel.RecordedVideoUtility.Tool.Mov
                     dispOneImageBackgroundWorker = null;
                 }
                 H265McDecControl.NativeMethods.StopDecode();
+                this.IsDecodeH265 = false;
                 this.h265McDecControl = null;
             }
             this.DecodeId = 0;
